@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Pitch recoil that eases toward a kick target while the target itself decays to zero.
+/// </summary>
+[Serializable]
+public class CameraRecoil : MonoBehaviour
+{
+    private Vector3 ang0;
+
+    private float targetX;
+
+    private Vector3 ang;
+
+    public CameraRecoil() => ang = Vector3.zero;
+
+    public virtual void Start() => ang0 = transform.localEulerAngles;
+
+    public virtual void Recoil(float amount)
+    {
+        targetX += amount;
+        print("WTF!!!!!");
+    }
+
+    public virtual void Update()
+    {
+        ang.x = Mathf.Lerp(ang.x, targetX, (float)5 * Time.deltaTime);
+        // Subtracting the current y in the vector removes yaw, so yaw always ends at that of the
+        // start angle.
+        transform.localEulerAngles = ang0 - new Vector3(ang.x, transform.localEulerAngles.y, (float)0);
+        targetX = Mathf.Lerp(targetX, (float)0, (float)5 * Time.deltaTime);
+    }
+
+    public virtual void Main()
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using System.Collections;
+
+public class ClearObject : MonoBehaviour 
+{	
+	private IEnumerator Start()
+	{
+		yield return new WaitForSeconds(2f);
+		// After 2 s, objects whose name is empty or only spaces are destroyed; all others are
+		// kept.
+		if (gameObject.name.Replace(" ", string.Empty) == string.Empty) {
+			Destroy(gameObject);
+		}
+	}
+}

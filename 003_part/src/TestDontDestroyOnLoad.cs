@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TestDontDestroyOnLoad : MonoBehaviour {
+
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}
