@@ -14,6 +14,8 @@ public class BulletTraceGenerator : MonoBehaviour
 	[HideInInspector]
     public AudioSource audioSource;
 
+    public AudioSource pointAudioSource;
+
 	[HideInInspector]
     public int ammo = 30;
 

@@ -130,7 +130,7 @@ public class GunSelector : MonoBehaviour
 				{
 					// Automatic weapons fire every frame the input is held, and running blocks
 					// firing. fireReference is cleared whenever this frame does not fire.
-					if ((im.isInput[0] && canFire && !variableHolder.controlObjects.Run) || (im.isInput[55] && touchControl.userSettingBool[14] && canFire && (bool)amm && !variableHolder.controlObjects.isCar && !variableHolder.controlObjects.Run))
+					if ((im.isInput[0] && canFire && !variableHolder.controlObjects.Run) || (im.isInput[55] && touchControl.userSettingBool[14] && canFire && (bool)amm && !variableHolder.controlObjects.InsideCar && !variableHolder.controlObjects.Run))
 					{
 						weaponScript.Fire(false);
 					}

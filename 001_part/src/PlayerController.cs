@@ -240,8 +240,8 @@ public class PlayerController : MonoBehaviour
 
 	public virtual void Update()
 	{
-		// All movement freezes while the time scale is above 1, jg74 is over 5, or amm.blk is set.
-		if (!(Time.timeScale > 1f) && !(settingsHolder.jg74 > 5f) && !amm.blk)
+		// All movement freezes while the time scale is above 1, timeDrift is over 5, or amm.blk is set.
+		if (!(Time.timeScale > 1f) && !(settingsHolder.timeDrift > 5f) && !amm.blk)
 		{
 			variableHolder.totalFeTime += Time.deltaTime;
 			if (haveParent)

@@ -11,7 +11,7 @@ public class bulletHoleHeat : UnityEngine.MonoBehaviour
 
     private float destroyTime = 0;
 
-    public override void Start()
+    public void Start()
     {
         // Random lifetime between zero and the Inspector value, so holes fade unevenly.
         life = UnityEngine.Random.value * life;
@@ -19,7 +19,7 @@ public class bulletHoleHeat : UnityEngine.MonoBehaviour
         destroyTime = UnityEngine.Time.time + life;
     }
 
-    public override void FixedUpdate()
+    public void FixedUpdate()
     {
         if (!(UnityEngine.Time.time <= destroyTime)) UnityEngine.Object.Destroy(this.gameObject);
         float progress = UnityEngine.Time.time - startTime;

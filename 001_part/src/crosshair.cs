@@ -33,12 +33,12 @@ public class crosshair : UnityEngine.MonoBehaviour
 		crosshairCenter = new UnityEngine.Vector2(0.5f, 0.5f);
 	}
 
-	public override void Awake()
+	public void Awake()
 	{
 		player = this.transform.root.gameObject;
 	}
 
-	public override void OnGUI()
+	public void OnGUI()
 	{
 		// Remote-tagged objects draw no crosshair.
 		if (this.transform.root.tag == "Remote") return;

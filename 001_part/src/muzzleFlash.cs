@@ -16,14 +16,14 @@ public class muzzleFlash : UnityEngine.MonoBehaviour
 		maxLife = 0.02f;
 	}
 
-	public override void Start()
+	public void Start()
 	{
 		destroyTime = UnityEngine.Time.time + UnityEngine.Random.Range(minLife, maxLife);
 		// Integer Range excludes 3, so the extra roll is 0, 90 or 180 degrees.
 		angle = 90 * UnityEngine.Mathf.Round(((float)UnityEngine.Random.Range(0, 3)));
 	}
 
-	public override void Update()
+	public void Update()
 	{
 		if (!(UnityEngine.Time.time <= destroyTime)) UnityEngine.Object.Destroy(this.gameObject);
 		// Face the camera, then add the roll about the facing axis.

@@ -10,7 +10,7 @@ public class muzzleFlashGenerator : UnityEngine.MonoBehaviour
 
 	private bool setupDone = false;
 
-	public override void Setup()
+	public void Setup()
 	{
 		this.muzzleFlash.enabled = false;
 		// Capture the base scale once, so a repeated Setup never stores an already-scaled size.
@@ -21,7 +21,7 @@ public class muzzleFlashGenerator : UnityEngine.MonoBehaviour
 		}
 	}
 
-	public override System.Collections.IEnumerator Fire()
+	public System.Collections.IEnumerator Fire()
 	{
 		this.muzzleFlash.enabled = true;
 		// Integer Range excludes 359, giving 0 to 358 degrees.

@@ -20,7 +20,7 @@ public class spinningTurret : UnityEngine.MonoBehaviour
 		acceleration = 1;
 	}
 
-	public override void LateUpdate()
+	public void LateUpdate()
 	{
 		// Third person spins on fire input alone; first person also needs ammo and no reload.
 		if (machineGun.thirdPerson)
@@ -71,7 +71,7 @@ public class spinningTurret : UnityEngine.MonoBehaviour
 		}
 	}
 
-	public override void OnEnable()
+	public void OnEnable()
 	{
 		speed = 0;
 	}

@@ -55,6 +55,8 @@ public class ArmoryMainMenu : MonoBehaviour
     public int daysToRent = 0;
     [HideInInspector]
     public bool enableShield;
+    [HideInInspector]
+    public bool paintballWeapon;
     //
     private bool externalControl = false;
     //
@@ -404,6 +406,11 @@ public class ArmoryMainMenu : MonoBehaviour
     public bool AdvancedU()
     {
         return (upgradeRented == WM.UserScore.ConvertFromIntToString(275)) ? true : false;
+    }
+    public void IsPaintballWeapon(bool isPaintball)
+    {
+        // Set on every local take-in (MachineGun.Setup): whether the gun now in hand is a paintball gun.
+        paintballWeapon = isPaintball;
     }
 
     public void EnableExternalControl()

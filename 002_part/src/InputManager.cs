@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class InputManager : MonoBehaviour
 {
+    public enum Keys { FULLSCREEN = 10 } // index of "Fullscreen" in DescriptionString
     public AudioClip clickSound;
     public Vector2 controlPosition;
     public GameObject enableHelper;

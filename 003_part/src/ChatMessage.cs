@@ -7,9 +7,9 @@ public class ChatMessage : MonoBehaviour
 
   public void SetupMessage(string type, string nik, string text, Color color)
   {
-    if(color == ColorHelper.WarmeriseRed)
+    if(color == ColorHelper.SelrilioRed)
       name.material = WarmeriseRed;
-    if(color == ColorHelper.WarmeriseBlue)
+    if(color == ColorHelper.SelrilioBlue)
       name.material = WarmeriseBlue;
     if(color == Color.white)
       name.material = White;

@@ -296,7 +296,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		if (SpaceDScript.DoButton(new Rect(220, 146, 62, 46), ">") && selectedGameMode < availableGameModes.GetLength(0) - 1)
 			selectedGameMode++;
 		GUI.enabled = true;
-		GUI.color = ColorHelper.WarmeriseGreen;
+		GUI.color = ColorHelper.SelrilioGreen;
 		SpaceDScript.DoLabel(new Rect(285, 145, 300, 45), availableGameModes[selectedGameMode, 0]);
 		GUI.color = Color.white;
 		// label: Limit:
@@ -315,7 +315,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		if (SpaceDScript.DoButton(new Rect(220, 181, 62, 46), ">") && selectedPlayerLimit < playerLimits.Length - 1)
 			selectedPlayerLimit++;
 		GUI.enabled = true;
-		GUI.color = ColorHelper.WarmeriseGreen;
+		GUI.color = ColorHelper.SelrilioGreen;
 		SpaceDScript.DoLabel(new Rect(285, 180, 300, 45), playerLimits[selectedPlayerLimit].ToString());
 		GUI.color = Color.white;
 		// label: Server Region:
@@ -334,7 +334,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		if (SpaceDScript.DoButton(new Rect(220, 216, 62, 46), ">") && selectedRegionIndex < regions.Length - 1)
 			selectedRegionIndex++;
 		GUI.enabled = true;
-		GUI.color = ColorHelper.WarmeriseGreen;
+		GUI.color = ColorHelper.SelrilioGreen;
 		SpaceDScript.DoLabel(new Rect(285, 215, 300, 45), regions[selectedRegionIndex]);
 		GUI.color = Color.white;
 		// Server is private or public?
@@ -374,10 +374,10 @@ public class ConnectMenu : Photon.MonoBehaviour
 		SpaceDScript.DoLabel(new Rect(643, 220, 300, 45), "Hummer:");
 		// Check if map has a Hummer
 		if (pm.availableMaps[selectedMap].haveHummer) {
-			GUI.color = ColorHelper.WarmeriseGreen;
+			GUI.color = ColorHelper.SelrilioGreen;
 			SpaceDScript.DoLabel(new Rect(705, 220, 300, 45), "Yes");
 		} else {
-			GUI.color = ColorHelper.WarmeriseRed;
+			GUI.color = ColorHelper.SelrilioRed;
 			SpaceDScript.DoLabel(new Rect(705, 220, 300, 45), "No");
 		}
 
@@ -385,10 +385,10 @@ public class ConnectMenu : Photon.MonoBehaviour
 		SpaceDScript.DoLabel(new Rect(643, 245, 300, 45), "JetShip:");
 		// Check if map has a JetShip
 		if (pm.availableMaps[selectedMap].haveJetShip) {
-			GUI.color = ColorHelper.WarmeriseGreen;
+			GUI.color = ColorHelper.SelrilioGreen;
 			SpaceDScript.DoLabel(new Rect(705, 245, 300, 45), "Yes");
 		} else {
-			GUI.color = ColorHelper.WarmeriseRed;
+			GUI.color = ColorHelper.SelrilioRed;
 			SpaceDScript.DoLabel(new Rect(705, 245, 300, 45), "No");
 		}
 		GUI.color = Color.white;
@@ -670,7 +670,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		GUILayout.Label(roomName, GUILayout.Height(25f));
 
 		GUILayout.Space(10f);
-		GUI.color = ColorHelper.WarmeriseGreen;
+		GUI.color = ColorHelper.SelrilioGreen;
 
 		GUILayout.Label("by " + roomCreator, GUILayout.Height(25f));
 
@@ -680,12 +680,12 @@ public class ConnectMenu : Photon.MonoBehaviour
 		// Room Region
 		GUILayout.BeginHorizontal();
 		GUILayout.Label("Region: ", GUILayout.Width(50f), GUILayout.Height(25f));
-		GUI.color = ColorHelper.WarmeriseGreen;
+		GUI.color = ColorHelper.SelrilioGreen;
 
 		GUILayout.Label(region, GUILayout.Width(70f), GUILayout.Height(25f));
 
 		if (wrongPassword) {
-			GUI.color = ColorHelper.WarmeriseRed;
+			GUI.color = ColorHelper.SelrilioRed;
 			GUILayout.Label("[Wrong Password]", GUILayout.Width(110), GUILayout.Height(25));
 		}
 
@@ -693,14 +693,14 @@ public class ConnectMenu : Photon.MonoBehaviour
 		GUILayout.EndHorizontal();
 
 		if (isPrivate) {
-			GUI.color = ColorHelper.WarmeriseOrange;
+			GUI.color = ColorHelper.SelrilioOrange;
 			GUILayout.Label("Enter Password: ", GUILayout.Height(27));
 			GUI.color = Color.white;
 
 			// Get input from user
 			enteredPassword = GUI.TextField(new Rect(105, 45, 150, 40), enteredPassword, 15);
 		} else {
-			GUI.color = ColorHelper.WarmeriseGreen;
+			GUI.color = ColorHelper.SelrilioGreen;
 			GUILayout.Label("This server does not require password", GUILayout.Height(27));
 		}
 
@@ -1022,9 +1022,9 @@ public class ConnectMenu : Photon.MonoBehaviour
 			GUI.color = Color.white;
 		else {
 			if (howerRoomInfo == index && Input.GetMouseButton(0))
-				GUI.color = new Color(ColorHelper.WarmeriseGreen.r, ColorHelper.WarmeriseGreen.g, ColorHelper.WarmeriseGreen.b, 0.65f);
+				GUI.color = new Color(ColorHelper.SelrilioGreen.r, ColorHelper.SelrilioGreen.g, ColorHelper.SelrilioGreen.b, 0.65f);
 			else
-				GUI.color = ColorHelper.WarmeriseGreen;
+				GUI.color = ColorHelper.SelrilioGreen;
 		}
 
 		GUILayout.Label(newRoomName, GUILayout.Width(ofset), GUILayout.Height(20));
@@ -1046,7 +1046,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		if (ping > 0 || ping == 0) 
 			GUILayout.Label(ping.ToString(), GUILayout.Width(44), GUILayout.Height(20));
 		else {
-			GUI.color = ColorHelper.WarmeriseRed;
+			GUI.color = ColorHelper.SelrilioRed;
 			GUILayout.Label("Offline", GUILayout.Width(44), GUILayout.Height(20));
 		}
 

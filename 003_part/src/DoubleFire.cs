@@ -67,7 +67,7 @@ public class DoubleFire : MonoBehaviour
 	void Update ()
 	{
 		// Above 7, firing and reloading both stop for this frame.
-		if(xx8.jg74>7)
+		if(xx8.timeDrift>7)
 		{
 			return;
 		}

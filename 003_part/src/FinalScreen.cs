@@ -47,23 +47,23 @@ public class FinalScreen : MonoBehaviour
             // gameStatus is compared as exact strings; any value other than "BlueWin", "RedWin" or
             // "Draw" leaves the window untitled.
             if(rmm.gameStatus == "BlueWin"){
-                GUI.color = ColorHelper.WarmeriseBlue;
+                GUI.color = ColorHelper.SelrilioBlue;
                 SpaceDScript.DoWindowTitle("BLUE TEAM WON", new Rect(Screen.width / 2 - 275, Screen.height / 2 - 200, 550, 400));
             }
 
             if (rmm.gameStatus == "RedWin") {
-                GUI.color = ColorHelper.WarmeriseRed;
+                GUI.color = ColorHelper.SelrilioRed;
                 SpaceDScript.DoWindowTitle("RED TEAM WON", new Rect(Screen.width / 2 - 275, Screen.height / 2 - 200, 550, 400));
             }
 
             if (rmm.gameStatus == "Draw") {
-                GUI.color = ColorHelper.WarmeriseGreen;
+                GUI.color = ColorHelper.SelrilioGreen;
                 SpaceDScript.DoWindowTitle("DRAW", new Rect(Screen.width / 2 - 275, Screen.height / 2 - 200, 550, 400));
             }
 
             GUILayout.Space(60);
 
-            GUI.color = ColorHelper.WarmeriseGreen;
+            GUI.color = ColorHelper.SelrilioGreen;
             GUILayout.BeginHorizontal();
             GUILayout.FlexibleSpace();
             GUILayout.Label("₪   Your Performance   ₪");
@@ -85,7 +85,7 @@ public class FinalScreen : MonoBehaviour
             }
             else
             {
-                GUI.color = ColorHelper.WarmeriseRed;
+                GUI.color = ColorHelper.SelrilioRed;
                 GUILayout.Label("You are not registered");
                 GUI.color = Color.white;
 
@@ -109,7 +109,7 @@ public class FinalScreen : MonoBehaviour
             GUILayout.Space(10);
             GUILayout.EndHorizontal();
 
-            GUI.color = ColorHelper.WarmeriseGreen;
+            GUI.color = ColorHelper.SelrilioGreen;
             GUILayout.BeginHorizontal();
             GUILayout.FlexibleSpace();
             GUILayout.Label("₪   Round Stats   ₪");
@@ -175,7 +175,7 @@ public class FinalScreen : MonoBehaviour
             // Black copy drawn one pixel offset first as a drop shadow beneath the green text.
             GUI.color = Color.black;
             GUI.Label(new Rect(Screen.width / 2 - 249, Screen.height / 2 - 49, 500, 100), finalText, finalTextStyle);
-            GUI.color = ColorHelper.WarmeriseGreen;
+            GUI.color = ColorHelper.SelrilioGreen;
             GUI.Label(new Rect(Screen.width / 2 - 250, Screen.height / 2 - 50, 500, 100), finalText, finalTextStyle);
         }
     }
@@ -186,9 +186,9 @@ public class FinalScreen : MonoBehaviour
     private Color GetTeamColor(string teamName) {
         if (teamName == "BlueTeam" || teamName == "RedTeam") {
             if (teamName == "BlueTeam") {
-                return ColorHelper.WarmeriseBlue;
+                return ColorHelper.SelrilioBlue;
             } else {
-                return ColorHelper.WarmeriseRed;
+                return ColorHelper.SelrilioRed;
             }
         } else {
             return Color.yellow;

@@ -82,16 +82,16 @@ public class Grenade : Photon.MonoBehaviour
 		
 		if(name.Contains("RedTeam"))
 		{
-			particleAnimations[0] = ColorHelper.WarmeriseRed;
-			particleAnimations[1] = ColorHelper.WarmeriseRed;
-			particleAnimations[2] = ColorHelper.WarmeriseRed;
+			particleAnimations[0] = ColorHelper.SelrilioRed;
+			particleAnimations[1] = ColorHelper.SelrilioRed;
+			particleAnimations[2] = ColorHelper.SelrilioRed;
 		}
 
 		if(name.Contains("BlueTeam"))
 		{
-			particleAnimations[0] = ColorHelper.WarmeriseBlue;
-			particleAnimations[1] = ColorHelper.WarmeriseBlue;
-			particleAnimations[2] = ColorHelper.WarmeriseBlue;
+			particleAnimations[0] = ColorHelper.SelrilioBlue;
+			particleAnimations[1] = ColorHelper.SelrilioBlue;
+			particleAnimations[2] = ColorHelper.SelrilioBlue;
 		}
 
 		trail.colorAnimation = particleAnimations;

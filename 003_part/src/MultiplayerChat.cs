@@ -179,7 +179,7 @@ public class MultiplayerChat : Photon.MonoBehaviour
 		SpaceDScript.DoLabelStyle3(new Rect(20f, (((float)Screen.height) - 42), 150f, 30f), this.sayString);
 		if (nextTimeChat > 0.15f)
 		{
-			GUI.color = ColorHelper.WarmeriseOrange;
+			GUI.color = ColorHelper.SelrilioOrange;
 			GUI.Label(new Rect((20f + GUI.skin.GetStyle("labelStyle3").CalcSize(new GUIContent(this.sayString)).x + 5f), (((float)Screen.height) - 38), 400f, 27f), "Please wait " + nextTimeChat.ToString("F2") + " to send new message", GUI.skin.GetStyle("box"));
 		}
 		
@@ -261,11 +261,11 @@ public class MultiplayerChat : Photon.MonoBehaviour
 		Color clr = Color.white;
 		if(team == "RedTeam")
 		{
-			clr = ColorHelper.WarmeriseRed;
+			clr = ColorHelper.SelrilioRed;
 		}
 		if(team == "BlueTeam")
 		{
-			clr = ColorHelper.WarmeriseBlue;
+			clr = ColorHelper.SelrilioBlue;
 		}
 		if(team == "Spectator")
 		{

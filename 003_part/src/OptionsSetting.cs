@@ -274,7 +274,7 @@ public class OptionsSetting : MonoBehaviour {
 				GUI.color = Color.red;
 			}else{
 				icon = unmute;
-				GUI.color = ColorHelper.WarmeriseGreen;
+				GUI.color = ColorHelper.SelrilioGreen;
 			}
 			
 			if(GUI.Button(new Rect(Screen.width-(25+26),0,25,25),icon,GUI.skin.GetStyle("box"))){
@@ -288,7 +288,7 @@ public class OptionsSetting : MonoBehaviour {
 			}
 			
 			if(audioListenerVolume!=0)
-				GUI.color=ColorHelper.WarmeriseGreen;
+				GUI.color=ColorHelper.SelrilioGreen;
 			else GUI.color = Color.red;
 			
 			// The range is given as 1 to 0, so the slider runs from full volume at its left end

@@ -95,8 +95,8 @@ public class PlayerGUI : MonoBehaviour {
 	private string respawnString;
 
 	Color normalHP = new Color(1f,1f,1f, 0.65f);
-	Color yellowHP = new Color(ColorHelper.WarmeriseYellow.r, ColorHelper.WarmeriseYellow.g, ColorHelper.WarmeriseYellow.b, 0.65f);
-	Color redHP = new Color(ColorHelper.WarmeriseRed.r, ColorHelper.WarmeriseRed.g, ColorHelper.WarmeriseRed.b, 0.65f);
+	Color yellowHP = new Color(ColorHelper.SelrilioYellow.r, ColorHelper.SelrilioYellow.g, ColorHelper.SelrilioYellow.b, 0.65f);
+	Color redHP = new Color(ColorHelper.SelrilioRed.r, ColorHelper.SelrilioRed.g, ColorHelper.SelrilioRed.b, 0.65f);
 
 	private int displayMinutes;
 	private float roundedRestSeconds;
@@ -301,8 +301,8 @@ public class PlayerGUI : MonoBehaviour {
 
 		if(!mc.isChatting && !mc.teamChat) {
 			// "[H]" marks that the chat feed is hidden by the option.
-			chatInfoText = rmm.os.hideChat ? "<color="+ColorHelper.WarmeriseRedHexColor+">[H]</color> " : string.Empty;
-			chatInfoText += "Press <color="+ColorHelper.WarmeriseYellowHexColor+">'"+rmm.im.inputKey[11].ToString()+"'</color> or <color="+ColorHelper.WarmeriseYellowHexColor+">'"+rmm.im.inputKey[12].ToString()+"'</color> to chat";
+			chatInfoText = rmm.os.hideChat ? "<color="+ColorHelper.SelrilioRedHexColor+">[H]</color> " : string.Empty;
+			chatInfoText += "Press <color="+ColorHelper.SelrilioYellowHexColor+">'"+rmm.im.inputKey[11].ToString()+"'</color> or <color="+ColorHelper.SelrilioYellowHexColor+">'"+rmm.im.inputKey[12].ToString()+"'</color> to chat";
 			chatInfo.main.text = chatInfoText;
 			chatInfo.shadow.text = chatInfoText;
 			if(!chatInfo.main.gameObject.activeSelf) {
@@ -314,7 +314,7 @@ public class PlayerGUI : MonoBehaviour {
 		}
 
 		if(!rmm.Player) {				
-			inventoryInfo = "Press <color="+ColorHelper.WarmeriseYellowHexColor+">'"+rmm.im.inputKey[18].ToString()+"'</color> to change weapon";
+			inventoryInfo = "Press <color="+ColorHelper.SelrilioYellowHexColor+">'"+rmm.im.inputKey[18].ToString()+"'</color> to change weapon";
 			inventoryMenuInfo.main.text = inventoryInfo;
 			inventoryMenuInfo.shadow.text = inventoryInfo;
 			inventoryMenuInfo.main.gameObject.SetActive(true);
@@ -326,7 +326,7 @@ public class PlayerGUI : MonoBehaviour {
 				else {
 					respawnString = "You will respawn in ";
 				}
-				respawnString += "<color="+ColorHelper.WarmeriseYellowHexColor+">"+rmm.timer.ToString()+"</color> seconds";
+				respawnString += "<color="+ColorHelper.SelrilioYellowHexColor+">"+rmm.timer.ToString()+"</color> seconds";
 				respawnTimer.main.text = respawnString;
 				respawnTimer.shadow.text = respawnString;
 				respawnTimer.main.gameObject.SetActive(true);
@@ -557,7 +557,7 @@ public class PlayerGUI : MonoBehaviour {
 		// Armory spot info notice		
 		if(rmm.weConnected && !rmm.isPaused) {
 			if(rmm.teamName != "Spectator" && !rmm.bm.blockDisplay) {
-				composeInfoText = "Press ´<color="+ColorHelper.WarmeriseYellowHexColor+">"+rmm.im.inputKey[9].ToString()+"</color>´ to enter/leave Armory Spot";
+				composeInfoText = "Press ´<color="+ColorHelper.SelrilioYellowHexColor+">"+rmm.im.inputKey[9].ToString()+"</color>´ to enter/leave Armory Spot";
 				armoryMenuInfo.main.text = composeInfoText;
 				armoryMenuInfo.shadow.text = composeInfoText;
 				if(!armoryMenuInfo.main.gameObject.activeSelf) {
@@ -625,7 +625,7 @@ public class PlayerGUI : MonoBehaviour {
 				if(!enterVehicle.main.gameObject.activeSelf) {
 					// The prompt text is set only when the prompt turns on, so a key rebinding
 					// while it is visible shows up only the next time.
-					composeInfoText = "Press ´<color="+ColorHelper.WarmeriseYellowHexColor+">"+rmm.im.inputKey[14].ToString()+"</color>´ to enter/leave Vehicle";
+					composeInfoText = "Press ´<color="+ColorHelper.SelrilioYellowHexColor+">"+rmm.im.inputKey[14].ToString()+"</color>´ to enter/leave Vehicle";
 					enterVehicle.main.gameObject.SetActive(true);
 					enterVehicle.main.text = composeInfoText;
 					enterVehicle.shadow.text = composeInfoText;
@@ -757,11 +757,11 @@ public class PlayerGUI : MonoBehaviour {
 				if(i < mc.messages.Count) {
 					string hexColor = "white";
 
-					if(mc.messages[i].color == ColorHelper.WarmeriseBlue) {
-						hexColor = ColorHelper.WarmeriseBlueHexColor;
+					if(mc.messages[i].color == ColorHelper.SelrilioBlue) {
+						hexColor = ColorHelper.SelrilioBlueHexColor;
 					}
-					if(mc.messages[i].color == ColorHelper.WarmeriseRed) {
-						hexColor = ColorHelper.WarmeriseRedHexColor;
+					if(mc.messages[i].color == ColorHelper.SelrilioRed) {
+						hexColor = ColorHelper.SelrilioRedHexColor;
 					}
 					if(mc.messages[i].color == Color.white) {
 						hexColor = "#FFFFFF";
@@ -772,7 +772,7 @@ public class PlayerGUI : MonoBehaviour {
 						messageType = mc.messages[i].messageType+" ";
 					}
 
-					string composedMessage = "<color="+ColorHelper.WarmeriseYellowHexColor+">"+messageType+"</color><color="+hexColor+">"+mc.messages[i].name +"</color> "+ mc.messages[i].text;
+					string composedMessage = "<color="+ColorHelper.SelrilioYellowHexColor+">"+messageType+"</color><color="+hexColor+">"+mc.messages[i].name +"</color> "+ mc.messages[i].text;
 					allMessages[i].main.text = composedMessage;
 					allMessages[i].shadow.text = composedMessage;
 				
@@ -900,7 +900,7 @@ public class PlayerGUI : MonoBehaviour {
 						ims[i].shadow.text = wkw.xpd[tmpXPD].text;						
 	
 						if(wkw.xpd[tmpXPD].regular == 1) {
-							ims[i].main.color = ColorHelper.WarmeriseYellow;
+							ims[i].main.color = ColorHelper.SelrilioYellow;
 						}
 						else {
 							ims[i].main.color = Color.white;

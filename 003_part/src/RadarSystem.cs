@@ -28,7 +28,7 @@ public class RadarSystem : MonoBehaviour
     private int iconSize = 12;
 
     [HideInInspector]
-    public Color nameColor = ColorHelper.WarmeriseBlue;
+    public Color nameColor = ColorHelper.SelrilioBlue;
     private GameObject[] armorys;
     private OptionsSetting os;
     private ObjectPooling op;
@@ -149,10 +149,10 @@ public class RadarSystem : MonoBehaviour
         switch (team)
         {
             case "BlueTeam":
-                drawColor = ColorHelper.WarmeriseBlue;
+                drawColor = ColorHelper.SelrilioBlue;
                 break;
             case "RedTeam":
-                drawColor = ColorHelper.WarmeriseRed;
+                drawColor = ColorHelper.SelrilioRed;
                 break;
             case "Spectator":
                 drawColor = Color.white;
@@ -262,12 +262,12 @@ public class RadarSystem : MonoBehaviour
 
                         if(team == "BlueTeam")
                         {
-                            GUI.color = new Color(ColorHelper.WarmeriseRed.r, ColorHelper.WarmeriseRed.g, ColorHelper.WarmeriseRed.b, (mp[i].fadeValue / 2));
+                            GUI.color = new Color(ColorHelper.SelrilioRed.r, ColorHelper.SelrilioRed.g, ColorHelper.SelrilioRed.b, (mp[i].fadeValue / 2));
                         }
 
                         if(team == "RedTeam")
                         {
-                            GUI.color = new Color(ColorHelper.WarmeriseBlue.r, ColorHelper.WarmeriseBlue.g, ColorHelper.WarmeriseBlue.b, (mp[i].fadeValue / 2));
+                            GUI.color = new Color(ColorHelper.SelrilioBlue.r, ColorHelper.SelrilioBlue.g, ColorHelper.SelrilioBlue.b, (mp[i].fadeValue / 2));
                         }
                         
                         GUI.DrawTexture(new Rect(npos.x - iconSize / 2, npos.y - iconSize / 2, iconSize, iconSize), navtexture);

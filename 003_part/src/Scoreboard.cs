@@ -353,13 +353,13 @@ public class Scoreboard : Photon.MonoBehaviour
     /// </summary>
     private void ScoreboardWindow()
     {
-        GUI.color = ColorHelper.WarmeriseBlue;
+        GUI.color = ColorHelper.SelrilioBlue;
         SpaceDScript.DoLabel(new Rect(238f, 87f, 290f, 45f), "Blue Team (" + this.rmm.blueTeamAlive + "/" + this.rmm.blueTeamToTal + ")");
         GUI.color = Color.white;
         SpaceDScript.DoLabel(new Rect(437f, 87f, 290f, 45f), "Kills");
         SpaceDScript.DoLabel(new Rect(482f, 87f, 290f, 45f), "Deaths");
         SpaceDScript.DoLabel(new Rect(535f, 87f, 290f, 45f), "Ping");
-        GUI.color = ColorHelper.WarmeriseRed;
+        GUI.color = ColorHelper.SelrilioRed;
         SpaceDScript.DoLabel(new Rect(588f, 87f, 290f, 45f), "Red Team (" + this.rmm.redTeamAlive + "/" + this.rmm.redTeamTotal + ")");
         GUI.color = Color.white;
         SpaceDScript.DoLabel(new Rect(785f, 87f, 290f, 45f), "Kills");
@@ -377,10 +377,10 @@ public class Scoreboard : Photon.MonoBehaviour
         this.scroll3 = GUILayout.BeginScrollView(this.scroll3, true, true, new GUILayoutOption[] { GUILayout.Width(725f), GUILayout.Height(300f) });
         GUILayout.BeginHorizontal(new GUILayoutOption[0]);
         GUILayout.BeginVertical(new GUILayoutOption[0]);
-        this.DrawPlayersOnScoreBoard(this.rmm.blueTeam, ColorHelper.WarmeriseBlue);
+        this.DrawPlayersOnScoreBoard(this.rmm.blueTeam, ColorHelper.SelrilioBlue);
         GUILayout.EndVertical();
         GUILayout.BeginVertical(new GUILayoutOption[0]);
-        this.DrawPlayersOnScoreBoard(this.rmm.redTeam, ColorHelper.WarmeriseRed);
+        this.DrawPlayersOnScoreBoard(this.rmm.redTeam, ColorHelper.SelrilioRed);
         GUILayout.EndVertical();
         GUILayout.EndHorizontal();
         GUILayout.EndScrollView();
@@ -524,14 +524,14 @@ public class Scoreboard : Photon.MonoBehaviour
             }
             else
             {
-                GUI.color = ColorHelper.WarmeriseGreen;
+                GUI.color = ColorHelper.SelrilioGreen;
             }
             GUILayout.Label(name, new GUILayoutOption[0]);
             GUI.color = Color.white;
         }
         else
         {
-            GUI.color = ColorHelper.WarmeriseOrange;
+            GUI.color = ColorHelper.SelrilioOrange;
             GUILayout.Label("Select Any Weapon", new GUILayoutOption[0]);
             GUI.color = Color.white;
         }
@@ -560,7 +560,7 @@ public class Scoreboard : Photon.MonoBehaviour
             {
                 this.tempRegion = "Asia";
             }
-            GUI.color = ColorHelper.WarmeriseGreen;
+            GUI.color = ColorHelper.SelrilioGreen;
             SpaceDScript.DoLabel(new Rect((float)(Screen.width / 2 - 450), (float)(Screen.height / 2 + 75), 165f, 30f), PhotonNetwork.room.name);
             GUI.color = Color.white;
             SpaceDScript.DoLabel(new Rect((float)(Screen.width / 2 - 450), (float)(Screen.height / 2 + 95), 180f, 30f), "By: " + (string)PhotonNetwork.room.customProperties["Creator"]);
@@ -577,17 +577,17 @@ public class Scoreboard : Photon.MonoBehaviour
             // A room counts as public only when its "Password" property is the empty string.
             if ((string)PhotonNetwork.room.customProperties["Password"] == string.Empty)
             {
-                GUI.color = ColorHelper.WarmeriseGreen;
+                GUI.color = ColorHelper.SelrilioGreen;
                 SpaceDScript.DoLabel(new Rect((float)(Screen.width / 2 - 450), (float)(Screen.height / 2 + 195), 180f, 30f), "This server is Public");
             }
             else
             {
-                GUI.color = ColorHelper.WarmeriseYellow;
+                GUI.color = ColorHelper.SelrilioYellow;
                 SpaceDScript.DoLabel(new Rect((float)(Screen.width / 2 - 450), (float)(Screen.height / 2 + 195), 180f, 30f), "This server is Private");
             }
             if ((string)PhotonNetwork.room.customProperties["RegisteredOnly"] == "True")
             {
-                GUI.color = ColorHelper.WarmeriseYellow;
+                GUI.color = ColorHelper.SelrilioYellow;
                 SpaceDScript.DoLabel(new Rect((float)(Screen.width / 2 - 450), (float)(Screen.height / 2 + 215), 180f, 30f), "Only for registered users");
             }
         }

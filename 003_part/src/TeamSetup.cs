@@ -133,11 +133,11 @@ public class TeamSetup : Photon.MonoBehaviour
                     nl.rootChild.SetActive(true);
                 }
                 // labelMaterial is shared, so the colour is written only when it differs.
-                if (pls.rmm.teamName == "BlueTeam" && labelMaterial.GetColor("_Color") != ColorHelper.WarmeriseBlue) {
-                    labelMaterial.SetColor("_Color", ColorHelper.WarmeriseBlue);
+                if (pls.rmm.teamName == "BlueTeam" && labelMaterial.GetColor("_Color") != ColorHelper.SelrilioBlue) {
+                    labelMaterial.SetColor("_Color", ColorHelper.SelrilioBlue);
                 }
-                if (pls.rmm.teamName == "RedTeam" && labelMaterial.GetColor("_Color") != ColorHelper.WarmeriseRed) {
-                    labelMaterial.SetColor("_Color", ColorHelper.WarmeriseRed);
+                if (pls.rmm.teamName == "RedTeam" && labelMaterial.GetColor("_Color") != ColorHelper.SelrilioRed) {
+                    labelMaterial.SetColor("_Color", ColorHelper.SelrilioRed);
                 }
             } 
             else 

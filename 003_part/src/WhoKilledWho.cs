@@ -330,13 +330,13 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		{
 			if (team == "RedTeam")
 			{
-				color = ColorHelper.WarmeriseRed;
-				color2 = ColorHelper.WarmeriseBlue;
+				color = ColorHelper.SelrilioRed;
+				color2 = ColorHelper.SelrilioBlue;
 			}
 			if (team == "BlueTeam")
 			{
-				color = ColorHelper.WarmeriseBlue;
-				color2 = ColorHelper.WarmeriseRed;
+				color = ColorHelper.SelrilioBlue;
+				color2 = ColorHelper.SelrilioRed;
 			}
 		}
 		else

@@ -43,7 +43,7 @@ public class WinControlGUI : MonoBehaviour {
 				{
 					if (wc.roundOver) 
 					{
-						drawColor = ColorHelper.WarmeriseGreen;
+						drawColor = ColorHelper.SelrilioGreen;
 						if (wc.finalTextCase == 0) {
 							wc.temptext = "Match is Over";
 						}

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-public class WebSiteHelper : MonoBehaviour
+public class xXx88 : MonoBehaviour
 {
     [System.Serializable]
     public class PropFile
