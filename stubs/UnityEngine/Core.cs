@@ -44,11 +44,13 @@ namespace UnityEngine
 		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public int GetInstanceID() { return base.GetHashCode(); }
+		internal virtual Object Copy() { Object o = (Object)MemberwiseClone(); o.destroyed = o.destroyQueued = false; return o; }
 
 		public static Object Instantiate(Object original) { return Engine.Clone(original, null, null); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation); }
 		public static void Destroy(Object obj) { Engine.Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
+		public static void DestroyObject(Object obj) { Engine.Destroy(obj, 0f); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -249,6 +251,10 @@ namespace UnityEngine
 			return r as Coroutine;
 		}
 		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
+		public void StopCoroutine(IEnumerator routine)
+		{
+			foreach (Coroutine c in coroutines.Where(c => c.routine == routine).ToList()) c.Stop();
+		}
 		public void StopCoroutine(string methodName)
 		{
 			foreach (Coroutine c in coroutines.Where(c => c.methodName == methodName).ToList()) c.Stop();

@@ -26,6 +26,7 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal string methodName;
+		internal IEnumerator routine;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal float waitUntil;
@@ -270,7 +271,7 @@ namespace UnityEngine
 		{
 			if ((object)original == null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original is Component ? ((Component)original).gameObject : original as GameObject;
-			if (src == null) return original;
+			if (src == null) return original.Copy();
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			GameObject copy;
 			building++;
@@ -430,7 +431,7 @@ namespace UnityEngine
 		// ---- coroutines ----
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
 		{
-			Coroutine c = new Coroutine { owner = owner, methodName = name };
+			Coroutine c = new Coroutine { owner = owner, methodName = name, routine = routine };
 			c.stack.Push(routine);
 			owner.coroutines.Add(c);
 			coroutines.Add(c);
@@ -495,7 +496,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && mb.started) Invoke(mb, "LateUpdate");
 			IMGUI.RunFrame(() =>
 			{
-				foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && Has(mb, "OnGUI")) Invoke(mb, "OnGUI");
+				foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && Has(mb, "OnGUI")) { IMGUI.ScriptStart(); Invoke(mb, "OnGUI"); }
 			});
 			ResumeCoroutines(c => c.wait is WaitForEndOfFrame);
 			Input.EndFrame();

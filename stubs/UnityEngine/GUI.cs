@@ -12,7 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-	public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+	public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, Repaint = 7, Layout = 8, Used = 12 }
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
@@ -22,9 +22,9 @@ namespace UnityEngine
 
 	public class Event
 	{
-		public static Event current { get; set; }
+		public static Event current { get; internal set; }
 
-		public EventType type { get; set; }
+		public EventType type { get; internal set; }
 		internal Vector2 screenPos;
 		internal char character;
 		// In GUI coordinates of the current group, area, scroll view or window, like every rect.
@@ -131,15 +131,12 @@ namespace UnityEngine
 		public GUIStyle label = IMGUI.Builtin("label");
 		public GUIStyle textField = IMGUI.Builtin("textfield");
 		public GUIStyle window = IMGUI.Builtin("window");
-		public GUIStyle horizontalSlider = IMGUI.Builtin("horizontalslider");
-		public GUIStyle horizontalSliderThumb = IMGUI.Builtin("horizontalsliderthumb");
-		public GUIStyle scrollView = IMGUI.Builtin("scrollview");
 		public GUIStyle[] customStyles = new GUIStyle[0];
 		readonly HashSet<string> missing = new HashSet<string>();
 
 		public GUIStyle GetStyle(string styleName)
 		{
-			foreach (GUIStyle s in new[] { box, button, toggle, label, textField, window, horizontalSlider, horizontalSliderThumb, scrollView })
+			foreach (GUIStyle s in new[] { box, button, toggle, label, textField, window })
 				if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
 			if (customStyles != null)
 				foreach (GUIStyle s in customStyles)
@@ -177,7 +174,11 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Label(position, new GUIContent(text), skin.label); }
 		public static void Label(Rect position, string text, GUIStyle style) { Label(position, new GUIContent(text), style); }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { IMGUI.Record("label", position, content.text, content.image); }
+		public static void Label(Rect position, GUIContent content, GUIStyle style)
+		{
+			if (content == null) content = new GUIContent();
+			IMGUI.Record("label", position, content.text, content.image);
+		}
 
 		public static void Box(Rect position, string text) { Box(position, text, skin.box); }
 		public static void Box(Rect position, string text, GUIStyle style) { IMGUI.Record("box", position, text, null); }
@@ -324,8 +325,15 @@ namespace UnityEngine
 		public string text = "";
 		public int fontSize;
 		public Vector2 pixelOffset;
-		public Material material;
 		public Color color = Color.white;
+		Material mat;
+
+		// Like a font's own material: there is always one to read, copy or tint.
+		public Material material
+		{
+			get { return mat ?? (mat = new Material(Shader.Find("GUI/Text Shader"))); }
+			set { mat = value; }
+		}
 		public bool richText = true;
 
 		// Screen pixels, y up from the bottom, text anchored at its upper left corner.
@@ -389,8 +397,7 @@ namespace UnityEngine
 			public bool fixW, fixH;
 			public float optW, optH;
 			public Rect outer;
-			public Vector2 scroll;
-			public bool scrollBar;
+			public bool isScroll;
 		}
 
 		struct Rec
@@ -571,6 +578,7 @@ namespace UnityEngine
 
 		internal static Item Control(string kind, Rect local, GUIContent content)
 		{
+			if (content == null) content = new GUIContent();
 			Item it = Record(kind, local, content.text, content.image);
 			it.tooltip = content.tooltip;
 			it.control = controlCount++;
@@ -911,7 +919,7 @@ namespace UnityEngine
 		{
 			Rec prev = Recorded(recs.Count);
 			Rect view = Place(new Vector2(prev.across + 16f, prev.along + 16f), options);
-			Group g = new Group { root = true, x = 0f, y = 0f, w = view.width - (alwaysVertical ? 16f : 0f), h = -1f, outer = view, scroll = scroll, scrollBar = true };
+			Group g = new Group { root = true, x = 0f, y = 0f, w = view.width - (alwaysVertical ? 16f : 0f), h = -1f, outer = view, isScroll = true };
 			PushClip(view, view.x - scroll.x, view.y - scroll.y);
 			Open(g);
 		}
@@ -919,7 +927,7 @@ namespace UnityEngine
 		internal static void EndScroll()
 		{
 			while (groups.Count > 1 && !Top.root) groups.RemoveAt(groups.Count - 1);
-			if (groups.Count < 2 || !Top.scrollBar) return;
+			if (groups.Count < 2 || !Top.isScroll) return;
 			Group g = Top;
 			Close(g);
 			groups.RemoveAt(groups.Count - 1);
@@ -952,7 +960,7 @@ namespace UnityEngine
 				sb.Append(it.kind).Append(' ').Append(R(it.rect));
 				if (it.kind == "texture") sb.Append(' ').Append(it.tex == "" ? "(none)" : it.tex);
 				else if (it.kind == "textfield") sb.Append(' ').Append(Q(it.current));
-				else if (it.kind == "area") { if (it.text != "") sb.Append(' ').Append(Q(it.text)); }
+				else if (it.kind == "area" || it.kind == "window") { if (it.text != "") sb.Append(' ').Append(Q(it.text)); }
 				else if (it.kind == "slider") sb.Append(' ').Append(it.value.ToString("0.###", CultureInfo.InvariantCulture)).Append(" (").Append(it.min.ToString("0.###", CultureInfo.InvariantCulture)).Append("..").Append(it.max.ToString("0.###", CultureInfo.InvariantCulture)).Append(')');
 				else
 				{

@@ -25,12 +25,22 @@ namespace UnityEngine
 		public Shader shader;
 		public Texture mainTexture;
 		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; colors = new Dictionary<string, Color>(source.colors); name = source.name; }
+		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; colors = new Dictionary<string, Color>(source.colors); floats = new Dictionary<string, float>(source.floats); name = source.name; }
+		internal override Object Copy() { return new Material(this); }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetColor(string propertyName, Color c) { colors[propertyName] = c; }
 		public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : Color.white; }
+		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
+		public float GetFloat(string propertyName) { float f; return floats.TryGetValue(propertyName, out f) ? f : 0f; }
+		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
+		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
 	}
-	public class Mesh : Object { }
+	public class Mesh : Object
+	{
+		public Vector3[] vertices = new Vector3[0];
+		internal override Object Copy() { Mesh m = (Mesh)base.Copy(); m.vertices = (Vector3[])vertices.Clone(); return m; }
+	}
 	public class MeshFilter : Component { public Mesh mesh, sharedMesh; }
 
 	public class Renderer : Component
@@ -65,7 +75,7 @@ namespace UnityEngine
 	public class TrailRenderer : Renderer { public float time = 1, startWidth = 1, endWidth = 1; }
 	public class LineRenderer : Renderer { }
 	public class ParticleRenderer : Renderer { }
-	public class ParticleSystemRenderer : Renderer { }
+	public class ParticleSystemRenderer : Renderer { public Mesh mesh; }
 
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 	public class Camera : Behaviour
@@ -95,6 +105,7 @@ namespace UnityEngine
 			Vector3 d = new Vector3((s.x - Screen.width / 2f) / f, (s.y - Screen.height / 2f) / f, 1f);
 			return new Ray(transform.position, transform.rotation * d);
 		}
+		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
 		public Ray ViewportPointToRay(Vector3 v) { return ScreenPointToRay(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z)); }
 	}
 	public enum LightType { Spot, Directional, Point }
@@ -116,6 +127,7 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
+		public int priority = 128;
 		public float volume = 1f, pitch = 1f, minDistance = 1, maxDistance = 500, panLevel = 1, time;
 		public bool loop, mute, playOnAwake = true;
 		public AudioRolloffMode rolloffMode;
@@ -227,7 +239,7 @@ namespace UnityEngine
 		public void Emit(int count) { }
 		public void ClearParticles() { }
 	}
-	public class ParticleAnimator : Component { public bool autodestruct; }
+	public class ParticleAnimator : Component { public bool autodestruct; public Color[] colorAnimation = new Color[5]; }
 
 	public static class QualitySettings
 	{
