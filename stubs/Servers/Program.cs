@@ -1,6 +1,6 @@
 // Runs one of the stand-ins of the game's servers alone:
 //   web [port] [webRoot]   the web backend (default port 8080, 0 = any free one; webRoot found from the current folder upward)
-//   photon [port]          the Photon server (once PhotonServer exists)
+//   photon [port]          the Photon server (default port 5055)
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -25,9 +25,9 @@ static class Program
 				WaitForSignal();
 				WebServer.Stop();
 				return 0;
-			// case "photon":
-			// 	PhotonServer.Run(port);
-			// 	return 0;
+			case "photon":
+				PhotonServer.Run(port);
+				return 0;
 			default:
 				Console.Error.WriteLine("usage: web [port] [webRoot] | photon [port]");
 				return 2;
