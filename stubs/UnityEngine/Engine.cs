@@ -91,7 +91,7 @@ namespace UnityEngine
 		/// <summary>Objects made inside build are prefabs: not in the scene, no scripts run.</summary>
 		public static T Build<T>(Func<T> build) { building++; try { return build(); } finally { building--; } }
 		public static void Post(Action a) { lock (posted) posted.Enqueue(a); }
-		public static void LoadFirstScene(string name) { LoadLevelNow(name); }
+		public static void LoadFirstScene(string name) { LoadLevelNow(name, false); }
 
 		internal static void Created(GameObject go)
 		{
@@ -514,7 +514,7 @@ namespace UnityEngine
 				string level = pendingLevel;
 				AsyncOperation op = pendingOp;
 				pendingLevel = null; pendingOp = null;
-				LoadLevelNow(level);
+				LoadLevelNow(level, true);
 				if (op != null) op.done = true;
 			}
 		}
@@ -555,7 +555,7 @@ namespace UnityEngine
 		}
 		internal static string SceneName(int index) { return index >= 0 && index < scenes.Count ? scenes[index].Key : null; }
 
-		static void LoadLevelNow(string name)
+		static void LoadLevelNow(string name, bool notify)
 		{
 			int index = scenes.FindIndex(s => s.Key == name);
 			foreach (GameObject g in LiveObjects().Where(g => g.transform.parent == null && !g.keep).ToList()) DestroyNow(g);
@@ -576,11 +576,20 @@ namespace UnityEngine
 				return list;
 			});
 			foreach (GameObject g in made.Where(g => g.transform.parent == null && !g.destroyed)) Activate(g);
-			foreach (MonoBehaviour mb in Scripts().ToList()) if (Has(mb, "OnLevelWasLoaded")) Invoke(mb, "OnLevelWasLoaded", index);
+			if (notify) foreach (MonoBehaviour mb in Scripts().ToList()) if (Has(mb, "OnLevelWasLoaded")) Invoke(mb, "OnLevelWasLoaded", index);
 		}
 		static readonly List<GameObject> buildLog = new List<GameObject>();
 		static bool buildLogging;
 		internal static void Made(GameObject g) { if (buildLogging) buildLog.Add(g); }
+
+		/// <summary>For tests: destroys every live object, kept ones too, with what waits on them.</summary>
+		public static void Reset()
+		{
+			foreach (GameObject g in LiveObjects().Where(g => g.transform.parent == null).ToList()) DestroyNow(g);
+			coroutines.Clear(); timedDestroys.Clear(); pendingDestroys.Clear();
+			pendingLevel = null; pendingOp = null;
+			loadedLevel = -1; loadedLevelName = "";
+		}
 
 		// ---- quitting ----
 		public static void Quit()

@@ -53,19 +53,24 @@ namespace UnityEngine
 
 		// The page: it knows GetUnity().SendMessage('Object', 'Method', x) with x = document.URL,
 		// document.cookie or a quoted string; everything else is printed.
-		static readonly Regex sendMessage = new Regex(@"^\s*GetUnity\(\)\.SendMessage\(\s*['""]([^'""]*)['""]\s*,\s*['""]([^'""]*)['""]\s*,\s*(document\.URL|document\.cookie|'[^']*'|""[^""]*"")\s*\)\s*;?\s*$");
+		static readonly Regex sendMessage = new Regex(@"^\s*GetUnity\(\)\.SendMessage\(\s*['""]([^'""]*)['""]\s*,\s*['""]([^'""]*)['""]\s*,\s*(document\.URL|document\.cookie|'[^']*'|""[^""]*"")\s*\)\s*;?");
 		public static void ExternalEval(string script)
 		{
-			Match m = sendMessage.Match(script);
-			if (!m.Success) { Console.WriteLine("page: " + script); return; }
-			string arg = m.Groups[3].Value;
-			string value = arg == "document.URL" ? pageURL : arg == "document.cookie" ? (Environment.GetEnvironmentVariable("GAME_COOKIE") ?? "") : arg.Substring(1, arg.Length - 2);
-			string target = m.Groups[1].Value, method = m.Groups[2].Value;
-			Engine.Post(() =>
+			// the leading SendMessage statements are answered; the rest is printed
+			Match m;
+			while ((m = sendMessage.Match(script)).Success)
 			{
-				GameObject go = GameObject.Find(target);
-				if (go != null) go.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
-			});
+				string arg = m.Groups[3].Value;
+				string value = arg == "document.URL" ? pageURL : arg == "document.cookie" ? (Environment.GetEnvironmentVariable("GAME_COOKIE") ?? "") : arg.Substring(1, arg.Length - 2);
+				string target = m.Groups[1].Value, method = m.Groups[2].Value;
+				Engine.Post(() =>
+				{
+					GameObject go = GameObject.Find(target);
+					if (go != null) go.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
+				});
+				script = script.Substring(m.Length);
+			}
+			if (script.Trim().Length > 0) Console.WriteLine("page: " + script.Trim());
 		}
 		public static void ExternalCall(string functionName, params object[] args)
 		{

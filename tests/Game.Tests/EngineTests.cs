@@ -1,18 +1,6 @@
-using System.Threading;
+using GameHost;
 using UnityEngine;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-public static class Frames
-{
-	// frames run in real time, as the host runs them
-	public static void Run(float seconds)
-	{
-		float end = Time.realtimeSinceStartup + seconds;
-		do { Engine.Frame(); Thread.Sleep(5); } while (Time.realtimeSinceStartup < end);
-	}
-}
 
 public class EngineTests
 {
@@ -31,9 +19,9 @@ public class EngineTests
 		GameObject clone = (GameObject)Object.Instantiate(prefab, new Vector3(1, 2, 3), Quaternion.identity);
 		Transform spark = clone.transform.Find("Spark");
 		Assert.Equal(new Vector3(1, 2, 3), spark.position);
-		Frames.Run(0.1f);
+		Program.RunFrames(0.1f);
 		Assert.True(clone != null);
-		Frames.Run(0.25f);
+		Program.RunFrames(0.25f);
 		Assert.True(clone == null);
 		Assert.True(spark != null && spark.parent == null);
 		Assert.True(prefab != null);

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using GameHost;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game as the host does (its servers once, a fresh scene each time), with its own prefs file.</summary>
+public static class TestGame
+{
+	static bool serversUp;
+
+	public static void Start(Build variant)
+	{
+		if (!serversUp)
+		{
+			Environment.SetEnvironmentVariable("GAME_PREFS", Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".txt"));
+			Environment.SetEnvironmentVariable("GAME_WEB", null);
+			Environment.SetEnvironmentVariable("GAME_PHOTON", null);
+			Program.StartServers();
+			serversUp = true;
+		}
+		Engine.Reset();
+		Scenes.Start(variant);
+	}
+
+	/// <summary>Runs frames until the condition holds (or the time is up); returns whether it held.</summary>
+	public static bool RunUntil(Func<bool> condition, double seconds)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (DateTime.UtcNow < end)
+		{
+			if (condition()) return true;
+			Program.RunFrames(0.05);
+		}
+		return condition();
+	}
+}
