@@ -20,6 +20,8 @@ namespace GameHost
 			registered = true;
 			Engine.RegisterPrefab("_Network", Engine.Build(Network));
 			Engine.RegisterPrefab("_xXx8", Engine.Build(XXx8));
+			Match.RegisterPrefabs();
+			Player.RegisterPrefabs();
 		}
 
 		/// <summary>

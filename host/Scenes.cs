@@ -37,6 +37,7 @@ namespace GameHost
 			Prefabs.RegisterAll();
 			Engine.RegisterScene(Boot, BuildBoot);
 			Engine.RegisterScene(MainMenu, BuildMainMenu);
+			Match.RegisterScenes();
 		}
 
 		/// <summary>Registers everything and loads the boot scene as that variant.</summary>

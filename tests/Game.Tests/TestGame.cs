@@ -21,6 +21,7 @@ public static class TestGame
 			Program.StartServers();
 			serversUp = true;
 		}
+		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
 		Engine.Reset();
 		Scenes.Start(variant);
 	}
