@@ -22,6 +22,7 @@ namespace GameHost
 			Engine.RegisterPrefab("_xXx8", Engine.Build(XXx8));
 			Match.RegisterPrefabs();
 			Player.RegisterPrefabs();
+			Vehicles.RegisterPrefabs();
 		}
 
 		/// <summary>

@@ -130,7 +130,7 @@ public class GunSelector : MonoBehaviour
 				{
 					// Automatic weapons fire every frame the input is held, and running blocks
 					// firing. fireReference is cleared whenever this frame does not fire.
-					if ((im.isInput[0] && canFire && !variableHolder.controlObjects.Run) || (im.isInput[55] && touchControl.userSettingBool[14] && canFire && (bool)amm && !variableHolder.controlObjects.InsideCar && !variableHolder.controlObjects.Run))
+					if ((im.isInput[0] && canFire && !variableHolder.controlObjects.Run) || (touchControl.userSettingBool[14] && im.isInput[55] && canFire && (bool)amm && !variableHolder.controlObjects.InsideCar && !variableHolder.controlObjects.Run))
 					{
 						weaponScript.Fire(false);
 					}
@@ -143,7 +143,7 @@ public class GunSelector : MonoBehaviour
 				{
 					// Single-fire weapons fire once per press. fireReference is always cleared
 					// because only automatic fire sets it.
-					if ((im.isInputDown[0] || (im.isInput[55] && touchControl.userSettingBool[14])) && canFire && !variableHolder.controlObjects.Run)
+					if ((im.isInputDown[0] || (touchControl.userSettingBool[14] && im.isInput[55])) && canFire && !variableHolder.controlObjects.Run)
 					{
 						weaponScript.Fire(true);
 					}
@@ -311,7 +311,7 @@ public class GunSelector : MonoBehaviour
 		// Skipped while already reloading, for knives, and on remote copies.
 		if ((bool)weaponScript && !weaponScript.bulletTraceGeneratorScript.isReloading && weaponScript.gunType != GunType.Knife && !thirdPerson)
 		{
-			weaponScript.bulletTraceGeneratorScript.StartCoroutine("Reload", 0);
+			weaponScript.bulletTraceGeneratorScript.StartCoroutine("Reload", 0f);
 		}
 	}
 
@@ -328,7 +328,7 @@ public class GunSelector : MonoBehaviour
 		if ((bool)weaponScript)
 		{
 			// String-based StopCoroutine only stops coroutines started by name, which matches the
-			// StartCoroutine("Reload", 0) call in Reload.
+			// StartCoroutine("Reload", 0f) call in Reload.
 			weaponScript.bulletTraceGeneratorScript.StopCoroutine("Reload");
 			weaponScript.bulletTraceGeneratorScript.isReloading = false;
 			variableHolder.controlObjects.isReload = false;

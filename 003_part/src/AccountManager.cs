@@ -281,7 +281,7 @@ public class AccountManager : MonoBehaviour
         if (mm && usrData.userName != string.Empty)
         {
             mm.cm.playerName = usrData.userName;
-            mm.clanName = usrData.clans[selectedClan];
+            mm.clanName = selectedClan < usrData.clans.Count ? usrData.clans[selectedClan] : string.Empty;
         }
     }
 

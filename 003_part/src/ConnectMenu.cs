@@ -185,7 +185,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 							pm.lcm.LoadMapRemote(pm.baseDownloadURL + pm.createdServers[selectedRoom].map.mapName + ".unity3d", (string)pm.createdServers[selectedRoom].serverInfo.customProperties["GameMode"],
 							                     pm.createdServers[selectedRoom].map.version.ToString(), (string)pm.createdServers[selectedRoom].serverInfo.customProperties["MapName"] + ".unity3d",
 							                     pm.createdServers[selectedRoom].serverInfo.name, pm.createdServers[selectedRoom].serverInfo.maxPlayers, false,
-							                     pm.createdServers[selectedRoom].region, (string)pm.createdServers[selectedRoom].serverInfo.customProperties["Password"]);
+							                     pm.createdServers[selectedRoom].region, enteredPassword);
 						} else {
 							// This server have password, wrong password
 							wrongPassword = true;
@@ -650,7 +650,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 				pm.lcm.LoadMapRemote(pm.baseDownloadURL + pm.createdServers[selectedRoom].map.mapName + ".unity3d", (string)pm.createdServers[selectedRoom].serverInfo.customProperties["GameMode"],
 					pm.createdServers[selectedRoom].map.version.ToString(), (string)pm.createdServers[selectedRoom].serverInfo.customProperties["MapName"] + ".unity3d",
 				                     pm.createdServers[selectedRoom].serverInfo.name, pm.createdServers[selectedRoom].serverInfo.maxPlayers, false,
-				                     pm.createdServers[selectedRoom].region, (string)pm.createdServers[selectedRoom].serverInfo.customProperties["Password"]);
+				                     pm.createdServers[selectedRoom].region, enteredPassword);
 			} else {
 				// This server have password, wrong password
 				wrongPassword = true;

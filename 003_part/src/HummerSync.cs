@@ -974,6 +974,7 @@ public class HummerSync : Photon.MonoBehaviour
 		
 		//Teleport dead vehicle behind map BOXES
 		vehicle.position = new Vector3(3000f,3000f,3000f);
+		if(dvo) StartCoroutine(dvo.GetComponent<DestroyedVehicle>().explosion.Initialize(destroyedSpawn, vehicleRotation));
 	}
 	
 	IEnumerator AssignPhotonView(int id1)

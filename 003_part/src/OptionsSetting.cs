@@ -76,10 +76,10 @@ public class OptionsSetting : MonoBehaviour {
 		}
 		resolutions = res.ToArray();
 		
-		// The stored index is not checked against the filtered list, so a different monitor can
-		// leave it out of range.
+		// The stored index is kept inside the filtered list, since a different monitor can leave it
+		// out of range.
 		if(PlayerPrefs.HasKey("ScreenResolution")){
-			resolutionIndex = PlayerPrefs.GetInt("ScreenResolution");
+			resolutionIndex = Mathf.Clamp(PlayerPrefs.GetInt("ScreenResolution"),0,resolutions.Length-1);
 		}else{
 			// With no saved choice the last entry is used, which is the largest mode when Unity
 			// lists resolutions in ascending order.

@@ -47,9 +47,12 @@ public class PlayerDamage : Photon.MonoBehaviour {
                 camDefaultRotation = cameraShaker.localEulerAngles;
             }
 
+            bodyRagdoll = GetComponentInChildren<RagdollController>();
             if (bodyRagdoll)
             {
                 bodyRagdoll.rmm = pls.rmm;
+                bodyRagdoll.transform.parent = pls.tmpXX8.transform;
+                bodyRagdoll.Deactivate();
             }
         }
 
@@ -230,7 +233,7 @@ public class PlayerDamage : Photon.MonoBehaviour {
             return;
         }
 
-        float[] info = new float[6] { -2, s1, pls.player.position.y, pls.player.position.z, 0f, 0f };
+        float[] info = new float[6] { -2, s1, pls.player.position.x, pls.player.position.z, 0f, 0f };
         TotalDamage(info);
     }
 

@@ -27,7 +27,7 @@ public class PublishMaps : Photon.MonoBehaviour {
 	
 	/// <summary>
 	/// Used as a sort comparison: rooms with an empty password get 15 points and the lower ping
-	/// gets 5, so open rooms come first and ping breaks ties; equal pings give A the 5.
+	/// gets 5, so open rooms come first and ping breaks ties; equal pings give neither the 5.
 	/// </summary>
 	public int SortCustomRooms(CreatedServer A, CreatedServer B){
 		int aValue = 0;
@@ -43,7 +43,7 @@ public class PublishMaps : Photon.MonoBehaviour {
 		
 		if(A.ping>B.ping){
 			bValue+=5;
-		}else{
+		}else if(A.ping<B.ping){
 			aValue+=5;
 		}
 		return bValue-aValue;
@@ -119,8 +119,7 @@ public class PublishMaps : Photon.MonoBehaviour {
 		print("Getting Available Maps: Begin");
 		loadingCustomServerList = true;
 		
-		// randomVersion is added as a second ?v= part after the first one.
-		WWW www = new WWW(getAvailableMaps+"?v="+randomVersion);
+		WWW www = new WWW(getAvailableMaps);
 		
 		yield return www;
         if (www.error == null){

@@ -120,6 +120,11 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 		xx8 = tempObj.GetComponent<xXx88>();
 		ls = tempObj.GetComponent<LoadingSequence>();
 		sdp.op = tempObj.GetComponent<ObjectPooling>();
+		if (!sdp.op.doneSpawn)
+		{
+			sdp.op.playersPoolAmount = PhotonNetwork.room.maxPlayers - 1;
+			sdp.op.Begin();
+		}
 		amm = tempObj.GetComponent<ArmoryMainMenu>();
 		amm.type = ArmoryMainMenu.WeaponType.Primary;
 		amm.howerIndex = -1;
@@ -795,6 +800,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 	}
 	private IEnumerator DelayedSetup()
 	{
+		while (!sdp.op.doneSpawn) yield return null;
 		PhotonNetwork.isMessageQueueRunning = true;
 		previousPlayerStatus = "Dead";
 		yield return new WaitForSeconds(1.75f);

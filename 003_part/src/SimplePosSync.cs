@@ -75,7 +75,7 @@ public class SimplePosSync : Photon.MonoBehaviour
             // A zero position with identity rotation is treated as nothing received yet, so the
             // object is not pulled to the origin. A genuine pose of exactly zero and identity is
             // never applied.
-            if (newPos != Vector3.zero && newRot != Quaternion.identity) 
+            if (newPos != Vector3.zero || newRot != Quaternion.identity) 
             {
                 // A factor of 6 × deltaTime closes about 10% of the gap per frame at 60 fps.
                 transform.position = Vector3.Lerp(transform.position, newPos, Time.deltaTime * 6f);

@@ -29,7 +29,7 @@ public class SpectatorCam : MonoBehaviour
     {
         rigidbody.useGravity = false;
 		
-		rs = gameObject.GetComponent<RadarSystem>();
+		rs = GameObject.FindWithTag("Network").GetComponent<RadarSystem>();
 
         if (GameObject.FindWithTag("EnableHelper") != null)
         {
@@ -76,7 +76,7 @@ public class SpectatorCam : MonoBehaviour
 				speed = defaultSpeed;
 			}
 			
-			Vector3 targetVelocity = new Vector3(speed * targetStrafeSpeed, transform.forward.y * speed/2 * targetStrafeSpeed, speed * targetForwardSpeed);
+			Vector3 targetVelocity = new Vector3(speed * targetStrafeSpeed, transform.forward.y * speed/2 * targetForwardSpeed, speed * targetForwardSpeed);
 			// Converts the local move vector into world space.
 			targetVelocity = transform.TransformDirection(targetVelocity);
 			

@@ -38,14 +38,12 @@ public class VehicleClient : MonoBehaviour
 		{
 			distanceToSeat = Vector3.Distance(transform.position, seat.transform.position);
 			
-			// Clearing seat here does not stop this frame's Interact check below, which would then
-			// dereference null; the enter/leave calls rely on seat still being set.
+			// Past offDistance the seat is cleared and this frame's Interact check is skipped.
 			if(distanceToSeat > offDistance)
 			{
 				 seat = null;
 			}
-			
-			if(pls.im.isInputDown[(int)InputKeys.Interact] && pls.im.enableHelper.activeSelf && allowEnteringVehicle)
+			else if(pls.im.isInputDown[(int)InputKeys.Interact] && pls.im.enableHelper.activeSelf && allowEnteringVehicle)
 			{
 				if(seat.seatType == Driver.SeatType.Driver)
 				{

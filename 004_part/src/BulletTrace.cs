@@ -259,7 +259,7 @@ public class BulletTrace : MonoBehaviour {
 					if (!isRemote) {
 						if (canApplyDamage)
 							if (hitTransform.CompareTag("Car") || hitTransform.CompareTag("Jet")) {
-								 hit.transform.SendMessage ("DoDamage", -1, SendMessageOptions.DontRequireReceiver);
+								 hit.transform.SendMessage ("DoDamage", -1f, SendMessageOptions.DontRequireReceiver);
 							}
 							else {
 								// passInfo: weapon, type 0, hit x and z, shooter x and z.

@@ -76,7 +76,7 @@ public class ExplosionDamage : MonoBehaviour {
 							hitTransform.rigidbody.AddExplosionForce (38000.0f, transform.position, explosionRadius, 3.0f);
 							if (!isRemote)
 								if (colliders[i].transform.CompareTag("Car") || colliders[i].transform.CompareTag("Jet"))
-									hitTransform.SendMessage("DoDamage", -2, SendMessageOptions.DontRequireReceiver);
+									hitTransform.SendMessage("DoDamage", -2f, SendMessageOptions.DontRequireReceiver);
 						}
 				}
 			}

@@ -295,7 +295,7 @@ public static class PhotonNetwork
 
 	internal static PhotonPlayer ViewOwner(int viewId)
 	{
-		if (current == null) return null;
+		if (current == null || viewId == 0) return null;
 		int ownerId = viewId / 1000;
 		return ownerId == 0 ? masterClient : Find(ownerId);
 	}

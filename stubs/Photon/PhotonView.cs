@@ -1,7 +1,8 @@
 // Stand-in for PUN classic's PhotonView, Photon.MonoBehaviour, PhotonStream and PhotonMessageInfo:
-// a view's ID names it on every client (setting viewID registers it, destroying it unregisters it),
-// its owner is the actor viewID / 1000 (below 1000: a scene view, owned by the master client), RPCs
-// go to the [RPC] methods of its GameObject's scripts, and its observed components' 
+// a view's ID names it on every client (setting viewID registers it once the view is in the scene,
+// i.e. awake: a prefab's view is not registered; destroying it unregisters it), its owner is the
+// actor viewID / 1000 (below 1000: a scene view, owned by the master client; 0: no ID yet, no
+// owner), RPCs go to the [RPC] methods of its GameObject's scripts, and its observed components'
 // OnPhotonSerializeView streams the owner's state to the others.
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,6 +12,7 @@ public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, Unre
 public class PhotonView : UnityEngine.MonoBehaviour
 {
 	[SerializeField] int viewIdField;
+	bool awake;
 	public ViewSynchronization synchronization;
 	public List<Component> ObservedComponents = new List<Component>();
 	public object[] lastOnSerializeDataSent;
@@ -23,7 +25,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 		{
 			int old = viewIdField;
 			viewIdField = value;
-			PhotonNetwork.RegisterView(this, old, value);
+			if (awake) PhotonNetwork.RegisterView(this, old, value);
 		}
 	}
 
@@ -42,6 +44,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 
 	void Awake()
 	{
+		awake = true;
 		if (viewIdField != 0) PhotonNetwork.RegisterView(this, 0, viewIdField);
 	}
 

@@ -523,9 +523,13 @@ public static class WebServer
 			else if (action == "Upgrade")
 			{
 				Item it = items.Find(x => x.id == UpgradeId);
-				if (it == null || item < 1 || it.price < 0)
+				if (it == null || it.price < 0)
 				{
 					return "Refused: no such upgrade";
+				}
+				if (item < 1)
+				{
+					return "Refused: no days";
 				}
 				long cost = it.price * item;
 				if (cash < cost)

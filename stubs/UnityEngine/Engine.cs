@@ -336,9 +336,10 @@ namespace UnityEngine
 				foreach (object e in l) n.Add(CopyValue(e, map, depth));
 				return n;
 			}
-			if (IsSerializableClass(t) && depth < 7)
+			// Like Unity's serializer, also a [Serializable] class that has only constructors with parameters.
+			if (t.IsClass && t.IsSerializable && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && depth < 7)
 			{
-				object n = Activator.CreateInstance(t, true);
+				object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 				CopyFields(v, n, map, depth + 1);
 				return n;
 			}
@@ -493,10 +494,12 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && mb.started) Invoke(mb, "Update");
 			ResumeCoroutines(ReadyAfterUpdate);
 			RunInvokes();
+			// as Unity does, scripts made during Update or coroutines start before LateUpdate and OnGUI
+			RunStarts();
 			foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && mb.started) Invoke(mb, "LateUpdate");
 			IMGUI.RunFrame(() =>
 			{
-				foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && Has(mb, "OnGUI")) { IMGUI.ScriptStart(); Invoke(mb, "OnGUI"); }
+				foreach (MonoBehaviour mb in Scripts().ToList()) if (mb.isEnabled && mb.started && Has(mb, "OnGUI")) { IMGUI.ScriptStart(); Invoke(mb, "OnGUI"); }
 			});
 			ResumeCoroutines(c => c.wait is WaitForEndOfFrame);
 			Input.EndFrame();
@@ -589,6 +592,7 @@ namespace UnityEngine
 			coroutines.Clear(); timedDestroys.Clear(); pendingDestroys.Clear();
 			pendingLevel = null; pendingOp = null;
 			loadedLevel = -1; loadedLevelName = "";
+			IMGUI.Reset();
 		}
 
 		// ---- quitting ----

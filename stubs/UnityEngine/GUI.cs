@@ -447,6 +447,15 @@ namespace UnityEngine
 		static string focusName;
 		static bool ownRelease, pressPosted;
 
+		// A fresh engine (Engine.Reset) shows nothing yet and has no clicks or typing pending.
+		internal static void Reset()
+		{
+			listing = new List<Item>();
+			layoutItems = new List<Item>();
+			clicks.Clear();
+			typings.Clear();
+		}
+
 		internal static GUIStyle Builtin(string name) { return new GUIStyle { name = name, normal = new GUIStyleState { textColor = Color.white } }; }
 		internal static float Pad(GUIStyle style) { return style == null || style == GUIStyle.none ? 0f : 4f; }
 		internal static string StripTags(string s) { return string.IsNullOrEmpty(s) ? "" : Tags.Replace(s, ""); }
@@ -536,9 +545,10 @@ namespace UnityEngine
 			}
 		}
 
-		// Resets what one OnGUI leaves behind (groups, areas, rotation) so the next starts clean.
+		// Resets what one OnGUI leaves behind (groups, areas, rotation, a disabled GUI) so the next starts clean.
 		internal static void ScriptStart()
 		{
+			GUI.enabled = true;
 			clips.Clear();
 			offset = Vector2.zero;
 			clip = new Rect(0f, 0f, Screen.width, Screen.height);

@@ -87,8 +87,19 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width = 1024, height = 600;
-		public static bool fullScreen, lockCursor, showCursor = true;
+		// The player's size in the page, which windowed mode returns to.
+		const int pageWidth = 1024, pageHeight = 600;
+		public static int width = pageWidth, height = pageHeight;
+		public static bool lockCursor, showCursor = true;
+		static bool full;
+		// A switch of mode happens when the frame is finished: until then the old mode reads back.
+		public static bool fullScreen { get { return full; } set { Engine.Post(() => Apply(width, height, value)); } }
+		static void Apply(int w, int h, bool fullscreen)
+		{
+			full = fullscreen;
+			width = fullscreen ? w : pageWidth;
+			height = fullscreen ? h : pageHeight;
+		}
 		public static Resolution[] resolutions
 		{
 			get
@@ -97,7 +108,7 @@ namespace UnityEngine
 					new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
 			}
 		}
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+		public static void SetResolution(int w, int h, bool fullscreen) { Engine.Post(() => Apply(w, h, fullscreen)); }
 	}
 
 	public static class PlayerPrefs

@@ -65,7 +65,8 @@ namespace UnityEngine
 			}
 			set { sharedMaterial = value; owned = true; }
 		}
-		public Material[] materials { get { Material m = material; return sharedMaterials; } set { sharedMaterials = value; owned = true; } }
+		// one per material slot: a renderer without materials has none to copy
+		public Material[] materials { get { if (sharedMaterials.Length > 0) { Material m = material; } return sharedMaterials; } set { sharedMaterials = value; owned = true; } }
 		bool owned;
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 		public bool isVisible { get { return isEnabled && gameObject.activeInHierarchy; } }
