@@ -20,6 +20,13 @@ namespace GameHost
 			{
 				Player.playerPrefab.GetComponent<PlayerDamage>().coin = Engine.Build(Coin);
 			}
+			// The armory's trigger is no obstacle: shots pass it, and RoomMultiplayerMenu's check for a player stuck
+			// in geometry (a ray from above, which skips layer 2) must not find it around a player at the armory.
+			GameObject armory = Engine.Prefab("Armory");
+			if (armory != null)
+			{
+				armory.layer = 2;
+			}
 		}
 
 		/// <summary>

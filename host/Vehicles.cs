@@ -1,13 +1,17 @@
 // The vehicle prefabs of the Vehicles bundle: Hummer and JetShip (the vehicle jobs), with their wrecks.
 // Both stand with their root at ground level (GameMenu puts the root on the map's CarPoint / JetPoint).
 // Seats are Driver triggers on layer 2 (Ignore Raycast) beside the body; the player is parented to
-// the seat (the gunner to the turret) and leaves through the nearest door point's first child.
+// the seat (the gunner to the turret) and leaves through the nearest door point's first child. The
+// solid colliders are on layer 10, the one the code's masks treat as the cars' (AimTarget's "no car",
+// RoomMultiplayerMenu's glitch check and the cameras' masks leave it out; bullets and blasts hit it).
 using UnityEngine;
 
 namespace GameHost
 {
 	public static class Vehicles
 	{
+		const int CarLayer = 10;
+
 		public static void RegisterPrefabs()
 		{
 			Engine.RegisterPrefab("Hummer", Engine.Build(Hummer));
@@ -25,6 +29,7 @@ namespace GameHost
 		{
 			GameObject car = new GameObject("Hummer");
 			car.tag = "Car";
+			car.layer = CarLayer;
 			BoxCollider box = car.AddComponent<BoxCollider>();
 			box.center = new Vector3(0f, 1f, 0f);
 			box.size = new Vector3(2.4f, 2f, 4.8f);
@@ -49,7 +54,9 @@ namespace GameHost
 				GameObject w = At(car, wheelNames[i], wheelPos[i]);
 				hs.wheels[i] = w.AddComponent<Wheel>();
 				GameObject model = Mesh(w, "Model", Vector3.zero);
-				BoxCollider wc = At(model, "Collider", Vector3.zero).AddComponent<BoxCollider>();
+				GameObject wheelCollider = At(model, "Collider", Vector3.zero);
+				wheelCollider.layer = CarLayer;
+				BoxCollider wc = wheelCollider.AddComponent<BoxCollider>();
 				wc.size = new Vector3(0.3f, 0.8f, 0.8f);
 			}
 			axles.frontAxle.leftWheel = hs.wheels[0];
@@ -137,6 +144,7 @@ namespace GameHost
 		{
 			GameObject jet = new GameObject("JetShip");
 			jet.tag = "Jet";
+			jet.layer = CarLayer;
 			BoxCollider box = jet.AddComponent<BoxCollider>();
 			box.center = new Vector3(0f, 0.75f, 0f);
 			box.size = new Vector3(3f, 1.5f, 6f);
@@ -201,6 +209,7 @@ namespace GameHost
 		static GameObject Wreck(string name, Vector3 size)
 		{
 			GameObject wreck = new GameObject(name);
+			wreck.layer = CarLayer;
 			BoxCollider box = wreck.AddComponent<BoxCollider>();
 			box.center = new Vector3(0f, size.y / 2f, 0f);
 			box.size = size;

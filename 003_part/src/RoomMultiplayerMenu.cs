@@ -1106,7 +1106,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 			if(bm.blockDisplay)
 			{
 				killedByNuke = true;
-				Player.SendMessage("FallDamage",101,SendMessageOptions.DontRequireReceiver);
+				Player.SendMessage("FallDamage",101f,SendMessageOptions.DontRequireReceiver);
 			}
 		}
 		nukeAudioSource.volume = 0.2f;
@@ -1204,7 +1204,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 			// applies 101 fall damage.
 			if(!target.CompareTag("Head") && !target.CompareTag("Torso") && !target.CompareTag("Limbs"))
 			{
-				Player.SendMessage("FallDamage",101,SendMessageOptions.DontRequireReceiver);
+				Player.SendMessage("FallDamage",101f,SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

@@ -14,7 +14,7 @@ public class TriggerDamage : Photon.MonoBehaviour
 		if (otherRoot.GetComponent<PhotonView>() != null && otherRoot.GetComponent<PhotonView>().isMine && doDamage)
         {
 			otherRoot.SendMessage("DoDamage", 1100f, SendMessageOptions.DontRequireReceiver);
-			otherRoot.SendMessage("FallDamage", 101, SendMessageOptions.DontRequireReceiver);
+			otherRoot.SendMessage("FallDamage", 101f, SendMessageOptions.DontRequireReceiver);
 			// Blocks further hits for 0.35 s. The flag is shared on the trigger, so this applies
 			// to every player.
 			StartCoroutine(Wait());

@@ -321,7 +321,8 @@ namespace UnityEngine
 			return found;
 		}
 
-		// Entry distance and face normal of a ray into a box; false if it misses or starts inside.
+		// Entry distance and face normal of a ray into a box; false if it misses or starts inside (a start on the
+		// entry face within float error, as a character's feet on the ground, counts as on it).
 		internal static bool Slab(Bounds b, Vector3 o, Vector3 d, out float t, out Vector3 n)
 		{
 			t = 0f;
@@ -343,8 +344,8 @@ namespace UnityEngine
 				if (t2 < tmax) tmax = t2;
 				if (tmin > tmax) return false;
 			}
-			if (axis < 0 || tmin < 0f) return false;
-			t = tmin;
+			if (axis < 0 || tmin < -Eps) return false;
+			t = Math.Max(tmin, 0f);
 			n = Axis(axis, sign);
 			return true;
 		}

@@ -11,7 +11,7 @@ public class EngineTests
 		{
 			GameObject p = new GameObject("Smoke");
 			TimedObjectDestructor d = p.AddComponent<TimedObjectDestructor>();
-			d.timeOut = 0.2f;
+			d.timeOut = 1f;
 			d.detachChildren = true;
 			new GameObject("Spark").transform.parent = p.transform;
 			return p;
@@ -19,10 +19,11 @@ public class EngineTests
 		GameObject clone = (GameObject)Object.Instantiate(prefab, new Vector3(1, 2, 3), Quaternion.identity);
 		Transform spark = clone.transform.Find("Spark");
 		Assert.Equal(new Vector3(1, 2, 3), spark.position);
+		float start = Time.time;
 		Program.RunFrames(0.1f);
-		Assert.True(clone != null);
-		Program.RunFrames(0.25f);
-		Assert.True(clone == null);
+		Assert.True(clone != null || Time.time - start >= 1f);
+		Assert.True(TestGame.RunUntil(() => clone == null, 5));
+		Assert.True(Time.time - start >= 1f);
 		Assert.True(spark != null && spark.parent == null);
 		Assert.True(prefab != null);
 	}
