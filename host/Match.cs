@@ -182,7 +182,7 @@ namespace GameHost
 			Point(all, "JetPoint1", new Vector3(20f, 0.5f, -20f), 0f);
 
 			GameObject ladders = Point(all, "Ladders", Vector3.zero, 0f);
-			Block(ladders, "Ladder1", new Vector3(0f, 2f, 39f), new Vector3(1f, 4f, 0.5f));
+			Block(ladders, "Ladder1", new Vector3(0f, 2f, 39f), new Vector3(1f, 4f, 0.5f)).layer = 2; // rays skip it, as the glitch check needs
 			GameObject metal = Point(all, "_MetalObjects", Vector3.zero, 0f);
 			Block(metal, "Crate1", new Vector3(-15f, 0.75f, 10f), new Vector3(1.5f, 1.5f, 1.5f));
 			GameObject snow = Point(all, "_Snow/Dirt", Vector3.zero, 0f);

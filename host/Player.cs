@@ -119,7 +119,8 @@ namespace GameHost
 		/// PickNewWeapon, the yaw TPSMouseLook and EnableHelper. Children: the first-person rig (DeactivateCameraRoot; camera
 		/// root with the pitch TPSMouseLook, TPSMouseOrbit and the first-person GunSelector), the third-person soldier
 		/// (SoldierAnimation, body, hitboxes, third-person GunSelector, typing bubble), the aim and ground points (AimTarget),
-		/// the name label and the ragdoll.
+		/// the name label and the ragdoll (PlayerDamage takes it at its first setup). HidePlayer switches the third-person
+		/// guns and the name label with the body (VariableHolder.localObjectsDeactivate): shown only on spawned remote copies.
 		/// </summary>
 		public static GameObject MakePlayer()
 		{

@@ -11,6 +11,9 @@ namespace GameHost
 	public static class Vehicles
 	{
 		const int CarLayer = 10;
+		// Seat triggers: 2 x 1 x 4 along a side, 4 x 1 x 2 behind (Driver passes the sum of the extents, 3.5, to
+		// VehicleClient as the reach beyond which the seat is let go).
+		static readonly Vector3 Beside = new Vector3(2f, 1f, 4f), Behind = new Vector3(4f, 1f, 2f);
 
 		public static void RegisterPrefabs()
 		{
@@ -82,11 +85,11 @@ namespace GameHost
 			hs.carHorn.clip = Art.Clip("CarHorn");
 
 			// Seats.
-			Driver driver = Seat(hs, car, "DriverSeat", Driver.SeatType.Driver, new Vector3(-0.5f, 0.6f, 0.4f), new Vector3(-1.7f, 0.4f, 0f), new Vector3(1.6f, 2f, 2f));
+			Driver driver = Seat(hs, car, "DriverSeat", Driver.SeatType.Driver, new Vector3(-0.5f, 0.6f, 0.4f), new Vector3(-1.7f, 0f, -0.4f), Beside);
 			driver.tag = "Car";
 			hs.driverSeat = driver.transform;
-			hs.passengerSeat = Seat(hs, car, "PassengerSeat", Driver.SeatType.Passenger, new Vector3(0.5f, 0.6f, 0.4f), new Vector3(1.7f, 0.4f, 0f), new Vector3(1.6f, 2f, 2f));
-			Driver hatch = Seat(hs, car, "GunnerHatch", Driver.SeatType.Gunner, new Vector3(0f, 2f, -0.8f), new Vector3(0f, -0.5f, -2.6f), new Vector3(2.4f, 3f, 1.6f));
+			hs.passengerSeat = Seat(hs, car, "PassengerSeat", Driver.SeatType.Passenger, new Vector3(0.5f, 0.6f, 0.4f), new Vector3(1.7f, 0f, -0.4f), Beside);
+			Driver hatch = Seat(hs, car, "GunnerHatch", Driver.SeatType.Gunner, new Vector3(0f, 2f, -0.8f), new Vector3(0f, -1.4f, -2.6f), Behind);
 
 			// Turret: kept at its world heading while manned; GunRoot turns with the mouse's x, GunBarrel with its y.
 			GameObject turret = At(car, "Turret", new Vector3(0f, 2f, -0.8f));
@@ -161,7 +164,7 @@ namespace GameHost
 			hs.CoM = At(jet, "CoM", new Vector3(0f, 0.75f, 0f)).transform;
 			CommonParts(hs, jet, "JetShipWreck", new Vector3(3f, 1.2f, 6f));
 
-			Driver pilot = Seat(hs, jet, "PilotSeat", Driver.SeatType.Driver, new Vector3(0f, 0.6f, 0.5f), new Vector3(-2.2f, 0.4f, 0f), new Vector3(1.6f, 2f, 2.4f));
+			Driver pilot = Seat(hs, jet, "PilotSeat", Driver.SeatType.Driver, new Vector3(0f, 0.6f, 0.5f), new Vector3(-2.5f, 0f, -0.5f), Beside);
 			pilot.tag = "Car";
 			hs.driverSeat = pilot.transform;
 			hs.doorPoints = new[] { Door(jet, "DoorLeft", new Vector3(-3.5f, 0f, 0f)), Door(jet, "DoorRight", new Vector3(3.5f, 0f, 0f)) };

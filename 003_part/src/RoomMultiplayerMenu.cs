@@ -1140,7 +1140,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 				if (tmpPlayer [i].customProperties ["Logged"] != null)
 				{
 					// The last space-separated word of the other player's name is compared with
-					// the end of our own name.
+					// the last word of our own name.
 					string[] tmpName = tmpPlayer [i].name.Split (' ');
 					if (tmpName.Length == 0)
 					{
@@ -1152,7 +1152,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 					{
 						if (tmpName [tmpName.Length - 1] != string.Empty)
 						{
-							if (PhotonNetwork.playerName.EndsWith (tmpName [tmpName.Length - 1]))
+							if ((" " + PhotonNetwork.playerName).EndsWith (" " + tmpName [tmpName.Length - 1]))
 							{
 								if (!wgui.enabled)
 								{
