@@ -19,6 +19,7 @@ namespace GameHost
 			if (Player.playerPrefab != null)
 			{
 				Player.playerPrefab.GetComponent<PlayerDamage>().coin = Engine.Build(Coin);
+				Engine.Build(() => Hitboxes(Player.playerPrefab.GetComponent<VariableHolder>()));
 			}
 			// The armory's trigger is no obstacle: shots pass it, and RoomMultiplayerMenu's check for a player stuck
 			// in geometry (a ray from above, which skips layer 2) must not find it around a player at the armory.
@@ -66,6 +67,22 @@ namespace GameHost
 			SphereCollider trigger = item.gameObject.AddComponent<SphereCollider>();
 			trigger.isTrigger = true;
 			trigger.radius = 1f;
+			return true;
+		}
+
+		/// <summary>
+		/// Kinematic rigidbodies on the hitboxes, as on a skeleton's moving colliders: ExplosionDamage counts a player
+		/// exposed when what its line of sight meets first has a rigidbody, and that is one of the player's own hitboxes.
+		/// </summary>
+		static bool Hitboxes(VariableHolder vh)
+		{
+			foreach (Collider[] boxes in new[] { vh.headBoxes, vh.torsoBoxes, vh.limbsBoxes })
+			{
+				foreach (Collider box in boxes)
+				{
+					box.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+				}
+			}
 			return true;
 		}
 

@@ -23,6 +23,7 @@ namespace GameHost
 			Match.RegisterPrefabs();
 			Player.RegisterPrefabs();
 			Vehicles.RegisterPrefabs();
+			Combat.RegisterPrefabs();
 		}
 
 		/// <summary>

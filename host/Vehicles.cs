@@ -183,8 +183,8 @@ namespace GameHost
 			fly.jetEngine = engine;
 			fly.playerIdlePoint = pilot.transform;
 			fly.scriptstoDeactivate = new MonoBehaviour[] { steer };
-			fly.normalSpeed = 20f;
-			fly.acelerationSpeed = 45f;
+			fly.normalSpeed = 12f;
+			fly.acelerationSpeed = 30f;
 			hs.carComponents = new MonoBehaviour[] { fly, steer };
 			hs.carAudios = new[] { engine };
 

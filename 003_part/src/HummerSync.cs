@@ -878,9 +878,9 @@ public class HummerSync : Photon.MonoBehaviour
 					fallSeverity = 1;
 				}
 				
-				contact.gameObject.GetComponent<PlayerDamage>().VehiclePushDamage(new Vector4(enemyDir.x, enemyDir.y, enemyDir.z, fallSeverity));
-				
 				PlayerLocationSync.UpdateFiringState(PhotonNetwork.player, (float)PhotonNetwork.time);
+				
+				contact.gameObject.GetComponent<PlayerDamage>().VehiclePushDamage(new Vector4(enemyDir.x, enemyDir.y, enemyDir.z, fallSeverity));
 			}
 		}
 	}

@@ -298,9 +298,8 @@ public class MultiplayerChat : Photon.MonoBehaviour
 		ChatData saveData;
 		if(AllMessages.Count > 0)
 		{
-			// Random.Range with int arguments excludes the upper bound, so the last stored message
-			// is never picked unless it is the only one.
-			saveData = AllMessages[UnityEngine.Random.Range(0,AllMessages.Count - 1)];
+			// Random.Range with int arguments excludes the upper bound: any stored message can be picked.
+			saveData = AllMessages[UnityEngine.Random.Range(0,AllMessages.Count)];
 			AllMessages.Clear();
 		}
 		else

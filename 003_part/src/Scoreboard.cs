@@ -419,7 +419,7 @@ public class Scoreboard : Photon.MonoBehaviour
                 }
                 GUILayout.BeginVertical("box", new GUILayoutOption[] { GUILayout.Width(340f), GUILayout.Height(40f) });
                 GUILayout.BeginHorizontal(new GUILayoutOption[] { GUILayout.Width(190f) });
-                Vector2 status = (Vector2)players[i].customProperties["PlayerStatus"];
+                Vector2 status = players[i].customProperties["PlayerStatus"] != null ? (Vector2)players[i].customProperties["PlayerStatus"] : Vector2.zero;
                 if (status.x == 0f)
                 {
                     GUI.color = Color.white;

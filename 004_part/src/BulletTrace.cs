@@ -275,7 +275,7 @@ public class BulletTrace : MonoBehaviour {
 
 					// Sent to any hit Car whether or not the trace is remote.
 					if (hitTransform.CompareTag("Car")){
-						hit.transform.SendMessage ("MineDamage", 1, SendMessageOptions.DontRequireReceiver);
+						hit.transform.SendMessage ("MineDamage", 1f, SendMessageOptions.DontRequireReceiver);
 					}
 				}
 				// oldPos takes the pre-move position so the next ray starts where this step ended.

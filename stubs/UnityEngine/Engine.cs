@@ -100,9 +100,18 @@ namespace UnityEngine
 			liveObjects.Add(go);
 		}
 		internal static IEnumerable<GameObject> LiveObjects() { return liveObjects.ToArray().Where(g => !g.destroyed); }
+		// Read at once (callers run no scripts while they walk it): physics asks for it several times a step.
 		internal static IEnumerable<T> Live<T>() where T : Component
 		{
-			return LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.ToArray()).OfType<T>().Where(c => !c.destroyed);
+			List<T> found = new List<T>();
+			for (int i = 0; i < liveObjects.Count; i++)
+			{
+				GameObject g = liveObjects[i];
+				if (g.destroyed || !g.activeInHierarchy) continue;
+				foreach (Component c in g.components)
+					if (c is T && !c.destroyed) found.Add((T)c);
+			}
+			return found;
 		}
 		static IEnumerable<MonoBehaviour> Scripts() { return Live<MonoBehaviour>(); }
 

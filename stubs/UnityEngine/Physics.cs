@@ -476,9 +476,12 @@ namespace UnityEngine
 				}
 				Bounds body = new Bounds();
 				Collider self = null;
+				List<int> own = new List<int>();
 				for (int i = 0; i < n; i++)
-					if (ReferenceEquals(att[i], rb) && !cols[i].isTrigger)
+					if (ReferenceEquals(att[i], rb))
 					{
+						own.Add(i);
+						if (cols[i].isTrigger) continue;
 						if (self == null) body = bb[i]; else body.Encapsulate(bb[i]);
 						if (self == null) self = cols[i];
 					}
@@ -491,8 +494,8 @@ namespace UnityEngine
 					{
 						if (ReferenceEquals(att[i], rb) || cols[i].isTrigger) continue;
 						bool skip = false;
-						for (int j = 0; j < n && !skip; j++)
-							if (ReferenceEquals(att[j], rb) && IsIgnored(cols[j], cols[i])) skip = true;
+						foreach (int j in own)
+							if (IsIgnored(cols[j], cols[i])) skip = true;
 						if (skip) continue;
 						obs.Add(bb[i]);
 						obsIdx.Add(i);
@@ -527,17 +530,27 @@ namespace UnityEngine
 				Send(c.other, "OnCollisionEnter", new Collision(c.self, -c.rel, new ContactPoint(c.point, -c.normal, c.other, c.self)));
 			}
 
-			// Trigger pairs: one side a trigger, one side with a rigidbody or a character controller.
-			HashSet<Pair> now = new HashSet<Pair>();
+			// Trigger pairs: one side a trigger, one side with a rigidbody or a character controller (per-collider facts
+			// read once: a scene holds hundreds of colliders, pooled ones parked on top of each other).
+			HashSet<Pair> now = new HashSet<Pair>(triggers.Count);
+			bool[] trig = new bool[n], moves = new bool[n];
+			Vector3[] low = new Vector3[n], high = new Vector3[n];
+			for (int i = 0; i < n; i++)
+			{
+				trig[i] = cols[i].isTrigger;
+				moves[i] = (object)att[i] != null || cols[i] is CharacterController;
+				low[i] = bb[i].min;
+				high[i] = bb[i].max;
+			}
 			for (int i = 0; i < n; i++)
 			{
 				Collider a = cols[i];
-				bool aMoves = att[i] != null || a is CharacterController;
 				for (int j = i + 1; j < n; j++)
 				{
+					if (!trig[i] && !trig[j] || !moves[i] && !moves[j]) continue;
+					if (low[i].x > high[j].x || high[i].x < low[j].x || low[i].y > high[j].y || high[i].y < low[j].y || low[i].z > high[j].z || high[i].z < low[j].z) continue;
+					if ((object)att[i] != null && ReferenceEquals(att[i], att[j])) continue;
 					Collider b = cols[j];
-					if (!a.isTrigger && !b.isTrigger || !aMoves && att[j] == null && !(b is CharacterController)) continue;
-					if (!bb[i].Intersects(bb[j]) || att[i] != null && ReferenceEquals(att[i], att[j])) continue;
 					if (IsUnder(a.transform, b.transform) || IsUnder(b.transform, a.transform) || IsIgnored(a, b)) continue;
 					now.Add(new Pair(a, b));
 				}

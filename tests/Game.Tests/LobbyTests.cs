@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -106,22 +105,22 @@ public class LobbyTests
 		Click("CREATE SERVER");
 		Assert.True(TestGame.RunUntil(() => Rmm() != null && Rmm().weConnected, 30), Screen());
 
-		using (SecondPlayer b = new SecondPlayer())
+		using (SecondPlayer b = new SecondPlayer("lobby", null))
 		{
-			Assert.True(b.Until("\"PLAY NOW\"", 30));
+			Assert.True(b.Shows("\"PLAY NOW\"", 30));
 			b.Send("click PLAY NOW");
 			Assert.True(b.Until(screen => screen.Contains("\"Secret Room\"") && screen.Contains("\"CREATE SERVER\"\n"), 40), b.Last);
 			Assert.Matches("privateIcon\n[^\n]*\"Secret Room\"\n[^\n]*\"TestMap\"\n[^\n]*\"1 / 14\"\n[^\n]*\"TDM\"", b.Last);
 			b.Send("click Secret Room");
 			b.Send("click Secret Room");
-			Assert.True(b.Until("Enter Password", 10), b.Last);
+			Assert.True(b.Shows("Enter Password", 10), b.Last);
 			int field = ControlAfter(b.Last, "Enter Password", "textfield");
 			b.Send("type #" + field + " xyz");
 			b.Send("click JOIN SERVER");
-			Assert.True(b.Until("[Wrong Password]", 10), b.Last);
+			Assert.True(b.Shows("[Wrong Password]", 10), b.Last);
 			b.Send("type #" + field + " abc");
 			b.Send("click JOIN SERVER");
-			Assert.True(b.Until("\"LEAVE SERVER\"", 40), b.Last);
+			Assert.True(b.Shows("\"LEAVE SERVER\"", 40), b.Last);
 			Assert.StartsWith("--- screen: " + GameHost.Match.TestMap, b.Last);
 			Assert.True(TestGame.RunUntil(() => PhotonNetwork.playerList.Length == 2, 5));
 			Assert.Contains("Players: 2 / 14", b.Last);
@@ -303,81 +302,6 @@ public class LobbyTests
 		Assert.True(at >= 0, text + " not on the screen:\n" + screen);
 		string line = lines.Skip(at + 1).First(l => Regex.IsMatch(l, "^#\\d+ " + kind));
 		return int.Parse(Regex.Match(line, "^#(\\d+)").Groups[1].Value);
-	}
-
-	/// <summary>A second player: the host program in its own process, pointed at this one's servers.</summary>
-	sealed class SecondPlayer : IDisposable
-	{
-		readonly Process process;
-		readonly List<string> lines = new List<string>();
-		public string Last = "";
-
-		public SecondPlayer()
-		{
-			string root = Path.GetDirectoryName(Program.FindWebRoot());
-			ProcessStartInfo psi = new ProcessStartInfo("dotnet") { WorkingDirectory = root, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-			psi.ArgumentList.Add(Path.Combine(root, "host", "bin", "Debug", "net10.0", "Host.dll"));
-			psi.ArgumentList.Add("--scene");
-			psi.ArgumentList.Add("MainMenu");
-			psi.Environment["GAME_WEB"] = Environment.GetEnvironmentVariable("GAME_WEB");
-			psi.Environment["GAME_PHOTON"] = Environment.GetEnvironmentVariable("GAME_PHOTON");
-			psi.Environment["GAME_PREFS"] = Path.Combine(Path.GetTempPath(), "game-tests-player2-" + Environment.ProcessId + ".txt");
-			psi.Environment.Remove("GAME_COOKIE");
-			process = Process.Start(psi);
-			process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-			process.ErrorDataReceived += (s, e) => { };
-			process.BeginOutputReadLine();
-			process.BeginErrorReadLine();
-		}
-
-		public void Send(string command)
-		{
-			process.StandardInput.WriteLine(command);
-			process.StandardInput.Flush();
-		}
-
-		/// <summary>Asks for the screen until it shows the text (this game keeps running meanwhile).</summary>
-		public bool Until(string text, double seconds)
-		{
-			return Until(screen => screen.Contains(text), seconds);
-		}
-
-		public bool Until(Func<string, bool> shows, double seconds)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-			while (DateTime.UtcNow < end)
-			{
-				int from;
-				lock (lines) from = lines.Count;
-				Send("screen");
-				TestGame.RunUntil(() => Block(from) != null, 5);
-				Last = Block(from) ?? Last;
-				if (shows(Last)) return true;
-				TestGame.RunUntil(() => false, 0.3);
-			}
-			return false;
-		}
-
-		string Block(int from)
-		{
-			lock (lines)
-			{
-				int start = lines.FindIndex(from, l => l.StartsWith("--- screen"));
-				int stop = start < 0 ? -1 : lines.FindIndex(start + 1, l => l == "---");
-				return stop < 0 ? null : string.Join("\n", lines.Skip(start).Take(stop - start + 1));
-			}
-		}
-
-		public void Dispose()
-		{
-			try
-			{
-				Send("quit");
-				if (!process.WaitForExit(10000)) process.Kill(true);
-			}
-			catch (Exception) { }
-			process.Dispose();
-		}
 	}
 
 	/// <summary>

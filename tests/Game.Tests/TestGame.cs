@@ -22,6 +22,8 @@ public static class TestGame
 			serversUp = true;
 		}
 		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
+		// a fresh start has no player properties: PUN keeps ours across rooms (uy75's strikes among them)
+		PhotonNetwork.player.customProperties.Clear();
 		Engine.Reset();
 		Scenes.Start(variant);
 	}
