@@ -263,9 +263,10 @@ public class MainMenuTests : IDisposable
 		}
 		finally
 		{
-			foreach (string k in keys) PlayerPrefs.DeleteKey(k);
 			Screen.fullScreen = false;
 			Program.RunFrames(0.05);
+			// after the frames: the open options would save their values again
+			foreach (string k in keys) PlayerPrefs.DeleteKey(k);
 		}
 	}
 
