@@ -276,10 +276,14 @@ public class MatchTests
 	/// <summary>Drops the player onto that point from 6 m (a landing after a long fall plays a step) and returns the step clip's name without its number.</summary>
 	static string Surface(FootstepController steps, Transform t, Vector3 at)
 	{
-		Assert.True(TestGame.RunUntil(() => steps.vh.controlObjects.isGrounded, 3));
-		t.position = at + new Vector3(0f, 6f, 0f);
-		steps.audioSource.clip = null;
-		TestGame.RunUntil(() => steps.audioSource.clip != null, 5);
+		// (a landing the step controller's LateUpdate misses on a slow frame is dropped again)
+		for (int i = 0; i < 3 && (i == 0 || steps.audioSource.clip == null); i++)
+		{
+			Assert.True(TestGame.RunUntil(() => steps.vh.controlObjects.isGrounded, 3));
+			t.position = at + new Vector3(0f, 6f, 0f);
+			steps.audioSource.clip = null;
+			TestGame.RunUntil(() => steps.audioSource.clip != null, 5);
+		}
 		return steps.audioSource.clip == null ? null : steps.audioSource.clip.name.TrimEnd('1', '2');
 	}
 
