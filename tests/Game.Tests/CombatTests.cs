@@ -50,13 +50,7 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 			Click(server);
 			Click(server);
 			Click("JOIN SERVER");
-			RoomMultiplayerMenu rmm = null;
-			Assert.True(TestGame.RunUntil(() =>
-			{
-				GameObject mp = GameObject.FindWithTag("Network");
-				rmm = mp ? mp.GetComponent<RoomMultiplayerMenu>() : null;
-				return rmm && rmm.weConnected && rmm.matchTime > 0;
-			}, 90));
+			RoomMultiplayerMenu rmm = TestGame.InRoom(90);
 			Rmm = rmm;
 			// each spawns once the other's player pool is built (a spawn that comes sooner finds no copy to show)
 			ObjectPooling op = GameObject.FindWithTag("xxx8").GetComponent<ObjectPooling>();

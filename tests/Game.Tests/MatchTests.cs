@@ -342,13 +342,7 @@ public class MatchTests
 	/// <summary>Waits till the match runs (its pools are built before that).</summary>
 	static RoomMultiplayerMenu Entered()
 	{
-		RoomMultiplayerMenu rmm = null;
-		Assert.True(TestGame.RunUntil(() =>
-		{
-			GameObject mp = GameObject.FindWithTag("Network");
-			rmm = mp ? mp.GetComponent<RoomMultiplayerMenu>() : null;
-			return rmm && rmm.weConnected && rmm.matchTime > 0;
-		}, 60));
+		RoomMultiplayerMenu rmm = TestGame.InRoom(60);
 		Assert.True(rmm.GetComponent<SpawnDestroyPlayer>().op.doneSpawn);
 		return rmm;
 	}

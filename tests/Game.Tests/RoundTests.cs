@@ -520,7 +520,7 @@ public class RoundTests
 		}
 		if (nuke) Click("Nuke Mode");
 		Click("CREATE SERVER");
-		return InRoom();
+		return TestGame.InRoom(40);
 	}
 
 	/// <summary>From the main menu: PLAY NOW, the room in the list, JOIN SERVER; waits till the match runs.</summary>
@@ -535,20 +535,7 @@ public class RoundTests
 			TestGame.RunUntil(() => Enabled("JOIN SERVER"), 1.5);
 		}
 		Click("JOIN SERVER");
-		return InRoom();
-	}
-
-	// Waits till the map is in and the match runs.
-	static RoomMultiplayerMenu InRoom()
-	{
-		RoomMultiplayerMenu rmm = null;
-		Assert.True(TestGame.RunUntil(() =>
-		{
-			GameObject mp = GameObject.FindWithTag("Network");
-			rmm = mp ? mp.GetComponent<RoomMultiplayerMenu>() : null;
-			return rmm && rmm.weConnected && rmm.matchTime > 0;
-		}, 40));
-		return rmm;
+		return TestGame.InRoom(40);
 	}
 
 	/// <summary>

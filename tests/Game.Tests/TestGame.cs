@@ -39,4 +39,17 @@ public static class TestGame
 		}
 		return condition();
 	}
+
+	/// <summary>Waits till the map is in and the match runs (its pools are built before that); returns its RoomMultiplayerMenu.</summary>
+	public static RoomMultiplayerMenu InRoom(double seconds)
+	{
+		RoomMultiplayerMenu rmm = null;
+		Assert.True(RunUntil(() =>
+		{
+			GameObject mp = GameObject.FindWithTag("Network");
+			rmm = mp ? mp.GetComponent<RoomMultiplayerMenu>() : null;
+			return rmm && rmm.weConnected && rmm.matchTime > 0;
+		}, seconds));
+		return rmm;
+	}
 }
