@@ -11,9 +11,10 @@ namespace GameHost
 	public static class Vehicles
 	{
 		const int CarLayer = 10;
-		// Seat triggers: 2 x 1 x 4 along a side, 4 x 1 x 2 behind (Driver passes the sum of the extents, 3.5, to
-		// VehicleClient as the reach beyond which the seat is let go).
-		static readonly Vector3 Beside = new Vector3(2f, 1f, 4f), Behind = new Vector3(4f, 1f, 2f);
+		// Seat triggers: 2 x 1 x 4 along a side, 4 x 2 x 2 behind (Driver passes the sum of the extents, 3.5 and 4, to
+		// VehicleClient as the reach beyond which the seat is let go; the hatch sits 2 m up, so its trigger stays
+		// within that reach of it as one walks in from behind).
+		static readonly Vector3 Beside = new Vector3(2f, 1f, 4f), Behind = new Vector3(4f, 2f, 2f);
 
 		public static void RegisterPrefabs()
 		{
@@ -89,7 +90,7 @@ namespace GameHost
 			driver.tag = "Car";
 			hs.driverSeat = driver.transform;
 			hs.passengerSeat = Seat(hs, car, "PassengerSeat", Driver.SeatType.Passenger, new Vector3(0.5f, 0.6f, 0.4f), new Vector3(1.7f, 0f, -0.4f), Beside);
-			Driver hatch = Seat(hs, car, "GunnerHatch", Driver.SeatType.Gunner, new Vector3(0f, 2f, -0.8f), new Vector3(0f, -1.4f, -2.6f), Behind);
+			Driver hatch = Seat(hs, car, "GunnerHatch", Driver.SeatType.Gunner, new Vector3(0f, 2f, -0.8f), new Vector3(0f, -1f, -1.8f), Behind);
 
 			// Turret: kept at its world heading while manned; GunRoot turns with the mouse's x, GunBarrel with its y.
 			GameObject turret = At(car, "Turret", new Vector3(0f, 2f, -0.8f));

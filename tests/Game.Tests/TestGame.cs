@@ -49,7 +49,7 @@ public static class TestGame
 			GameObject mp = GameObject.FindWithTag("Network");
 			rmm = mp ? mp.GetComponent<RoomMultiplayerMenu>() : null;
 			return rmm && rmm.weConnected && rmm.matchTime > 0;
-		}, seconds));
+		}, seconds), "no match after " + seconds + " s; state " + PhotonNetwork.connectionState + ", screen:\n" + GUIHost.Listing());
 		return rmm;
 	}
 }
