@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using GameHost;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 /// <summary>
@@ -560,11 +561,6 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 		Program.RunFrames(0.1);
 	}
 
-	static bool Shows(string text)
-	{
-		return GUIHost.Listing().Contains(text);
-	}
-
 	/// <summary>Whether a screen shows a kill-feed row (texts on one line of the HUD) with the killer and the killed.</summary>
 	static bool FeedRow(string screen, string killer, string killed)
 	{
@@ -681,19 +677,5 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 			return b.playerTeam == string.Empty;
 		}, 10), "Bravo alive with " + Health() + ", team " + b.playerTeam + ", firing stamp " + PhotonNetwork.player.customProperties["FiringStamp"] + " at " + PhotonNetwork.time
 			+ ", teammate " + b.GetComponent<PlayerDamage>().fjji338s + ", head box " + b.headBoxes[0].enabled + " " + b.headBoxes[0].tag);
-	}
-
-	static void Click(string target)
-	{
-		Assert.True(TestGame.RunUntil(() => Enabled(target), 30), target + " not on the screen or disabled:\n" + GUIHost.Listing());
-		Assert.Null(GUIHost.Click(target));
-		int end = Time.frameCount + 6;
-		Assert.True(TestGame.RunUntil(() => Time.frameCount >= end, 30));
-	}
-
-	// A control (or a label, for the server list's rows) whose text is exactly this, drawn enabled.
-	static bool Enabled(string text)
-	{
-		return GUIHost.Listing().Split('\n').Any(l => Regex.IsMatch(l, "^(#\\d+ )?\\w+ \\[[^\\]]*\\] (img:\\S+ )?\"" + Regex.Escape(text) + "\"") && !l.EndsWith("(disabled)"));
 	}
 }

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using GameHost;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 /// <summary>Issue 6: the match. Spawn menu and spawning, team, moving, ladder, footsteps, HUD, the other player, pause menu and leaving.</summary>
 public class MatchTests
@@ -293,30 +294,6 @@ public class MatchTests
 		Program.RunFrames(0.05);
 		Input.Release(key);
 		Program.RunFrames(0.05);
-	}
-
-	static bool Shows(string text)
-	{
-		return GUIHost.Listing().Contains(text);
-	}
-
-	static bool Shows(string kind, string text)
-	{
-		return GUIHost.Listing().Split('\n').Any(l => l.StartsWith(kind) && l.Contains(text));
-	}
-
-	static void Click(string target)
-	{
-		Assert.True(TestGame.RunUntil(() => Enabled(target), 30), target + " not on the screen or disabled");
-		Assert.Null(GUIHost.Click(target));
-		int end = Time.frameCount + 6;
-		Assert.True(TestGame.RunUntil(() => Time.frameCount >= end, 20));
-	}
-
-	// Shown and not disabled: a control or a label whose text is exactly this.
-	static bool Enabled(string text)
-	{
-		return GUIHost.Listing().Split('\n').Any(l => Regex.IsMatch(l, "^(#\\d+ \\w+|label) \\[[^\\]]*\\] (img:\\S+ )?\"" + Regex.Escape(text) + "\"") && !l.EndsWith("(disabled)"));
 	}
 
 	/// <summary>Starts behind the lock (with this cookie), creates a TDM room of 4 on TestMap and waits till the match and its pools are ready.</summary>

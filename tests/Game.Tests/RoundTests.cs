@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using GameHost;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 /// <summary>Issue 9: rounds and the final screen, chat, spectator and fly mode, nuke mode, master switch, kicks, guards.</summary>
 public class RoundTests
@@ -419,25 +420,6 @@ public class RoundTests
 	static object Room(string key)
 	{
 		return PhotonNetwork.room == null ? null : PhotonNetwork.room.customProperties[key];
-	}
-
-	static bool Shows(string text)
-	{
-		return GUIHost.Listing().Contains(text);
-	}
-
-	static void Click(string target)
-	{
-		Assert.True(TestGame.RunUntil(() => Enabled(target), 15), target + " not on the screen or disabled");
-		Assert.Null(GUIHost.Click(target));
-		int end = Time.frameCount + 6;
-		Assert.True(TestGame.RunUntil(() => Time.frameCount >= end, 20));
-	}
-
-	// A control whose text is exactly this, drawn enabled.
-	static bool Enabled(string text)
-	{
-		return GUIHost.Listing().Split('\n').Any(l => Regex.IsMatch(l, "^#\\d+ \\w+ \\[[^\\]]*\\] (img:\\S+ )?\"" + Regex.Escape(text) + "\"") && !l.EndsWith("(disabled)"));
 	}
 
 	// A key pressed for one frame (single frames, as quick as a player types).

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using GameHost;
 using UnityEngine;
 using Xunit;
@@ -51,5 +53,32 @@ public static class TestGame
 			return rmm && rmm.weConnected && rmm.matchTime > 0;
 		}, seconds), "no match after " + seconds + " s; state " + PhotonNetwork.connectionState + ", screen:\n" + GUIHost.Listing());
 		return rmm;
+	}
+
+	/// <summary>Whether the screen's listing holds the text.</summary>
+	public static bool Shows(string text)
+	{
+		return GUIHost.Listing().Contains(text);
+	}
+
+	/// <summary>Whether a listed line of this kind (guitext, label, texture, ...) holds the text.</summary>
+	public static bool Shows(string kind, string text)
+	{
+		return GUIHost.Listing().Split('\n').Any(l => l.StartsWith(kind) && l.Contains(text));
+	}
+
+	/// <summary>Waits till the control (or label: the server list's rows) is shown enabled, clicks it and lets six frames run.</summary>
+	public static void Click(string target)
+	{
+		Assert.True(RunUntil(() => Enabled(target), 30), target + " not on the screen or disabled:\n" + GUIHost.Listing());
+		Assert.Null(GUIHost.Click(target));
+		int end = Time.frameCount + 6;
+		Assert.True(RunUntil(() => Time.frameCount >= end, 30));
+	}
+
+	// Shown and not disabled: a control or a label whose text is exactly this.
+	public static bool Enabled(string text)
+	{
+		return GUIHost.Listing().Split('\n').Any(l => Regex.IsMatch(l, "^(#\\d+ \\w+|label) \\[[^\\]]*\\] (img:\\S+ )?\"" + Regex.Escape(text) + "\"") && !l.EndsWith("(disabled)"));
 	}
 }

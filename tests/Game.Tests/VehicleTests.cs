@@ -5,6 +5,7 @@ using System.Linq;
 using GameHost;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 /// <summary>
 /// The vehicle jobs on the test map: a Hummer at CarPoint1, JetShips at CarPoint5 and JetPoint1, as GameMenu
@@ -49,15 +50,6 @@ public class VehicleTests : IClassFixture<VehicleTests.Map>
 		{
 			Leave();
 		}
-	}
-
-	static bool Shows(string text) { return GUIHost.Listing().Contains(text); }
-
-	static void Click(string target)
-	{
-		Assert.True(TestGame.RunUntil(() => Shows("\"" + target + "\"") && !Shows("\"" + target + "\" (disabled)"), 25), target);
-		Assert.Null(GUIHost.Click(target));
-		Frames(6);
 	}
 
 	static void Frames(int n)
