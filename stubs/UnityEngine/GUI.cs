@@ -475,7 +475,7 @@ namespace UnityEngine
 		{
 			frameNo++;
 			Vector2 mouse = MouseNow();
-			press = clicks.Count > 0 && clicks.Peek().queuedAt >= 0 && frameNo > clicks.Peek().queuedAt + 1 ? clicks.Dequeue() : null;
+			press = clicks.Count > 0 && clicks.Peek().queuedAt >= 0 && frameNo > clicks.Peek().queuedAt + 2 ? clicks.Dequeue() : null;
 			pressControl = -1;
 			pressFound = false;
 
@@ -517,7 +517,7 @@ namespace UnityEngine
 			pressControl = -1;
 			pressPosted = false;
 			if (clicks.Count > 0 && clicks.Peek().queuedAt < 0) MoveTo(clicks.Peek());
-			if (clicks.Count > 0 && frameNo == clicks.Peek().queuedAt + 1 && !Input.GetMouseButton(0))
+			if (clicks.Count > 0 && frameNo == clicks.Peek().queuedAt + 2 && !Input.GetMouseButton(0))
 			{
 				Engine.Post(() => Input.Press(KeyCode.Mouse0));
 				pressPosted = true;
@@ -757,9 +757,9 @@ namespace UnityEngine
 			return new Vector2(m.x, Screen.height - m.y);
 		}
 
-		// A click first moves the mouse onto its target, so one Repaint sees the hover that the game's
-		// own hit tests read; the button goes down on the frame after (Input and GUI events alike) and
-		// comes up on the next one.
+		// A click first moves the mouse onto its target and rests there: a Repaint sees the hover that the
+		// game's own hit tests read and the next frame's Layout takes it over (ConnectMenu's row); the
+		// button goes down on the frame after that (Input and GUI events alike) and comes up on the next one.
 		static void MoveTo(Pending p)
 		{
 			p.queuedAt = frameNo;

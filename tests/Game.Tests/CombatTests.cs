@@ -47,8 +47,6 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 			Click("PLAY NOW");
 			string server = null;
 			Assert.True(TestGame.RunUntil(() => (server = Regex.Match(GUIHost.Listing(), "\"(Gaming Server \\d+)\"").Groups[1].Value) != "", 90), GUIHost.Listing());
-			// the first click brings the mouse over the row, the second selects it
-			Click(server);
 			Click(server);
 			Click("JOIN SERVER");
 			RoomMultiplayerMenu rmm = TestGame.InRoom(90);
@@ -61,7 +59,6 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 			Assert.True(TestGame.RunUntil(() => rmm.Player != null, 60));
 			Bravo.Send("click RED TEAM");
 			Assert.True(Bravo.Shows("\"Shotgun\"", 30), Bravo.Last);
-			Bravo.Send("click Shotgun");
 			Bravo.Send("click Shotgun");
 			Bravo.Send("click SAVE");
 			Assert.True(TestGame.RunUntil(() => rmm.Player != null && Other() != null, 60), "player " + rmm.Player + "; remote copies: "

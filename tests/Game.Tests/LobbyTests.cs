@@ -16,7 +16,7 @@ public class LobbyTests
 	// ---- the jobs ----
 
 	[Fact]
-	public void PlayNowListsTheRegionsRoomsTheFiltersHideThemAndAFullRoomRefusesAJoin()
+	public void PlayNowListsTheRegionsRoomsTheFiltersHideThemAFullRoomRefusesAJoinAndADoubleClickJoinsAnOpenOne()
 	{
 		StartMenu();
 		using (RelayPeer bot = RelayPeer.InRoom("eu", "Bot Room", 8), full = RelayPeer.InRoom("us", "Full Room", 1))
@@ -47,10 +47,17 @@ public class LobbyTests
 			}
 
 			Click("Full Room");
-			Click("Full Room");
 			Click("JOIN SERVER");
 			Assert.True(TestGame.RunUntil(() => Screen().Contains("Error: Unable to join server"), 20), Screen());
 			Assert.Null(PhotonNetwork.room);
+
+			// back to the list: a double click on an open room without a password joins it
+			Click("#" + ControlAfter(Screen(), "Error: Unable to join server", "button [^\n]*\"MAIN MENU\""));
+			Click("PLAY NOW");
+			ScanEnds();
+			Assert.Null(GUIHost.Click("Bot Room"));
+			Click("Bot Room");
+			Assert.True(TestGame.RunUntil(() => PhotonNetwork.room != null && PhotonNetwork.room.name == "Bot Room", 30), Screen());
 		}
 	}
 
@@ -111,7 +118,6 @@ public class LobbyTests
 			b.Send("click PLAY NOW");
 			Assert.True(b.Until(screen => screen.Contains("\"Secret Room\"") && screen.Contains("\"CREATE SERVER\"\n"), 40), b.Last);
 			Assert.Matches("privateIcon\n[^\n]*\"Secret Room\"\n[^\n]*\"TestMap\"\n[^\n]*\"1 / 14\"\n[^\n]*\"TDM\"", b.Last);
-			b.Send("click Secret Room");
 			b.Send("click Secret Room");
 			Assert.True(b.Shows("Enter Password", 10), b.Last);
 			int field = ControlAfter(b.Last, "Enter Password", "textfield");

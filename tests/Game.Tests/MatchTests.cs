@@ -178,11 +178,7 @@ public class MatchTests
 			Click("PLAY NOW");
 			Assert.True(TestGame.RunUntil(() => Shows("Gaming Server"), 20));
 			string room = GUIHost.Listing().Split('\n').First(l => l.Contains("Gaming Server")).Split('"')[1];
-			for (int i = 0; i < 5 && !Enabled("JOIN SERVER"); i++)
-			{
-				Click(room);
-				Program.RunFrames(1);
-			}
+			Click(room);
 			Click("JOIN SERVER");
 			RoomMultiplayerMenu rmm = Entered();
 			PhotonPlayer them = PhotonNetwork.playerList.First(p => p != PhotonNetwork.player);

@@ -511,11 +511,7 @@ public class RoundTests
 		Click("PLAY NOW");
 		Assert.True(TestGame.RunUntil(() => Shows("\"" + room + "\"") && Enabled("CREATE SERVER"), 40), GUIHost.Listing());
 		// a row of the list is a label: a click on it selects the room
-		for (int i = 0; i < 3 && !Enabled("JOIN SERVER"); i++)
-		{
-			Assert.Null(GUIHost.Click(room));
-			TestGame.RunUntil(() => Enabled("JOIN SERVER"), 1.5);
-		}
+		Click(room);
 		Click("JOIN SERVER");
 		return TestGame.InRoom(40);
 	}

@@ -168,7 +168,7 @@ public sealed class SecondPlayer : IDisposable
 		Send("click PLAY NOW");
 		Assert.True(Shows("\"" + room + "\"", 60), Last);
 		Assert.True(Shows("\"CREATE SERVER\"\n", 20), Last);
-		Send("click " + room, "click " + room);
+		Send("click " + room);
 		Assert.True(Shows("\"JOIN SERVER\"", 20), Last);
 		Send("click JOIN SERVER");
 		Assert.True(Shows("\"LEAVE SERVER\"", 60), Last);
