@@ -11,10 +11,10 @@ namespace GameHost
 	public static class Vehicles
 	{
 		const int CarLayer = 10;
-		// Seat triggers: 2 x 1 x 4 along a side, 4 x 2 x 2 behind (Driver passes the sum of the extents, 3.5 and 4, to
-		// VehicleClient as the reach beyond which the seat is let go; the hatch sits 2 m up, so its trigger stays
-		// within that reach of it as one walks in from behind).
-		static readonly Vector3 Beside = new Vector3(2f, 1f, 4f), Behind = new Vector3(4f, 2f, 2f);
+		// Seat triggers: 1.5 x 4 x 4 along a side, 5 x 4 x 1 behind, tall rather than far out: Driver passes the sum of
+		// the extents (4.75, 5) to VehicleClient as the reach beyond which the seat is let go, and every place where a
+		// player (0.44 m wide of his root) walks or jumps into a trigger lies within that reach of its seat.
+		static readonly Vector3 Beside = new Vector3(1.5f, 4f, 4f), Behind = new Vector3(5f, 4f, 1f);
 
 		public static void RegisterPrefabs()
 		{
@@ -86,11 +86,11 @@ namespace GameHost
 			hs.carHorn.clip = Art.Clip("CarHorn");
 
 			// Seats.
-			Driver driver = Seat(hs, car, "DriverSeat", Driver.SeatType.Driver, new Vector3(-0.5f, 0.6f, 0.4f), new Vector3(-1.7f, 0f, -0.4f), Beside);
+			Driver driver = Seat(hs, car, "DriverSeat", Driver.SeatType.Driver, new Vector3(-0.5f, 0.6f, 0.4f), new Vector3(-1.45f, 0f, 0f), Beside);
 			driver.tag = "Car";
 			hs.driverSeat = driver.transform;
-			hs.passengerSeat = Seat(hs, car, "PassengerSeat", Driver.SeatType.Passenger, new Vector3(0.5f, 0.6f, 0.4f), new Vector3(1.7f, 0f, -0.4f), Beside);
-			Driver hatch = Seat(hs, car, "GunnerHatch", Driver.SeatType.Gunner, new Vector3(0f, 2f, -0.8f), new Vector3(0f, -1f, -1.8f), Behind);
+			hs.passengerSeat = Seat(hs, car, "PassengerSeat", Driver.SeatType.Passenger, new Vector3(0.5f, 0.6f, 0.4f), new Vector3(1.45f, 0f, 0f), Beside);
+			Driver hatch = Seat(hs, car, "GunnerHatch", Driver.SeatType.Gunner, new Vector3(0f, 2f, -0.8f), new Vector3(0f, -1f, -2.1f), Behind);
 
 			// Turret: kept at its world heading while manned; GunRoot turns with the mouse's x, GunBarrel with its y.
 			GameObject turret = At(car, "Turret", new Vector3(0f, 2f, -0.8f));
@@ -165,7 +165,7 @@ namespace GameHost
 			hs.CoM = At(jet, "CoM", new Vector3(0f, 0.75f, 0f)).transform;
 			CommonParts(hs, jet, "JetShipWreck", new Vector3(3f, 1.2f, 6f));
 
-			Driver pilot = Seat(hs, jet, "PilotSeat", Driver.SeatType.Driver, new Vector3(0f, 0.6f, 0.5f), new Vector3(-2.5f, 0f, -0.5f), Beside);
+			Driver pilot = Seat(hs, jet, "PilotSeat", Driver.SeatType.Driver, new Vector3(0f, 0.6f, 0.5f), new Vector3(-2.25f, 0f, 0f), Beside);
 			pilot.tag = "Car";
 			hs.driverSeat = pilot.transform;
 			hs.doorPoints = new[] { Door(jet, "DoorLeft", new Vector3(-3.5f, 0f, 0f)), Door(jet, "DoorRight", new Vector3(3.5f, 0f, 0f)) };

@@ -145,10 +145,19 @@ public class VehicleTests : IClassFixture<VehicleTests.Map>
 	{
 		HummerSync car = Vehicle("Hummer n1");
 		Driver seat = car.driverSeat.GetComponent<Driver>();
-		StandAt(seat);
+		// walked in from behind along the car, through the outer part of the seat's trigger
+		Transform me = rmm.Player.transform;
+		BoxCollider box = seat.GetComponent<BoxCollider>();
+		Vector3 start = seat.transform.TransformPoint(box.center + new Vector3(-box.size.x / 2f - 0.2f, 0f, -box.size.z / 2f - 2f));
+		me.position = new Vector3(start.x, seat.transform.root.position.y + 0.05f, start.z);
+		me.rotation = Quaternion.LookRotation(new Vector3(seat.transform.forward.x, 0f, seat.transform.forward.z));
+		Program.RunFrames(0.3);
+		Assert.True(HoldUntil(KeyCode.W, () => me.GetComponent<VehicleClient>().seat == seat && Me.enterVehicle, 5), "at " + me.position);
 		Assert.True(TestGame.RunUntil(() => Shows("to enter/leave Vehicle"), 3));
-
-		Transform me = Enter(seat, seat.transform);
+		Program.RunFrames(0.8);
+		Key(KeyCode.F);
+		Assert.True(TestGame.RunUntil(() => me.parent == seat.transform, 5), "at " + me.position);
+		Program.RunFrames(0.8);
 		Assert.Equal(seat.transform.position, me.position);
 		Assert.False(Me.controller.enabled);
 		Assert.True(car.vehicleCamera.activeSelf && car.haveDriver && Me.areWeDriver);
