@@ -279,24 +279,47 @@ namespace UnityEngine
 		internal readonly List<Transform> children = new List<Transform>();
 		Vector3 lpos, lscale = Vector3.one;
 		Quaternion lrot = Quaternion.identity;
+		// World values, worked out again only when this transform or one above it changed since (each change takes
+		// the next number of changes): physics reads them for every collider at every ray.
+		static long changes;
+		long changedAt, worldAt = -1;
+		Vector3 wpos, wscale;
+		Quaternion wrot;
 
-		public Vector3 localPosition { get { return lpos; } set { lpos = value; } }
-		public Quaternion localRotation { get { return lrot; } set { lrot = value; } }
-		public Vector3 localScale { get { return lscale; } set { lscale = value; } }
-		public Vector3 localEulerAngles { get { return lrot.eulerAngles; } set { lrot = Quaternion.Euler(value); } }
+		void Changed() { changedAt = ++changes; }
+		void World()
+		{
+			Transform t = this;
+			while ((object)t != null && t.changedAt <= worldAt && !t.destroyed) t = t.parentT;
+			if ((object)t == null) return;
+			if (parentT == null) { wpos = lpos; wrot = lrot; wscale = lscale; }
+			else
+			{
+				parentT.World();
+				wpos = parentT.wpos + parentT.wrot * Vector3.Scale(parentT.wscale, lpos);
+				wrot = parentT.wrot * lrot;
+				wscale = Vector3.Scale(parentT.wscale, lscale);
+			}
+			worldAt = changes;
+		}
+
+		public Vector3 localPosition { get { return lpos; } set { lpos = value; Changed(); } }
+		public Quaternion localRotation { get { return lrot; } set { lrot = value; Changed(); } }
+		public Vector3 localScale { get { return lscale; } set { lscale = value; Changed(); } }
+		public Vector3 localEulerAngles { get { return lrot.eulerAngles; } set { lrot = Quaternion.Euler(value); Changed(); } }
 
 		public Vector3 position
 		{
-			get { return parentT == null ? lpos : parentT.TransformPoint(lpos); }
-			set { lpos = parentT == null ? value : parentT.InverseTransformPoint(value); }
+			get { World(); return wpos; }
+			set { lpos = parentT == null ? value : parentT.InverseTransformPoint(value); Changed(); }
 		}
 		public Quaternion rotation
 		{
-			get { return parentT == null ? lrot : parentT.rotation * lrot; }
-			set { lrot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
+			get { World(); return wrot; }
+			set { lrot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; Changed(); }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 lossyScale { get { return parentT == null ? lscale : Vector3.Scale(parentT.lossyScale, lscale); } }
+		public Vector3 lossyScale { get { World(); return wscale; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
 		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
@@ -312,12 +335,14 @@ namespace UnityEngine
 			Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
 			if (parentT != null) parentT.children.Remove(this);
 			parentT = p;
+			Changed();
+			Engine.structure++;
 			if (p != null) p.children.Add(this);
 			if (worldPositionStays)
 			{
 				position = wp; rotation = wr;
 				Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-				lscale = new Vector3(ps.x == 0 ? ws.x : ws.x / ps.x, ps.y == 0 ? ws.y : ws.y / ps.y, ps.z == 0 ? ws.z : ws.z / ps.z);
+				localScale = new Vector3(ps.x == 0 ? ws.x : ws.x / ps.x, ps.y == 0 ? ws.y : ws.y / ps.y, ps.z == 0 ? ws.z : ws.z / ps.z);
 			}
 			if (p != null && p.gameObject.live && !gameObject.live) Engine.Activate(gameObject);
 		}
@@ -364,7 +389,7 @@ namespace UnityEngine
 		public void Rotate(Vector3 euler, Space space)
 		{
 			Quaternion q = Quaternion.Euler(euler);
-			if (space == Space.Self) lrot = lrot * q; else rotation = q * rotation;
+			if (space == Space.Self) localRotation = lrot * q; else rotation = q * rotation;
 		}
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
 		public void Rotate(float x, float y, float z, Space space) { Rotate(new Vector3(x, y, z), space); }
@@ -372,7 +397,7 @@ namespace UnityEngine
 		public void Rotate(Vector3 axis, float angle, Space space)
 		{
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			if (space == Space.Self) lrot = lrot * q; else rotation = q * rotation;
+			if (space == Space.Self) localRotation = lrot * q; else rotation = q * rotation;
 		}
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{

@@ -73,6 +73,10 @@ namespace UnityEngine
 		static readonly Dictionary<string, MethodInfo[]> methodCache = new Dictionary<string, MethodInfo[]>();
 		static readonly Queue<Action> posted = new Queue<Action>();
 		static int building;
+		// Bumped after every change Live reads (objects made live or destroyed, components added or destroyed, active
+		// flags, parents), so that a list it made stands till then.
+		internal static int structure;
+		static readonly Dictionary<Type, KeyValuePair<int, object>> liveCache = new Dictionary<Type, KeyValuePair<int, object>>();
 		static string pendingLevel;
 		static AsyncOperation pendingOp;
 		static System.Diagnostics.Stopwatch clock;
@@ -98,11 +102,15 @@ namespace UnityEngine
 			if (building > 0) { Made(go); return; }
 			go.live = true;
 			liveObjects.Add(go);
+			structure++;
 		}
 		internal static IEnumerable<GameObject> LiveObjects() { return liveObjects.ToArray().Where(g => !g.destroyed); }
-		// Read at once (callers run no scripts while they walk it): physics asks for it several times a step.
+		// Read at once (callers run no scripts while they walk it): physics asks for it several times a step, each
+		// ray once; kept till the structure changes (a list once handed out is never changed).
 		internal static IEnumerable<T> Live<T>() where T : Component
 		{
+			KeyValuePair<int, object> cached;
+			if (liveCache.TryGetValue(typeof(T), out cached) && cached.Key == structure) return (List<T>)cached.Value;
 			List<T> found = new List<T>();
 			for (int i = 0; i < liveObjects.Count; i++)
 			{
@@ -111,6 +119,7 @@ namespace UnityEngine
 				foreach (Component c in g.components)
 					if (c is T && !c.destroyed) found.Add((T)c);
 			}
+			liveCache[typeof(T)] = new KeyValuePair<int, object>(structure, found);
 			return found;
 		}
 		static IEnumerable<MonoBehaviour> Scripts() { return Live<MonoBehaviour>(); }
@@ -134,6 +143,7 @@ namespace UnityEngine
 			c.go = go;
 			FillSerialized(c);
 			go.components.Add(c);
+			structure++;
 			if (go.live && go.activeInHierarchy && c is MonoBehaviour) Wake((MonoBehaviour)c);
 			return c;
 		}
@@ -182,6 +192,7 @@ namespace UnityEngine
 		{
 			List<GameObject> tree = root.transform.SelfAndDescendants().Select(t => t.gameObject).Where(g => !g.live).ToList();
 			foreach (GameObject g in tree) { g.live = true; liveObjects.Add(g); }
+			structure++;
 			foreach (GameObject g in tree)
 				if (g.activeInHierarchy)
 					foreach (MonoBehaviour mb in g.components.OfType<MonoBehaviour>().ToList()) Wake(mb);
@@ -203,6 +214,7 @@ namespace UnityEngine
 			List<GameObject> tree = go.transform.SelfAndDescendants().Select(t => t.gameObject).ToList();
 			List<bool> before = tree.Select(g => g.activeInHierarchy).ToList();
 			go.selfActive = value;
+			structure++;
 			if (!go.live) return;
 			for (int i = 0; i < tree.Count; i++)
 			{
@@ -253,6 +265,7 @@ namespace UnityEngine
 					t.gameObject.destroyed = true;
 					liveObjects.Remove(t.gameObject);
 				}
+				structure++;
 			}
 			else if (obj is Transform) DestroyNow(((Transform)obj).gameObject);
 			else if (obj is Component)
@@ -261,6 +274,7 @@ namespace UnityEngine
 				if (c is MonoBehaviour) DestroyScript((MonoBehaviour)c, c.go.live && c.go.activeInHierarchy);
 				c.go.components.Remove(c);
 				c.destroyed = true;
+				structure++;
 			}
 			else obj.destroyed = true;
 		}
@@ -273,6 +287,7 @@ namespace UnityEngine
 			foreach (Coroutine c in mb.coroutines.ToList()) c.Stop();
 			mb.invokes.Clear();
 			mb.destroyed = true;
+			structure++;
 		}
 
 		// ---- Instantiate ----
