@@ -281,17 +281,22 @@ namespace UnityEngine
 		Quaternion lrot = Quaternion.identity;
 		// World values, worked out again only when this transform or one above it changed since (each change takes
 		// the next number of changes): physics reads them for every collider at every ray.
-		static long changes;
+		internal static long changes;
 		long changedAt, worldAt = -1;
 		Vector3 wpos, wscale;
 		Quaternion wrot;
 
 		void Changed() { changedAt = ++changes; }
+		// Whether neither this transform nor one above it changed (or went) since that number of changes.
+		internal bool Unchanged(long at)
+		{
+			for (Transform t = this; (object)t != null; t = t.parentT)
+				if (t.changedAt > at || t.destroyed) return false;
+			return true;
+		}
 		void World()
 		{
-			Transform t = this;
-			while ((object)t != null && t.changedAt <= worldAt && !t.destroyed) t = t.parentT;
-			if ((object)t == null) return;
+			if (Unchanged(worldAt)) return;
 			if (parentT == null) { wpos = lpos; wrot = lrot; wscale = lscale; }
 			else
 			{

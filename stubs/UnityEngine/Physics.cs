@@ -60,7 +60,17 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public Bounds bounds { get { return WorldBounds(); } }
+		// Worked out again only when the transform or the collider's shape changed since.
+		[NonSerialized] internal long boundsAt = -1;
+		[NonSerialized] Bounds worldBounds;
+		public Bounds bounds
+		{
+			get
+			{
+				if (!transform.Unchanged(boundsAt)) { worldBounds = WorldBounds(); boundsAt = Transform.changes; }
+				return worldBounds;
+			}
+		}
 		public Rigidbody attachedRigidbody
 		{
 			get
@@ -90,15 +100,15 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public Vector3 size { get; set; } = Vector3.one;
+		public Vector3 center { get; set { field = value; boundsAt = -1; } }
+		public Vector3 size { get; set { field = value; boundsAt = -1; } } = Vector3.one;
 		internal override Bounds WorldBounds() { return Physics.Box(transform, center, size); }
 	}
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
+		public Vector3 center { get; set { field = value; boundsAt = -1; } }
+		public float radius { get; set { field = value; boundsAt = -1; } } = 0.5f;
 		internal override Bounds WorldBounds()
 		{
 			Vector3 s = transform.lossyScale;
@@ -109,10 +119,10 @@ namespace UnityEngine
 
 	public class CapsuleCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-		public float height { get; set; } = 2f;
-		public int direction { get; set; } = 1;
+		public Vector3 center { get; set { field = value; boundsAt = -1; } }
+		public float radius { get; set { field = value; boundsAt = -1; } } = 0.5f;
+		public float height { get; set { field = value; boundsAt = -1; } } = 2f;
+		public int direction { get; set { field = value; boundsAt = -1; } } = 1;
 		internal override Bounds WorldBounds()
 		{
 			float d = 2f * radius, h = Mathf.Max(height, d);
@@ -124,15 +134,15 @@ namespace UnityEngine
 	// Treated as its box: a settable size around the transform.
 	public class MeshCollider : Collider
 	{
-		public Vector3 size { get; set; } = Vector3.one;
+		public Vector3 size { get; set { field = value; boundsAt = -1; } } = Vector3.one;
 		internal override Bounds WorldBounds() { return Physics.Box(transform, Vector3.zero, size); }
 	}
 
 	public class CharacterController : Collider
 	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-		public float height { get; set; } = 2f;
+		public Vector3 center { get; set { field = value; boundsAt = -1; } }
+		public float radius { get; set { field = value; boundsAt = -1; } } = 0.5f;
+		public float height { get; set { field = value; boundsAt = -1; } } = 2f;
 		public float slopeLimit { get; set; } = 45f;
 		public float stepOffset { get; set; } = 0.3f;
 		public bool isGrounded { get; private set; }
@@ -257,7 +267,7 @@ namespace UnityEngine
 		struct Contact { public Collider self, other; public Vector3 point, normal, rel; }
 
 		static readonly HashSet<Pair> ignored = new HashSet<Pair>();
-		static HashSet<Pair> triggers = new HashSet<Pair>(), touching = new HashSet<Pair>();
+		static HashSet<Pair> triggers = new HashSet<Pair>(), touching = new HashSet<Pair>(), spareTriggers = new HashSet<Pair>();
 		static int steps;
 
 		// ---- queries (Unity 4: triggers are hit too; colliders the ray starts in are not) ----
@@ -532,7 +542,9 @@ namespace UnityEngine
 
 			// Trigger pairs: one side a trigger, one side with a rigidbody or a character controller (per-collider facts
 			// read once: a scene holds hundreds of colliders, pooled ones parked on top of each other).
-			HashSet<Pair> now = new HashSet<Pair>(triggers.Count);
+			// (the last step's set is emptied and filled again: a new one, with thousands of pairs, would be a large object each step)
+			HashSet<Pair> now = spareTriggers;
+			now.Clear();
 			bool[] trig = new bool[n], moves = new bool[n];
 			Vector3[] low = new Vector3[n], high = new Vector3[n];
 			for (int i = 0; i < n; i++)
@@ -570,6 +582,7 @@ namespace UnityEngine
 					Send(p.a, "OnTriggerExit", p.b);
 					Send(p.b, "OnTriggerExit", p.a);
 				}
+			spareTriggers = before;
 		}
 	}
 }

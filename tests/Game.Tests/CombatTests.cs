@@ -115,8 +115,8 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 	/// The assault rifle fires while Fire is held and its ammo drops on the HUD; a shot at a wall leaves a hole on it
 	/// and stops there; Reload fills the clip from the reserve, and an empty clip reloads by itself; Aim zooms to the
 	/// weapon's field of view; the switch keys take the pistol (one shot a press), the knife, and back; a rocket flies
-	/// to the wall and explodes. Fire held till a rifle's clip and reserve are spent keeps the frame rate, so the
-	/// fire-rate guard takes no shot for a cheat and Alpha walks on.
+	/// to the wall and explodes. Fire held clip after clip till a rifle's reserve is spent keeps the frame rate, so
+	/// the fire-rate guard takes no shot for a cheat and Alpha walks on.
 	/// </summary>
 	[Fact]
 	public void WeaponsFireReloadAimSwitchAndTheirShotsStopAtTheWall()
@@ -195,14 +195,19 @@ public class CombatTests : IClassFixture<CombatTests.Room>
 		Assert.True(Mathf.Abs(rocket.explosion.transform.position.z + 17.6f) < 1f, "exploded at " + rocket.explosion.transform.position);
 		Assert.True(TestGame.RunUntil(() => CarHealth() == car - 45f, 5), "the blast cost the Hummer " + (car - CarHealth()));
 
-		// a new rifle's 150 rounds up into the sky, where each bullet flies its 3.5 s
+		// a new rifle's 150 rounds up into the sky, where each bullet flies its 3.5 s; Fire is let go while an empty
+		// clip reloads (held on, Bravo's copy of Alpha fires on through the reload, each shot checked against the
+		// last interval Alpha sent: one last shot a frame early, as frames vary, would count twenty times)
 		gs = Rifle();
 		rifle = gs.weaponScript.bulletTraceGeneratorScript;
 		Stand(new Vector3(-20f, 0f, 20f), 0f, 30f);
-		Input.Press(KeyCode.Mouse0);
 		int frames = Time.frameCount;
 		DateTime start = DateTime.UtcNow;
-		bool spent = TestGame.RunUntil(() => rifle.ammo == 0 && rifle.reserveAmmo == 0, 45);
+		bool spent = TestGame.RunUntil(() =>
+		{
+			if (rifle.isReloading) Input.Release(KeyCode.Mouse0); else Input.Press(KeyCode.Mouse0);
+			return rifle.ammo == 0 && rifle.reserveAmmo == 0;
+		}, 45);
 		Input.Release(KeyCode.Mouse0);
 		string rate = (Time.frameCount - frames) / (DateTime.UtcNow - start).TotalSeconds + " frames a second";
 		Assert.True(spent, "left " + rifle.ammo + " + " + rifle.reserveAmmo + ", " + rate);

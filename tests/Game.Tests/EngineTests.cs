@@ -7,6 +7,8 @@ public class EngineTests
 	[Fact]
 	public void TimedObjectDestructorDestroysItsCloneAfterTimeOutAndKeepsDetachedChildren()
 	{
+		// a fresh scene: one left by an earlier test may still load a level, which would take the clone with it
+		TestGame.Start(Build.BehindLock);
 		GameObject prefab = Engine.Build(() =>
 		{
 			GameObject p = new GameObject("Smoke");
