@@ -184,6 +184,8 @@ public class LobbyTests
 				Assert.Equal(new[] { "spawn1", "spawn2" }, p3.RpcsBeforePong().Select(c => c.method));
 			}
 			p1.RemoveRpcs(p1.actor);
+			// (the relay reads each peer on its own: the pong tells the removal is done before the next peer joins)
+			Assert.Empty(p1.RpcsBeforePong());
 			using (RelayPeer p4 = RelayPeer.Joining("eu", "Rpc Room"))
 			{
 				Assert.Equal(new[] { "spawn2" }, p4.RpcsBeforePong().Select(c => c.method));
