@@ -46,6 +46,7 @@ public class DoubleFire : MonoBehaviour
 
 		// Starts with the spent count set 4 below ColorHelper.vcnst, giving the full 4 rockets.
 		spentRockets = (int)ColorHelper.vcnst-4;
+		ActivateRockets();
 
 		// Values come from the armory entry named by itemName; bulletSpread is used as the reload
 		// period. If several match, the last one wins.

@@ -318,7 +318,7 @@ public class GrenadeThrower : Photon.MonoBehaviour
 	/// </summary>
 	private void OnPhotonPlayerConnected(PhotonPlayer otherPlayer)
 	{
-		if(enabled && photonView != null && photonView.isMine && items[selectedItem].itemName == "TrapMine")
+		if(enabled && photonView != null && photonView.isMine && selectedItem != -777 && items[selectedItem].itemName == "TrapMine")
 		{
 			for(int i = 0; i < spawnedMines.Length; i++)
 			{

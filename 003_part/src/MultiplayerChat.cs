@@ -378,8 +378,9 @@ string[] censoredWord = new string[]{"anal","anus","ass","ballsack","bastard","b
 						continue;
 					}
 					// A word at the end is masked only if the character before it is not a letter;
-					// index > 0 keeps the lookup at index - 1 inside the string.
-					if (lowerText.EndsWith(censoredWord[i]) && index > 0 && !Regex.IsMatch(lowerText[(index - 1)].ToString(), "[a-zA-Z]"))
+					// index moves to that last occurrence, and index > 0 keeps the lookup at
+					// index - 1 inside the string.
+					if (lowerText.EndsWith(censoredWord[i]) && (index = lowerText.Length - length) > 0 && !Regex.IsMatch(lowerText[(index - 1)].ToString(), "[a-zA-Z]"))
 					{
 						censoredPositions.Add(new Vector2(index, (index + length)));
 						continue;

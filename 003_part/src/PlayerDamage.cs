@@ -336,9 +336,9 @@ public class PlayerDamage : Photon.MonoBehaviour {
             vh.AddImpact(pushDirection, GetDMG((int)info[0], (int)info[1]));
 
             StopCoroutine("doCameraShake");
-            StartCoroutine(doCameraShake());
+            StartCoroutine("doCameraShake");
             StopCoroutine("FadeFPSDamage");
-            StartCoroutine(FadeFPSDamage());
+            StartCoroutine("FadeFPSDamage");
         }
 
         audioLocation.Stop();

@@ -138,6 +138,7 @@ public class RadarSystem : MonoBehaviour
                 if (mp[i].fadeValue < 0)
                 {
                     mp.Remove(mp[i]);
+                    i--;
                 }
             }
         }

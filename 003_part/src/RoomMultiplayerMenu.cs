@@ -858,7 +858,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 	{
 		DestroyPlayerIfExist();
 		// During Play, a free-moving camera keeps its position while following a player.
-		if(gameStatus=="Play" && (!canMove || (playerCurrentlySpectating == null))) 
+		if(gameStatus!="Play" || !canMove || (playerCurrentlySpectating == null)) 
 		{
 			spectatorCamera.transform.position = pos;
 			spectatorCamera.transform.eulerAngles = rot;
@@ -1060,9 +1060,10 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 				if (sdp.op.remotePlayers [i].playerTeam != string.Empty)
 				{
 					// rightIndex is the nearest valid index above the current one. leftIndex is
-					// the lowest valid index below it, not the nearest.
+					// the nearest valid index below it when moving down, and the lowest one (the
+					// wrap-around) when moving up.
 					if (i > spectatingIndex && rightIndex == -1) rightIndex = i;
-					if (i < spectatingIndex && leftIndex == -1) leftIndex = i;
+					if (i < spectatingIndex && (leftIndex == -1 || dir < 0)) leftIndex = i;
 					maxSpectate = i;
 				}
 			}

@@ -14,6 +14,8 @@ public class Scoreboard : Photon.MonoBehaviour
 
     private Vector2 scroll5 = Vector2.zero;
 
+    private Vector2 scroll1 = Vector2.zero;
+
     private string tempRegion = string.Empty;
 
     public Scoreboard()
@@ -46,7 +48,6 @@ public class Scoreboard : Photon.MonoBehaviour
             // indices of 0 and above refer to positions in this list, so they are only meaningful
             // within the same pass.
             List<ArmoryMainMenu.Weapon> weapons = new List<ArmoryMainMenu.Weapon>();
-            Vector2 scroll1 = Vector2.zero;
             GUILayout.BeginHorizontal(new GUILayoutOption[0]);
             scroll1 = GUILayout.BeginScrollView(scroll1, new GUILayoutOption[] { GUILayout.Width(210f), GUILayout.Height(170f) });
             GUILayout.BeginVertical(new GUILayoutOption[0]);

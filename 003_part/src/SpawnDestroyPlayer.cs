@@ -13,6 +13,7 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
 
     // Local
     private int returnedInstance = -1;
+    private IEnumerator activatePlayer;
 
     /// <summary>
     /// The RPC is sent AllBuffered so players who join later also spawn this player. The view ID is
@@ -64,8 +65,8 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
                         op.ourPlayerInstance.DeactivatePlayer();
                     }
                     // Must start a new coroutine gracefully in order the fully deactivate the player
-                    StopCoroutine("ActivatePlayer");
-                    StartCoroutine(ActivatePlayer(op.ourPlayerInstance, newPlayer.name, id1, pos, rot));
+                    if (activatePlayer != null) StopCoroutine(activatePlayer);
+                    StartCoroutine(activatePlayer = ActivatePlayer(op.ourPlayerInstance, newPlayer.name, id1, pos, rot));
                 } 
                 else 
                 {                

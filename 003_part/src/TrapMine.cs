@@ -69,6 +69,7 @@ public class TrapMine : Photon.MonoBehaviour
         finalRotation = Quaternion.identity;
 
         CancelInvoke();
+        StopCoroutine("TriggerDetonation");
 
         Destroy(photonView);
 
@@ -234,7 +235,7 @@ public class TrapMine : Photon.MonoBehaviour
                 // Objects tagged Remote must carry PlayerLocationSync.
                 if (other.CompareTag("Remote") && other.GetComponent<PlayerLocationSync>().teamName != teamName)
                 {
-                    StartCoroutine(TriggerDetonation());
+                    StartCoroutine("TriggerDetonation");
                 }
             }
         }

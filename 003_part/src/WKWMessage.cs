@@ -120,6 +120,7 @@ public class WKWMessage : MonoBehaviour
             killer.shadow.color = tempBlack;
 
             headshotIcon.color = new Color(headshotIcon.color.r, headshotIcon.color.g, headshotIcon.color.b, colorFade);
+            weaponIcon.color = new Color(weaponIcon.color.r, weaponIcon.color.g, weaponIcon.color.b, colorFade);
 
             middleText.main.color = new Color(middleText.main.color.r, middleText.main.color.g, middleText.main.color.b, colorFade);
             middleText.shadow.color = tempBlack;

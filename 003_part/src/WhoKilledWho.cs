@@ -230,6 +230,7 @@ public class WhoKilledWho : Photon.MonoBehaviour
 				else
 				{
 					this.whoKillWho.Remove(this.whoKillWho[i]);
+					i--;
 					timestamp += Time.time;
 				}
 			}
