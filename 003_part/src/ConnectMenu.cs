@@ -121,7 +121,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		regions = new string[] { "Europe", "USA", "Asia" };
 		// Shuffle server regions
 		for (int i = 0; i < 3; i++) {
-			int rand = Random.Range(0, 2);
+			int rand = Random.Range(i, 3);
 			string tempReg = regions[i];
 			regions[i] = regions[rand];
 			regions[rand] = tempReg;
@@ -717,7 +717,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 	public void RerfeshServersRemote()
 	{
 		if(!refreshRooms) {
-			StopCoroutine("RerfeshServers");
+			StopAllCoroutines();
 			refreshState = -1;
 			StartCoroutine(RerfeshServers());
 		}

@@ -62,6 +62,26 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void ARefreshStartedDuringAScanReplacesItAndListsEachRoomOnce()
+	{
+		StartMenu();
+		using (RelayPeer asia = RelayPeer.InRoom("jp", "Asia Room", 8))
+		{
+			Click("PLAY NOW");
+			ConnectMenu cm = GameObject.FindWithTag("Network").GetComponent<ConnectMenu>();
+			Program.RunFrames(1.5);
+			// what REFRESH does once a scan has run 23 s
+			cm.refreshRooms = false;
+			cm.RerfeshServersRemote();
+			ScanEnds();
+			Program.RunFrames(8);
+			PublishMaps pm = GameObject.FindWithTag("xxx8").GetComponent<PublishMaps>();
+			Assert.Single(pm.createdServers, s => s.serverInfo.name == "Asia Room");
+			Assert.Contains("Servers Created: 1", Screen());
+		}
+	}
+
+	[Fact]
 	public void CreateServerMakesTheRoomAsChosenAndItsMapSceneGetsMultiplayer()
 	{
 		StartMenu();
