@@ -144,8 +144,10 @@ public class GameMenu : MonoBehaviour {
 			assetBundle.Unload(false); // Unload the AssetBundles compressed contents to conserve memory
 		} else { 
 			Debug.LogError("AssetCache Error: " + www.error);
+			error = true;
 			yield return null;
 		}
+		www.Dispose();
 		
 		
 		
@@ -176,8 +178,10 @@ public class GameMenu : MonoBehaviour {
 			assetBundle.Unload(false); // Unload the AssetBundles compressed contents to conserve memory
 		} else { 
 			Debug.LogError("AssetCache Error: " + www.error);
+			error = true;
 			yield return null;
 		}
+		www.Dispose();
 		
 		
 		
@@ -204,8 +208,10 @@ public class GameMenu : MonoBehaviour {
 			assetBundle.Unload(false); // Unload the AssetBundles compressed contents to conserve memory
 		} else { 
 			Debug.LogError("AssetCache Error: " + www.error);
+			error = true;
 			yield return null;
 		}
+		www.Dispose();
 
 		yield return new WaitForSeconds(0.25f);
 		progress = 1;

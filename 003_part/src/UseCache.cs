@@ -51,6 +51,7 @@ public class UseCache : MonoBehaviour {
             if (cachedDownload.error != null) {
                 Debug.LogError (cachedDownload.error);
                 cachedDownload.Dispose ();
+                loading = false;
                 yield break;
             }
 

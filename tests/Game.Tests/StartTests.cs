@@ -15,6 +15,29 @@ public class StartTests
 	}
 
 	[Fact]
+	public void AFailedBundleDownloadIsReportedAndTheLoadCanBeTriedAgain()
+	{
+		TestGame.Start(Build.BehindLock);
+		string web = System.Environment.GetEnvironmentVariable("GAME_WEB");
+		try
+		{
+			// no web server answers
+			System.Environment.SetEnvironmentVariable("GAME_WEB", "http://127.0.0.1:1");
+			GameMenu gm = GameObject.Find("DownloadBundles").GetComponent<GameMenu>();
+			Assert.True(TestGame.RunUntil(() => gm.done, 15));
+			Assert.True(gm.error);
+			Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == Scenes.MainMenu, 5));
+			new GameObject("cache").AddComponent<UseCache>();
+			TestGame.Click("Load AssetBundle0");
+			Assert.True(TestGame.RunUntil(() => GUIHost.Listing().Contains("\"Load AssetBundle0\"\n"), 10), GUIHost.Listing());
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("GAME_WEB", web);
+		}
+	}
+
+	[Fact]
 	public void SiteLockShowsItsNoticeAndDeactivatesTheBootObjects()
 	{
 		TestGame.Start(Build.Site);
