@@ -116,6 +116,7 @@ public class AccountManager : MonoBehaviour
             yield return w;
             if (w.error != null)
             {
+                w.Dispose();
                 done = true;
                 LogOutUser();
             }
@@ -296,6 +297,7 @@ public class AccountManager : MonoBehaviour
         if (w.error != null)
         {
             print(w.error);
+            w.Dispose();
         }
         else
         {

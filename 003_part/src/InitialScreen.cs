@@ -71,7 +71,7 @@ public class InitialScreen : MonoBehaviour
         GUI.depth = -300;
         GUI.skin = guiSkin;
 
-        if (fadeValue > -1)
+        if (fadeValue > -1 && Event.current.type == EventType.Repaint)
         {
             fadeValue += (float)fadeDir * 2 * Time.deltaTime;
             fadeValue = Mathf.Clamp01(fadeValue);

@@ -25,7 +25,8 @@ public class LoadMainMenu : Photon.MonoBehaviour
   {
     GUI.depth = -150;
     
-    rmm.fadeValue += rmm.fadeDir * 2 * Time.deltaTime;
+    if (Event.current.type == EventType.Repaint)
+      rmm.fadeValue += rmm.fadeDir * 2 * Time.deltaTime;
     rmm.fadeValue  = Mathf.Clamp01(rmm.fadeValue);
     
     GUI.color = new Color(0.5f, 0.5f, 0.5f, rmm.fadeValue);

@@ -247,7 +247,7 @@ public class OptionsSetting : MonoBehaviour {
 	public void DoFullScreen(){
 		// Entering fullscreen goes through SetResolution so the chosen mode is applied along with
 		// the fullscreen flag.
-		if(!Screen.fullScreen){
+		if(!Screen.fullScreen && resolutions.Length>0){
 			Screen.SetResolution(resolutions[resolutionIndex].width,resolutions[resolutionIndex].height,true);
 		}else{
 			Screen.fullScreen = false;
@@ -263,7 +263,7 @@ public class OptionsSetting : MonoBehaviour {
 				Screen.fullScreen = !Screen.fullScreen;
 				// Fullscreen is toggled first; when the result is windowed it then calls
 				// SetResolution with fullscreen true, which switches back to fullscreen.
-				if(!Screen.fullScreen){
+				if(!Screen.fullScreen && resolutions.Length>0){
 					Screen.SetResolution(resolutions[resolutionIndex].width,resolutions[resolutionIndex].height,true);
 				}
 			}

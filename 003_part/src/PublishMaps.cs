@@ -128,15 +128,16 @@ public class PublishMaps : Photon.MonoBehaviour {
 			availableMaps.Clear();
 			
 			// Each line reads name-version-Yes/No-Yes/No; lines with fewer than four
-			// dash-separated parts are skipped.
+			// dash-separated parts, or whose version is not a number, are skipped.
 			string[] lines = t.Split('\n');
 			
 			for(int i=0;i<lines.Length;i++){
 				string[] chunks = lines[i].Split('-');
-				if(chunks.Length<4) continue;
+				int version;
+				if(chunks.Length<4 || !int.TryParse(chunks[1],out version)) continue;
 				
 				//so other devs (non-programmers) can easilly add files
-				availableMaps.Add(new AvailableMap(chunks[0],null,int.Parse(chunks[1]),chunks[2]=="Yes",chunks[3]=="Yes"));
+				availableMaps.Add(new AvailableMap(chunks[0],null,version,chunks[2]=="Yes",chunks[3]=="Yes"));
 			}
 			
 			
