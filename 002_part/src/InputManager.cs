@@ -95,6 +95,14 @@ public class InputManager : MonoBehaviour
         {
             inputSetBools();
         }
+        else
+        {
+            // While a menu is open every action reads released.
+            for (int k = 0; k < DescriptionString.Length; k++)
+            {
+                isInput[k] = isInputDown[k] = isInputUp[k] = false;
+            }
+        }
     }
 
     void inputSetBools()

@@ -296,6 +296,19 @@ public class MainMenuTests : IDisposable
 			Click("Reset Controls");
 			Assert.Equal(KeyCode.P, im.inputKey[(int)InputManager.Keys.FULLSCREEN]);
 			Assert.True(Shows("\"P\""));
+
+			// a key pressed as the options open acts once, not on every frame they stay open
+			Click("MAIN MENU");
+			Screen.fullScreen = false;
+			Input.Press(KeyCode.P);
+			Engine.Frame();
+			GameObject.FindWithTag("Network").GetComponent<MainMenu>().options = true;
+			Input.Release(KeyCode.P);
+			Engine.Frame();
+			Engine.Frame();
+			Assert.True(Screen.fullScreen);
+			Engine.Frame();
+			Assert.True(Screen.fullScreen);
 		}
 		finally
 		{
