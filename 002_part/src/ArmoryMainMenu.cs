@@ -213,14 +213,14 @@ public class ArmoryMainMenu : MonoBehaviour
                                     if (sd[0] == "XP") { wp.XPRequired = int.Parse(sd[1]); }
                                     //
                                     if (sd[0] == "ITR") { wp.characteristics.invisibleToRadar = sd[1].Contains("True") ? true : false; }
-                                    if (sd[0] == "BS") { wp.characteristics.bulletSpread = float.Parse(sd[1]); }
-                                    if (sd[0] == "R") { wp.characteristics.recoil = float.Parse(sd[1]); }
-                                    if (sd[0] == "FR") { wp.characteristics.fireRate = float.Parse(sd[1]); }
-                                    if (sd[0] == "PSM") { wp.characteristics.playerSpeedMultiplier = float.Parse(sd[1]); }
-                                    if (sd[0] == "FOV") { wp.characteristics.aimFOV = float.Parse(sd[1]); }
-                                    if (sd[0] == "DH") { wp.damage.head = float.Parse(sd[1]); }
-                                    if (sd[0] == "DT") { wp.damage.torso = float.Parse(sd[1]); }
-                                    if (sd[0] == "DL") { wp.damage.limbs = float.Parse(sd[1]); }
+                                    if (sd[0] == "BS") { wp.characteristics.bulletSpread = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "R") { wp.characteristics.recoil = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "FR") { wp.characteristics.fireRate = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "PSM") { wp.characteristics.playerSpeedMultiplier = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "FOV") { wp.characteristics.aimFOV = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "DH") { wp.damage.head = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "DT") { wp.damage.torso = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
+                                    if (sd[0] == "DL") { wp.damage.limbs = float.Parse(sd[1], System.Globalization.CultureInfo.InvariantCulture); }
                                     if (sd[0] == "ID") { wp.weaponID = int.Parse(sd[1]); }
                                     if (sd[0] == "A") { wp.characteristics.ammo = int.Parse(sd[1]); }
                                     if (sd[0] == "RA") { wp.characteristics.reserveAmmo = int.Parse(sd[1]); }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -94,7 +95,12 @@ public class MainMenuTests : IDisposable
 	[Fact]
 	public void ArmoryListsTheConfigWeaponsByCategoryWithTheirStats()
 	{
-		StartMenu("");
+		// a system whose decimal separator is a comma reads the config's decimals as written
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { StartMenu(""); }
+		finally { CultureInfo.CurrentCulture = culture; }
+		Assert.Equal(0.95f, Armory().primaryWeapons.First(w => w.name == "Shotgun").characteristics.playerSpeedMultiplier);
 		Click("ARMORY MENU");
 		Assert.True(Shows("\"Shotgun\"") && Shows("\"2500\"") && Shows("\"You are playing as guest\""));
 		Click("Shotgun");
