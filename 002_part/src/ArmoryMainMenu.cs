@@ -173,6 +173,7 @@ public class ArmoryMainMenu : MonoBehaviour
         {
             //good
             string rawData = www.text;
+            www.Dispose();
             //
             string[] chunks = rawData.Split(new[] { "§" }, System.StringSplitOptions.None);
             //
@@ -208,7 +209,7 @@ public class ArmoryMainMenu : MonoBehaviour
                                     if (st.Contains("Description")) { sd = st.Split(new char[] { ':' }); }
                                     else { sd = st.Replace(" ", string.Empty).Split(new char[] { ':' }); }
                                     //good
-                                    if (sd[0].Contains("Description")) { wp.description = sd[1]; }
+                                    if (sd[0].Contains("Description")) { wp.description = st.Substring(st.IndexOf(':') + 1); }
                                     //
                                     if (sd[0] == "XP") { wp.XPRequired = int.Parse(sd[1]); }
                                     //
@@ -280,8 +281,10 @@ public class ArmoryMainMenu : MonoBehaviour
         {
             //bad
             print(www.error);
-            // On error the load restarts immediately with no delay or retry limit, and
+            www.Dispose();
+            // On error the load restarts after a second, with no retry limit, and
             // doneLoadingWeaponConfig stays false until one attempt succeeds.
+            yield return new WaitForSeconds(1f);
             StartCoroutine(LoadConfig(purchasedWeapons, nanocompData));
         }
     }
