@@ -227,7 +227,7 @@ public class CarMiniGun : MonoBehaviour
     {
         for (int variablesIter = 0; variablesIter < xx8.propFiles.Count; variablesIter++) 
             if (xx8.propFiles[variablesIter].name == "CarMiniGunFireRate")
-                fireRate = float.Parse(xx8.propFiles[variablesIter].variable);
+                fireRate = float.Parse(xx8.propFiles[variablesIter].variable, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
