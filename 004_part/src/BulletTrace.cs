@@ -87,6 +87,9 @@ public class BulletTrace : MonoBehaviour {
 	private Color currentPickedColor;
 	private Quaternion finalRotation;
 
+	// The trail's own time and widths, which the default setup (indexes 0 and 7) takes back.
+	private float trailTime, trailStartWidth, trailEndWidth;
+
 	public virtual void  Awake (){
 
 		// Only normal and gravity materials are ever put on the trail, so only those are cloned;
@@ -104,6 +107,7 @@ public class BulletTrace : MonoBehaviour {
 			vehicleTrailColor = vehicleTrail.GetColor("_TintColor");
 			matSetupDone = true;
 		}
+		if (tr) { trailTime = tr.time; trailStartWidth = tr.startWidth; trailEndWidth = tr.endWidth; }
 	}
 
 	public virtual void  Initialize ( Vector3  pos ,   Quaternion  rot  ){
@@ -140,11 +144,14 @@ public class BulletTrace : MonoBehaviour {
 	}
 	/// <summary>
 	/// Defaults are reset first so settings from the previous index don't carry over; indexes 0 and
-	/// 7 keep them unchanged.
+	/// 7 keep them unchanged, with the trail's own time and widths.
 	/// </summary>
 	public virtual void  SetupTrail (){
 		plasmaTrace = false;
 		tr.enabled = true;
+		tr.time = trailTime;
+		tr.startWidth = trailStartWidth;
+		tr.endWidth = trailEndWidth;
 		delayedDestroy = 0.5f;
 		destroyAfter = 3.5f;
 		bulletSpeed = 975.0f;

@@ -29,4 +29,20 @@ public class EngineTests
 		Assert.True(spark != null && spark.parent == null);
 		Assert.True(prefab != null);
 	}
+
+	[Fact]
+	public void APooledTraceTakesBackItsOwnTrailAfterAPlasmaShot()
+	{
+		TestGame.Start(Build.BehindLock);
+		BulletTrace prefab = Engine.Build(() => Player.BulletTraceTemplate());
+		BulletTrace trace = (BulletTrace)Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
+		float[] own = { trace.tr.time, trace.tr.startWidth, trace.tr.endWidth };
+		trace.setupIndex = 3;
+		trace.Initialize(Vector3.zero, Quaternion.identity);
+		Assert.Equal(100f, trace.tr.time);
+		// the railgun's trace (7) keeps the trail's own time and widths
+		trace.setupIndex = 7;
+		trace.Initialize(Vector3.zero, Quaternion.identity);
+		Assert.Equal(own, new[] { trace.tr.time, trace.tr.startWidth, trace.tr.endWidth });
+	}
 }
