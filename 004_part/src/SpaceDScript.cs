@@ -259,9 +259,8 @@ public class SpaceDScript : MonoBehaviour {
         GUIStyle styleTextShadow = GUI.skin.GetStyle("toggleTextShadow");
         int toggleSizeY = (int)style.fixedHeight;
         int toggleSizeX = (int)style.fixedWidth;
-        // The group is sized as (count + 1) * toggle height, but each row advances height + 8, so
-        // long lists can clip.
-        GUI.BeginGroup(new Rect(offset.x, offset.y, offset.width, toggleSizeY * items.Length + toggleSizeY));
+        // Each row advances height + 8, so the group holds count such rows and one toggle height more.
+        GUI.BeginGroup(new Rect(offset.x, offset.y, offset.width, (toggleSizeY + 8) * items.Length + toggleSizeY));
         GUILayout.BeginVertical();
         float offsetY = 0;
         float offsetX = 37;

@@ -1,3 +1,4 @@
+using System.Linq;
 using GameHost;
 using UnityEngine;
 using Xunit;
@@ -44,5 +45,27 @@ public class EngineTests
 		trace.setupIndex = 7;
 		trace.Initialize(Vector3.zero, Quaternion.identity);
 		Assert.Equal(own, new[] { trace.tr.time, trace.tr.startWidth, trace.tr.endWidth });
+	}
+
+	class RadioList : MonoBehaviour
+	{
+		public GUISkin skin;
+		void OnGUI()
+		{
+			GUI.skin = skin;
+			SpaceDScript.ToggleList(new Rect(10, 10, 300, 400), 0, new[] { "Radio 1", "Radio 2", "Radio 3", "Radio 4", "Radio 5", "Radio 6" });
+		}
+	}
+
+	[Fact]
+	public void ARadioListKeepsAllItsRowsInsideItsGroup()
+	{
+		TestGame.Start(Build.BehindLock);
+		RadioList list = new GameObject("Radio").AddComponent<RadioList>();
+		list.skin = new GUISkin { customStyles = new[] { new GUIStyle { name = "radioToggle", fixedWidth = 16, fixedHeight = 16 } } };
+		Program.RunFrames(0.2);
+		string[] rows = GUIHost.Listing().Split('\n').Where(l => l.Contains("\"Radio ")).ToArray();
+		Assert.Equal(6, rows.Length);
+		Assert.DoesNotContain(rows, l => l.EndsWith("(clipped)"));
 	}
 }
