@@ -139,8 +139,8 @@ public class SpaceDScript : MonoBehaviour {
         GUI.Label(titleTemplateRect, string.Empty, "windowTitleBackground");
 
         Vector2 initVector = new Vector2(0, 56);
-        // Four offset copies in the shadow style, drawn after the title, form a blurred outline
-        // around it.
+        // Four offset copies in the shadow style, drawn before the title, form a blurred outline
+        // beneath it.
         Vector2 tShadow1 = new Vector2(2, 53);
         Vector2 tShadow2 = new Vector2(-3, 57);
         Vector2 tShadow3 = new Vector2(1, 55);
@@ -148,12 +148,12 @@ public class SpaceDScript : MonoBehaviour {
 
         Vector2 tSize = new Vector2(windowRect.width, 29);
 
-        GUI.Label(new Rect(initVector.x, initVector.y, tSize.x, tSize.y), text, "windowTitle");
-
         GUI.Label(new Rect(tShadow1.x, tShadow1.y, tSize.x, tSize.y), text, "windowTitleShadow");
         GUI.Label(new Rect(tShadow2.x, tShadow2.y, tSize.x, tSize.y), text, "windowTitleShadow");
         GUI.Label(new Rect(tShadow3.x, tShadow3.y, tSize.x, tSize.y), text, "windowTitleShadow");
         GUI.Label(new Rect(tShadow4.x, tShadow4.y, tSize.x, tSize.y), text, "windowTitleShadow");
+
+        GUI.Label(new Rect(initVector.x, initVector.y, tSize.x, tSize.y), text, "windowTitle");
 
         // The overlay is drawn last, so it lies above both the title text and its shadows.
         Vector2 overOffset = new Vector2(37, 41);
