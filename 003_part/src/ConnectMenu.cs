@@ -52,6 +52,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 	public List<RoomsStatus> roomsStatus;
 	int refreshState;
 	bool roomExist, privateServer, nukeMode, registeredOnly;
+	IEnumerator createNewRoom;
 	string[,] availableGameModes;
 	int selectedGameMode;
 	int[] playerLimits;
@@ -885,8 +886,8 @@ public class ConnectMenu : Photon.MonoBehaviour
 	// Create room with given name and game mode
 	public void CreateNewRoom(string newRoomName, string newGameMode, string newMapName, int newMaxPlayers, string password)
 	{
-		StopCoroutine("CreateNewRoomEnumerator");
-		StartCoroutine(CreateNewRoomEnumerator(newRoomName, newGameMode, newMapName, newMaxPlayers, password));
+		if (createNewRoom != null) StopCoroutine(createNewRoom);
+		StartCoroutine(createNewRoom = CreateNewRoomEnumerator(newRoomName, newGameMode, newMapName, newMaxPlayers, password));
 	}
 
 	public IEnumerator CreateNewRoomEnumerator(string newRoomName, string newGameMode, string newMapName, int newMaxPlayers, string password)
