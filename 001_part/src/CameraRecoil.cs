@@ -26,9 +26,8 @@ public class CameraRecoil : MonoBehaviour
     public virtual void Update()
     {
         ang.x = Mathf.Lerp(ang.x, targetX, (float)5 * Time.deltaTime);
-        // Subtracting the current y in the vector removes yaw, so yaw always ends at that of the
-        // start angle.
-        transform.localEulerAngles = ang0 - new Vector3(ang.x, transform.localEulerAngles.y, (float)0);
+        // Only the pitch is offset, so yaw always stays at that of the start angle.
+        transform.localEulerAngles = ang0 - new Vector3(ang.x, (float)0, (float)0);
         targetX = Mathf.Lerp(targetX, (float)0, (float)5 * Time.deltaTime);
     }
 

@@ -168,7 +168,7 @@ public class PlayerAnimation : MonoBehaviour {
 		
 		// Play stops other clips on the same layer, so gunIdle would cut a reload short.
 		// PlayReloadAnimation clears allowIK for that reason.
-		if(sAim.allowIK){
+		if(sAim && sAim.allowIK){
 			soldierRoot.animation.Play(ams.gunIdle.name);
 		}
 		
@@ -214,7 +214,7 @@ public class PlayerAnimation : MonoBehaviour {
 		animateHands											= vh.controlObjects.Run;
 		
 		//Setting anim
-		if(animateHands){
+		if(animateHands && (!sAim || sAim.allowIK)){
 			// This plays after gunIdle on the same layer, so running replaces the gun pose on the
 			// torso.
 			soldierRoot.animation.Play(tempRunAnim.name+"2");

@@ -45,8 +45,8 @@ public class SmoothMovement : MonoBehaviour
 			if (enablerReferenceObject.activeSelf)
 			{
 				timeleft -= Time.deltaTime;
-				// Averages timeScale/deltaTime over 0.75 s windows. A zero result, as when
-				// timeScale is 0, keeps the previous amplitude.
+				// Averages timeScale/deltaTime over 0.75 s windows. A result that is not a positive
+				// number, as the 0/0 of a frame with timeScale 0, keeps the previous amplitude.
 				accum += Time.timeScale / Time.deltaTime;
 				frames++;
 				if (!(timeleft > 0f))
@@ -55,7 +55,7 @@ public class SmoothMovement : MonoBehaviour
 					timeleft = updateInterval;
 					accum = 0f;
 					frames = 0;
-					if (!(fps <= 0f))
+					if (fps > 0f)
 					{
 						RotRealism.RotationAmplitude = fps * multiplier;
 					}

@@ -187,7 +187,7 @@ public class TPSMouseLook : MonoBehaviour
         sensitivityY = currentSensitivity;
 
         // The name is parsed only when it changes, not every frame.
-        if (prevSensitivity != MouseSensitivity.name)
+        if (!readSensitivity && prevSensitivity != MouseSensitivity.name)
         {
             ourSensitivity = UnityBuiltins.parseFloat(MouseSensitivity.name);
             prevSensitivity = MouseSensitivity.name;
