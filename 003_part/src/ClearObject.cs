@@ -6,9 +6,9 @@ public class ClearObject : MonoBehaviour
 	private IEnumerator Start()
 	{
 		yield return new WaitForSeconds(2f);
-		// After 2 s, objects whose name is empty or only spaces are destroyed; all others are
-		// kept.
-		if (gameObject.name.Replace(" ", string.Empty) == string.Empty) {
+		// After 2 s, objects with a name are destroyed; those whose name is empty or only spaces
+		// are kept.
+		if (gameObject.name.Replace(" ", string.Empty) != string.Empty) {
 			Destroy(gameObject);
 		}
 	}

@@ -68,4 +68,17 @@ public class EngineTests
 		Assert.Equal(6, rows.Length);
 		Assert.DoesNotContain(rows, l => l.EndsWith("(clipped)"));
 	}
+
+	[Fact]
+	public void ClearObjectDestroysANamedObjectAfterTwoSeconds()
+	{
+		TestGame.Start(Build.BehindLock);
+		GameObject shell = new GameObject("Shell");
+		// (kept through the main menu's load, which the start still runs)
+		Object.DontDestroyOnLoad(shell);
+		shell.AddComponent<ClearObject>();
+		float start = Time.time;
+		Assert.True(TestGame.RunUntil(() => shell == null, 5));
+		Assert.True(Time.time - start >= 2f);
+	}
 }
