@@ -313,7 +313,7 @@ public class HummerSync : Photon.MonoBehaviour
 						if(photonView!=null && photonView.isMine)
 						{
 							StopCoroutine("KeppSendingData");
-							StartCoroutine(KeppSendingData());	
+							StartCoroutine("KeppSendingData");	
 						}
 					}
 
@@ -329,7 +329,7 @@ public class HummerSync : Photon.MonoBehaviour
 				{
 					currentOwnerID = (int)PhotonNetwork.room.customProperties[vehicleOwnerIDProperties];
 					StopCoroutine("AssignPhotonView");
-					StartCoroutine(AssignPhotonView(currentOwnerID));
+					StartCoroutine("AssignPhotonView", currentOwnerID);
 					print("Assigned new photonView");
 				}
 				else
@@ -606,7 +606,7 @@ public class HummerSync : Photon.MonoBehaviour
 	private void OnPhotonPlayerConnected(PhotonPlayer otherPlayer)
 	{
 		StopCoroutine("KeppSendingData");
-		StartCoroutine(KeppSendingData());
+		StartCoroutine("KeppSendingData");
 
 		print ("New player connected, update vehicle position for them");
 	}
@@ -1014,7 +1014,7 @@ public class HummerSync : Photon.MonoBehaviour
 		yield return new WaitForEndOfFrame();
 
 		StopCoroutine("KeppSendingData");
-		StartCoroutine(KeppSendingData());
+		StartCoroutine("KeppSendingData");
 		
 		finishedAssigningPhotonView = true;
 	}

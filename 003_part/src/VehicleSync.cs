@@ -516,9 +516,11 @@ public class VehicleSync : Photon.MonoBehaviour
 	void FixedUpdate()
 	{
 
-		// A seated driver stops every coroutine here, including a pending owner release or reset.
+		// A seated driver stops every coroutine here, including a pending owner release or reset,
+		// and the next leave may start a release again.
 		if(idlePoint.transform.childCount>0){
 			StopAllCoroutines();
+			rideLeave=false;
 		}
 		
 		if(owner == PhotonNetwork.player) 

@@ -195,6 +195,74 @@ public class VehicleTests : IClassFixture<VehicleTests.Map>
 	}
 
 	[Fact]
+	public void AnOwnerIdChangedAgainWhileTheViewIsAssignedLeavesOneViewWithTheNewerId()
+	{
+		HummerSync car = Vehicle("Hummer n1");
+		Assert.True(TestGame.RunUntil(() => car.photonView != null && car.photonView.viewID > 0, 5));
+		Action<int> ownerID = id =>
+		{
+			ExitGames.Client.Photon.Hashtable h = new ExitGames.Client.Photon.Hashtable();
+			h.Add("Hummer n1 ownerID", id);
+			PhotonNetwork.room.SetCustomProperties(h);
+		};
+		// At a slow frame rate (each frame past the 0.25 s check) the second ID comes while the first view is assigned.
+		Action slowFrame = () => { System.Threading.Thread.Sleep(260); Engine.Frame(); };
+		int later = PhotonNetwork.AllocateViewID();
+		slowFrame();
+		ownerID(PhotonNetwork.AllocateViewID());
+		slowFrame();
+		ownerID(later);
+		slowFrame();
+		Assert.True(TestGame.RunUntil(() => car.photonView != null && car.photonView.viewID == later, 5));
+		Frames(12);
+		Assert.Single(car.GetComponents<PhotonView>());
+		Assert.Equal(later, car.photonView.viewID);
+	}
+
+	/// <summary>Rolls its vehicle along x at each physics step while on; takes the vehicle's CheckClear.</summary>
+	public class Roll : MonoBehaviour
+	{
+		public bool on = true;
+		void FixedUpdate() { if (on) transform.position += new Vector3(0.02f, 0f, 0f); }
+		void CheckClear() { }
+	}
+
+	[Fact]
+	public void AVehicleSyncDriverWhoSitsBackInWhileItRollsIsReleasedOnHisNextLeave()
+	{
+		GameObject v = new GameObject("Rover");
+		v.AddComponent<Rigidbody>();
+		VehicleSync vs = v.AddComponent<VehicleSync>();
+		Roll roll = v.AddComponent<Roll>();
+		GameObject[] parts = new[] { "Idle", "Seat", "Leave", "Body", "Audios", "Engine", "Start" }.Select(s => new GameObject(s)).ToArray();
+		foreach (GameObject p in parts) p.transform.parent = v.transform;
+		vs.jet = true;
+		vs.idlePoint = parts[0]; vs.passengerSeat = parts[1]; vs.leavePoints = parts[2]; vs.jetBody = parts[3]; vs.allAudios = parts[4];
+		vs.engineAudio = parts[5].AddComponent<AudioSource>();
+		vs.vehicleInitialPoint = parts[6].transform;
+		vs.sitIntoCar = roll;
+		v.transform.position = new Vector3(0f, 40f, -60f);
+		Transform driver = new GameObject("Rider").transform;
+		driver.parent = vs.idlePoint.transform;
+		Frames(2);
+		vs.SendMessage("AssignOwner");
+		Program.RunFrames(0.5);
+		Assert.Same(PhotonNetwork.player, PhotonNetwork.room.customProperties["RoverStartOwner"]);
+		// he leaves it rolling (the release waits for it to slow), sits back in, leaves again and it stops
+		driver.parent = null;
+		Program.RunFrames(0.3);
+		driver.parent = vs.idlePoint.transform;
+		Program.RunFrames(0.3);
+		driver.parent = null;
+		Program.RunFrames(0.3);
+		Assert.Same(PhotonNetwork.player, PhotonNetwork.room.customProperties["RoverStartOwner"]);
+		roll.on = false;
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.room.customProperties["RoverStartOwner"] == null, 3));
+		UnityEngine.Object.Destroy(v);
+		UnityEngine.Object.Destroy(driver.gameObject);
+	}
+
+	[Fact]
 	public void TheDriversMovementKeysDriveTheHummerAndFireSoundsTheHorn()
 	{
 		HummerSync car = Vehicle("Hummer n1");
