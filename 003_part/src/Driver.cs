@@ -51,6 +51,8 @@ public class Driver : UnityEngine.MonoBehaviour
         // player changes.
         if (this.hs.EnterDriverSeatCheck())
         {
+            // A leave still pending from this seat must not eject or free the player again.
+            this.StopAllCoroutines();
             player.position = base.transform.position;
             player.rotation = base.transform.rotation;
             player.parent = base.transform;
@@ -165,6 +167,7 @@ public class Driver : UnityEngine.MonoBehaviour
         {
             return;
         }
+        this.StopAllCoroutines();
         player.position = base.transform.position;
         player.eulerAngles = this.gunTransform.eulerAngles;
         player.parent = this.gunTransform;
@@ -254,6 +257,7 @@ public class Driver : UnityEngine.MonoBehaviour
         {
             return;
         }
+        this.StopAllCoroutines();
         player.position = base.transform.position;
         player.eulerAngles = base.transform.eulerAngles;
         player.parent = base.transform;

@@ -28,15 +28,14 @@ public class PickNewWeapon : MonoBehaviour
 		{
 			distanceToWeapon = Vector3.Distance(transform.position, currentWeapon.transform.position);
 			
-			// The item is dropped from tracking beyond 2 units, but the Interact check below still
-			// runs this frame on the cleared reference.
+			// The item is dropped from tracking beyond 2 units, and the Interact check below is
+			// skipped this frame.
 			if(distanceToWeapon > 2.0f)
 			{
 				currentWeapon = null;
 				pls.pg.RemovePickItem();
 			}
-			
-			if(pls.im.isInputDown[(int)InputKeys.Interact] && pls.im.enableHelper.activeSelf)
+			else if(pls.im.isInputDown[(int)InputKeys.Interact] && pls.im.enableHelper.activeSelf)
 			{
 				pls.DestroyWeaponItem(currentWeapon.identificator);
 				// The held weapon is thrown before the new one is selected so the player swaps

@@ -544,7 +544,7 @@ public class PlayerGUI : MonoBehaviour {
 		if(previousTimeStamp != mc.timestamp) {
 			previousTimeStamp = mc.timestamp;
 			StopCoroutine("UpdateChat");
-			StartCoroutine(UpdateChat());
+			StartCoroutine("UpdateChat");
 		}
 
 		// WhoKillWho System

@@ -626,8 +626,8 @@ public class PlayerLocationSync : Photon.MonoBehaviour {
 			if (enabled) {
 				// Stopping first ensures that only one delay is running before a new one starts,
 				// so the controller stays off for a full second after leaving the seat.
-				StopCoroutine(DelayCollision());
-				StartCoroutine(DelayCollision());
+				StopCoroutine("DelayCollision");
+				StartCoroutine("DelayCollision");
 			}
 			
 			parentVehicle=null;
