@@ -464,6 +464,8 @@ public class RoundTests
 	/// </summary>
 	static void Say(KeyCode chatKey, string text)
 	{
+		// as a player, not within the 0.01 s after the last send in which the chat closes again
+		Program.RunFrames(0.05);
 		Input.Press(chatKey);
 		Engine.Frame();
 		Input.Release(chatKey);
