@@ -1,6 +1,7 @@
 // The prefabs that the asset bundles name (web/Game/Production/Bundles2/*.unity3d), built as the
 // code expects them: components, tags, children and the fields Unity's inspector would fill.
-// Prefabs for later jobs (_Multiplayer, Armory, Hummer, JetShip, the player, ...) come with those.
+// The match, player, vehicle and combat prefabs (_Multiplayer, Armory, Hummer, JetShip, the player, ...)
+// are built in Match, Player, Vehicles and Combat.
 using System.Collections.Generic;
 using UnityEngine;
 

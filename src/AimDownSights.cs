@@ -27,9 +27,9 @@ public class AimDownSights : MonoBehaviour
     public virtual void Update()
     {
         if (ss.aimed)
-            transform.localPosition = Vector3.Lerp(transform.localPosition, aimPos, Time.deltaTime * (float)14);
+            transform.localPosition = Vector3.Lerp(transform.localPosition, aimPos, Time.deltaTime * 14f);
         else
-            transform.localPosition = Vector3.Lerp(transform.localPosition, defaultPos, Time.deltaTime * (float)14);
+            transform.localPosition = Vector3.Lerp(transform.localPosition, defaultPos, Time.deltaTime * 14f);
     }
 
     public virtual void Main()

@@ -25,10 +25,10 @@ public class CameraRecoil : MonoBehaviour
 
     public virtual void Update()
     {
-        ang.x = Mathf.Lerp(ang.x, targetX, (float)5 * Time.deltaTime);
+        ang.x = Mathf.Lerp(ang.x, targetX, 5f * Time.deltaTime);
         // Only the pitch is offset, so yaw always stays at that of the start angle.
-        transform.localEulerAngles = ang0 - new Vector3(ang.x, (float)0, (float)0);
-        targetX = Mathf.Lerp(targetX, (float)0, (float)5 * Time.deltaTime);
+        transform.localEulerAngles = ang0 - new Vector3(ang.x, 0f, 0f);
+        targetX = Mathf.Lerp(targetX, 0f, 5f * Time.deltaTime);
     }
 
     public virtual void Main()

@@ -71,9 +71,9 @@ public class CarMiniGun : MonoBehaviour
     public virtual void Awake()
     {
         // Fire rate may be replaced from config here, before any shot.
-        GameObject gameObject = GameObject.FindWithTag("xxx8");
-        xx8 = gameObject.GetComponent<xXx88>();
-        amm = gameObject.GetComponent<ArmoryMainMenu>();
+        GameObject menuObject = GameObject.FindWithTag("xxx8");
+        xx8 = menuObject.GetComponent<xXx88>();
+        amm = menuObject.GetComponent<ArmoryMainMenu>();
         xXX8();
         enablerReferenceObject = GameObject.FindWithTag("EnableHelper").gameObject;
     }
@@ -83,7 +83,7 @@ public class CarMiniGun : MonoBehaviour
         if (gunGrab)
         {
             if (gunGrab.localPosition != gunGrabPos)
-                gunGrab.localPosition = Vector3.Lerp(gunGrab.localPosition, gunGrabPos, Time.deltaTime * (float)7);
+                gunGrab.localPosition = Vector3.Lerp(gunGrab.localPosition, gunGrabPos, Time.deltaTime * 7f);
         }
         else
         {
@@ -184,7 +184,7 @@ public class CarMiniGun : MonoBehaviour
             newBullet = Instantiate(bulletPrefab, firePoint1.position, firePoint1.rotation) as GameObject;
             newMuzzleFlash = Instantiate(muzzleFlash, firePoint1.position, firePoint1.rotation) as GameObject;
             newMuzzleFlash.transform.parent = firePoint1;
-            newMuzzleFlash.transform.localPosition = new Vector3(-0.003f, (float)0, 0.93f);
+            newMuzzleFlash.transform.localPosition = new Vector3(-0.003f, 0f, 0.93f);
 
             if (shellEject1)
             {
@@ -201,7 +201,7 @@ public class CarMiniGun : MonoBehaviour
             newBullet = Instantiate(bulletPrefab, firePoint2.position, firePoint2.rotation) as GameObject;
             newMuzzleFlash = Instantiate(muzzleFlash, firePoint2.position, firePoint2.rotation) as GameObject;
             newMuzzleFlash.transform.parent = firePoint2;
-            newMuzzleFlash.transform.localPosition = new Vector3(-0.003f, (float)0, 0.93f);
+            newMuzzleFlash.transform.localPosition = new Vector3(-0.003f, 0f, 0.93f);
 
             if (shellEject2)
             {

@@ -66,9 +66,9 @@ public class EnableHelper : MonoBehaviour
 			{
 				weaponManager.canChange = true;
 			}
-			if ((bool)anyScript && !((Behaviour)anyScript).enabled)
+			if ((bool)anyScript && !anyScript.enabled)
 			{
-				((Behaviour)anyScript).enabled = true;
+				anyScript.enabled = true;
 			}
 		}
 		if (!(bool)enablerReferenceObject || !enablerReferenceObject.activeSelf)
@@ -93,16 +93,16 @@ public class EnableHelper : MonoBehaviour
 			{
 				weaponManager.canChange = false;
 			}
-			if ((bool)anyScript && ((Behaviour)anyScript).enabled)
+			if ((bool)anyScript && anyScript.enabled)
 			{
-				((Behaviour)anyScript).enabled = false;
+				anyScript.enabled = false;
 			}
 		}
 		// This runs after both branches so a hidden weapon camera keeps mouseLook1 off even while
 		// controls are on. mouseLook1 must be assigned, since this line has no null check.
 		if (keepMouseLookDisabled)
 		{
-			((Behaviour)mouseLook1).enabled = false;
+			mouseLook1.enabled = false;
 		}
 		if (!(bool)enablerReferenceObject && GameObject.FindWithTag("EnableHelper") != null)
 		{

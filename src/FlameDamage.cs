@@ -51,7 +51,7 @@ public class FlameDamage : MonoBehaviour
         int layerMask = 1 << 8;
 
         // A sphere of radius 1 is tried first; the plain ray test also catches trigger colliders.
-        if (Physics.SphereCast(ray, (float)1, out hit, (float)10, layerMask) && hit.transform.tag == "Remote")
+        if (Physics.SphereCast(ray, 1f, out hit, 10f, layerMask) && hit.transform.tag == "Remote")
         {
             // Remote copies destroy the probe without reporting damage.
             if (!isRemote)
@@ -63,7 +63,7 @@ public class FlameDamage : MonoBehaviour
 
             Destroy(gameObject);
         }
-        else if (Physics.Raycast(ray, out hit, (float)10, layerMask) && hit.transform.tag == "Remote" && hit.collider.isTrigger)
+        else if (Physics.Raycast(ray, out hit, 10f, layerMask) && hit.transform.tag == "Remote" && hit.collider.isTrigger)
         {
             if (!isRemote)
             {

@@ -256,7 +256,7 @@ public class MachineGun : MonoBehaviour
 		GetComponent<Animation>().Play(animaName);
 	}
 
-	public virtual void AssignValues(ArmoryMainMenu.Weapon weapon, int weapPath)
+	public virtual void AssignValues(ArmoryMainMenu.Weapon weapon, int weaponIndex)
 	{
 		fireRate = weapon.characteristics.fireRate;
 		recoil = weapon.characteristics.recoil;
@@ -265,7 +265,7 @@ public class MachineGun : MonoBehaviour
 		invisibleToRadar = weapon.characteristics.invisibleToRadar;
 		ammoPerClip = weapon.characteristics.ammo;
 		totalAmmo = weapon.characteristics.reserveAmmo;
-		wp = weapPath;
+		wp = weaponIndex;
 		explosionRadius = weapon.damage.torso;
 		aimFOV = weapon.characteristics.aimFOV;
 		preview = weapon.icon;

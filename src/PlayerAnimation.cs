@@ -12,7 +12,7 @@ public class PlayerAnimation : MonoBehaviour {
 	public Transform hips;
 	public GameObject isMoving;
 	
-	public Animations1 ams;
+	public SoldierAnimationClips ams;
 	VariableHolder vh;
 	
 	#region ControlParameters
@@ -125,9 +125,9 @@ public class PlayerAnimation : MonoBehaviour {
 			// Eases the forward lean toward 10 degrees while running forward, and back to 0
 			// otherwise.
 			float targetX 							= Mathf.Lerp(soldierRoot.transform.localEulerAngles.x, leanAngleX, Time.deltaTime * 10);
-			Vector3 tt1								= soldierRoot.transform.localEulerAngles;
-			tt1.x									= targetX;
-			soldierRoot.transform.localEulerAngles 	= tt1;
+			Vector3 rootAngles						= soldierRoot.transform.localEulerAngles;
+			rootAngles.x							= targetX;
+			soldierRoot.transform.localEulerAngles 	= rootAngles;
 		}
 		#endregion
 		#region Strafe Emulation
@@ -158,11 +158,11 @@ public class PlayerAnimation : MonoBehaviour {
 		// This runs in LateUpdate, so the offset lands on top of the pose the animation just
 		// wrote. It adds to the animated yaw rather than replacing it.
 		float targetRotateY											= hips.localEulerAngles.y + rotateAngle;
-		Vector3 tt2													= hips.localEulerAngles;
+		Vector3 hipAngles											= hips.localEulerAngles;
 		hips.localEulerAngles 										= new Vector3(
-																		tt2.x, 
+																		hipAngles.x, 
 																		targetRotateY,
-																		tt2.z
+																		hipAngles.z
 																	);
 		#endregion
 		

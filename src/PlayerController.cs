@@ -185,9 +185,9 @@ public class PlayerController : MonoBehaviour
 			player = transform;
 			if (!settingsHolder)
 			{
-				GameObject gameObject = GameObject.FindWithTag("xxx8");
-				settingsHolder = gameObject.GetComponent<xXx88>();
-				amm = gameObject.GetComponent<ArmoryMainMenu>();
+				GameObject menuObject = GameObject.FindWithTag("xxx8");
+				settingsHolder = menuObject.GetComponent<xXx88>();
+				amm = menuObject.GetComponent<ArmoryMainMenu>();
 				defaultCamPos = playerCamera.localPosition;
 			}
 			xX8Xx();
@@ -774,10 +774,10 @@ public class PlayerController : MonoBehaviour
 		}
 		else if (!(playerCamera.localPosition.y >= defaultCamPos.y - 0.05f))
 		{
-			float y2 = Mathf.Lerp(playerCamera.localPosition.y, defaultCamPos.y, Time.deltaTime * 11f);
-			Vector3 localPosition2 = playerCamera.localPosition;
-			localPosition2.y = y2;
-			playerCamera.localPosition = localPosition2;
+			float y = Mathf.Lerp(playerCamera.localPosition.y, defaultCamPos.y, Time.deltaTime * 11f);
+			Vector3 localPosition = playerCamera.localPosition;
+			localPosition.y = y;
+			playerCamera.localPosition = localPosition;
 		}
 	}
 

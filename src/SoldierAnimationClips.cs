@@ -5,7 +5,7 @@ using UnityEngine;
 /// Holds the animation clips for one character set, assigned in the inspector.
 /// </summary>
 [Serializable]
-public class Animations1
+public class SoldierAnimationClips
 {
     public AnimationClip gunIdle;
     public AnimationClip soldierFalling;
@@ -18,7 +18,7 @@ public class Animations1
     public AnimationClip soldierReload;
     public AnimationClip meleeAttack;
 
-    public Animations1()
+    public SoldierAnimationClips()
     {
     }
 }

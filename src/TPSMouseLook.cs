@@ -60,20 +60,20 @@ public class TPSMouseLook : MonoBehaviour
     private float iv;
 
     [HideInInspector]
-    public float temp;
+    public float recoilApplied;
 
     public TPSMouseLook()
     {
         axes = RotationAxes.MouseXAndY;
-        sensitivity = (float)4;
-        aimSensitivity = (float)2;
-        sensitivityX = (float)15;
-        sensitivityY = (float)15;
-        minimumX = (float)(-360);
-        maximumX = (float)360;
-        minimumY = (float)(-80);
-        maximumY = (float)80;
-        iv = (float)1;
+        sensitivity = 4f;
+        aimSensitivity = 2f;
+        sensitivityX = 15f;
+        sensitivityY = 15f;
+        minimumX = -360f;
+        maximumX = 360f;
+        minimumY = -80f;
+        maximumY = 80f;
+        iv = 1f;
     }
 
     /// <summary>
@@ -97,13 +97,13 @@ public class TPSMouseLook : MonoBehaviour
             // Gunners get a narrower downward limit, -45 instead of -80, and both top out at 70.
             if (!isGunner)
             {
-                minimumY = (float)(-80);
-                maximumY = (float)70;
+                minimumY = -80f;
+                maximumY = 70f;
             }
             else
             {
-                minimumY = (float)(-45);
-                maximumY = (float)70;
+                minimumY = -45f;
+                maximumY = 70f;
             }
 
             if (camera != null)
@@ -121,37 +121,37 @@ public class TPSMouseLook : MonoBehaviour
             player = transform.root;
         }
 
-        rotationY = (float)0;
-        transform.localEulerAngles = new Vector3(-rotationY, transform.localEulerAngles.y, (float)0);
+        rotationY = 0f;
+        transform.localEulerAngles = new Vector3(-rotationY, transform.localEulerAngles.y, 0f);
     }
 
     public virtual void Update()
     {
         if (invertedAim)
-            iv = (float)(-1);
+            iv = -1f;
         else
-            iv = (float)1;
+            iv = 1f;
 
         if (axes == RotationAxes.MouseXAndY)
         {
             // Yaw is left unclamped; pitch is stored negated, so positive rotationY looks up.
-            float num = transform.localEulerAngles.y + Input.GetAxis("Mouse X") * sensitivityX;
+            float yaw = transform.localEulerAngles.y + Input.GetAxis("Mouse X") * sensitivityX;
             rotationY += Input.GetAxis("Mouse Y") * sensitivityY * iv;
             rotationY = Mathf.Clamp(rotationY, minimumY, maximumY);
-            transform.localEulerAngles = new Vector3(-this.rotationY, num, (float)0);
+            transform.localEulerAngles = new Vector3(-this.rotationY, yaw, 0f);
         }
         else if (axes == RotationAxes.MouseX)
         {
             // A non-gunner whose parent is tagged Car does not yaw from the mouse.
             if (transform.parent && !isGunner && transform.parent.tag == "Car")
                 return;
-            transform.Rotate((float)(0), Input.GetAxis("Mouse X") * sensitivityX, (float)(0));
+            transform.Rotate(0f, Input.GetAxis("Mouse X") * sensitivityX, 0f);
         }
         else
         {
             rotationY += Input.GetAxis("Mouse Y") * sensitivityY * iv;
             this.rotationY = Mathf.Clamp(this.rotationY, minimumY, maximumY);
-            transform.localEulerAngles = new Vector3(-rotationY, transform.localEulerAngles.y, (float)0);
+            transform.localEulerAngles = new Vector3(-rotationY, transform.localEulerAngles.y, 0f);
         }
 
         if (!readSensitivity)
@@ -208,15 +208,15 @@ public class TPSMouseLook : MonoBehaviour
 
     public virtual IEnumerator SmoothREcoil(float amount)
     {
-        temp = (float)0;
+        recoilApplied = 0f;
 
-        while (temp < amount)
+        while (recoilApplied < amount)
         {
             // Each step is capped at what is left, so the total added is exactly amount, spread
             // over about 1/8 second.
-            float num = Mathf.Clamp(Time.deltaTime * (float)8 * amount, (float)0, amount - temp);
-            temp += num;
-            rotationY += num;
+            float step = Mathf.Clamp(Time.deltaTime * 8f * amount, 0f, amount - recoilApplied);
+            recoilApplied += step;
+            rotationY += step;
             yield return null;
         }
     }

@@ -61,17 +61,17 @@ public class TPSMouseOrbit : MonoBehaviour
     public TPSMouseOrbit()
     {
         distance = 10f;
-        xSpeed = (int)5;
+        xSpeed = 5;
         ySpeed = 2.5f;
         distSpeed = 10f;
         yMinLimit = -20f;
         yMaxLimit = 80f;
         distMinLimit = 5f;
-        distMaxLimit = (float)50;
+        distMaxLimit = 50f;
         orbitDamping = 4f;
         distDamping = 4f;
         dist = distance;
-        iv = (float)1;
+        iv = 1f;
         // Bits 2, 8, 10 and 12 are cleared; everything else blocks the view.
         layerMask = -5381;
     }
@@ -95,7 +95,7 @@ public class TPSMouseOrbit : MonoBehaviour
         if (enableHelper)
         {
             distMinLimit = 2.5f;
-            distMaxLimit = (float)5;
+            distMaxLimit = 5f;
             distance = distMinLimit;
             dist = distance;
             distanceNEW = distMinLimit;
@@ -108,9 +108,9 @@ public class TPSMouseOrbit : MonoBehaviour
             return;
         
         if (invertedAim)
-            iv = (float)(-1);
+            iv = -1f;
         else
-            iv = (float)1;
+            iv = 1f;
 
         // Input is read only when there is no helper or the helper is active; damping still runs
         // either way.
@@ -125,15 +125,15 @@ public class TPSMouseOrbit : MonoBehaviour
         distance = Mathf.Clamp(distance, distMinLimit, distMaxLimit);
         dist = Mathf.Lerp(dist, distance, distDamping * Time.deltaTime);
 
-        transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(y, x, (float)0), Time.deltaTime * orbitDamping);
+        transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(y, x, 0f), Time.deltaTime * orbitDamping);
 
         if (!enableHelper)
-            transform.position = transform.rotation * new Vector3((float)0, (float)0, -dist) + target.position;
+            transform.position = transform.rotation * new Vector3(0f, 0f, -dist) + target.position;
         else
-            transform.position = transform.rotation * new Vector3((float)0, (float)0, -dist) + new Vector3(target.position.x, target.position.y + 1f, target.position.z);
+            transform.position = transform.rotation * new Vector3(0f, 0f, -dist) + new Vector3(target.position.x, target.position.y + 1f, target.position.z);
 
         if (cameraChild)
-            cameraChild.localPosition = new Vector3((float)0, (float)0, distanceNEW);
+            cameraChild.localPosition = new Vector3(0f, 0f, distanceNEW);
 
         if (InvertedAim.name == "True")
             invertedAim = true;
@@ -157,7 +157,7 @@ public class TPSMouseOrbit : MonoBehaviour
             if (Physics.Linecast(target.position, transform.position, out hit, layerMask))
                 distanceNEW = distance - hit.distance + 0.5f;
             else
-                distanceNEW = (float)0;
+                distanceNEW = 0f;
     }
 
     /// <summary>

@@ -42,10 +42,9 @@ public class crosshair : UnityEngine.MonoBehaviour
 	{
 		// Remote-tagged objects draw no crosshair.
 		if (this.transform.root.tag == "Remote") return;
-		float a = 0.9f;
         UnityEngine.Color c;
         c = UnityEngine.GUI.color;
-        c.a = a;
+        c.a = 0.9f;
         UnityEngine.GUI.color = c;
 		// Jet-tagged roots use the jet crosshair unless the player's parent is tagged Jet.
 		if (this.transform.root.tag != "Jet" || this.player.transform.parent.tag == "Jet")

@@ -30,8 +30,7 @@ public class muzzleFlash : UnityEngine.MonoBehaviour
 		if (UnityEngine.Camera.main) this.transform.LookAt(UnityEngine.Camera.main.transform.position);
 		UnityEngine.Quaternion _localRotation = this.transform.localRotation;
         UnityEngine.Vector3 _eulerAngles = _localRotation.eulerAngles;
-        float x_z = this.transform.localRotation.eulerAngles.z + angle;
-        _eulerAngles.z = x_z;
+        _eulerAngles.z = this.transform.localRotation.eulerAngles.z + angle;
         _localRotation.eulerAngles = _eulerAngles;
         this.transform.localRotation = _localRotation;
     }

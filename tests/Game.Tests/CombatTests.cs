@@ -11,7 +11,7 @@ using static TestGame;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 /// <summary>
-/// Issue 7, combat: one room on TestMap with two logged-in players. Bravo, a second host process, creates it
+/// Combat: one room on TestMap with two logged-in players. Bravo, a second host process, creates it
 /// (the master client) and plays red with the Shotgun it owns; Alpha, this process, joins and plays blue.
 /// </summary>
 public class CombatTests : IClassFixture<CombatTests.Room>

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Issue 6: the match. Spawn menu and spawning, team, moving, ladder, footsteps, HUD, the other player, pause menu and leaving.</summary>
+/// <summary>The match: spawn menu and spawning, team, moving, ladder, footsteps, HUD, the other player, pause menu and leaving.</summary>
 public class MatchTests
 {
 	static readonly string accounts = Path.Combine(Path.GetTempPath(), "match-tests-accounts-" + Environment.ProcessId + ".txt");

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 22: the view and body pieces of 001_part that the host's prefabs leave out, each on its own object in a
+/// The view and body pieces of the player that the host's prefabs leave out, each on its own object in a
 /// fresh scene, run frame by frame.
 /// </summary>
 public class PlayerPartsTests
@@ -89,7 +89,7 @@ public class PlayerPartsTests
 			GameObject moving = new GameObject("True");
 			moving.transform.parent = p.transform;
 			PlayerAnimation pa = p.AddComponent<PlayerAnimation>();
-			Animations1 ams = pa.ams;
+			SoldierAnimationClips ams = pa.ams;
 			ams.gunIdle = Clip("GunIdle"); ams.soldierFalling = Clip("Falling"); ams.soldierIdle = Clip("Idle");
 			ams.soldierWalk = Clip("Walk"); ams.soldierRun = Clip("Run"); ams.soldierLanding = Clip("Landing");
 			ams.soldierCrouchIdle = Clip("CrouchIdle"); ams.soldierCrouchRun = Clip("CrouchRun");

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Issue 9: rounds and the final screen, chat, spectator and fly mode, nuke mode, master switch, kicks, guards.</summary>
+/// <summary>Rounds and the final screen, chat, spectator and fly mode, nuke mode, master switch, kicks, guards.</summary>
 public class RoundTests
 {
 	// ---- the rules of a round's end ----
