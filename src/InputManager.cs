@@ -11,7 +11,7 @@ public class InputManager : MonoBehaviour
     [HideInInspector]
     public bool block;
     [HideInInspector]
-    public bool tempbool;
+    public bool waitingForKey;
     //
     public string[] DescriptionString;
     public KeyCode[] inputKey;
@@ -37,7 +37,7 @@ public class InputManager : MonoBehaviour
     [HideInInspector]
     public float analogFeel_up, analogFeel_down, analogFeel_left, analogFeel_right, analogFeel_jump;
     //
-    private int tempLength = 0;
+    private int savedKeyCount = 0;
 
     void Awake()
     {
@@ -59,10 +59,10 @@ public class InputManager : MonoBehaviour
         //
         if (PlayerPrefs.HasKey("KeyLength4"))
         {
-            tempLength = PlayerPrefs.GetInt("KeyLength4");
+            savedKeyCount = PlayerPrefs.GetInt("KeyLength4");
             if (PlayerPrefs.HasKey("KeyCodes"))
             {
-                if (tempLength == DescriptionString.Length)
+                if (savedKeyCount == DescriptionString.Length)
                 {
                     loadConfig();
                 }
@@ -232,7 +232,7 @@ public class InputManager : MonoBehaviour
                GUILayout.Space(9);
                if (GUILayout.Button(inputString[k], GUILayout.Width(185), GUILayout.Height(20)))
                {
-                   tempbool = true;
+                   waitingForKey = true;
                    inputBool[k] = true;
                    this.audio.PlayOneShot(clickSound);
                }
@@ -265,7 +265,7 @@ public class InputManager : MonoBehaviour
                    }
                    inputBool[k] = false;
                    inputString[k] = inputKey[k].ToString();
-                   tempbool = false;
+                   waitingForKey = false;
                    // Saved before the duplicate check, which then saves again for every binding it
                    // clears.
                    saveInputs();
@@ -277,7 +277,7 @@ public class InputManager : MonoBehaviour
        }
     }
 
-    void checDoubles(KeyCode testkey, int tempJ, int Q)
+    void checDoubles(KeyCode testkey, int boundIndex, int mode)
     {
         if (!allowDuplicates)
         {
@@ -285,9 +285,9 @@ public class InputManager : MonoBehaviour
             {
                 if (testkey == inputKey[k])
                 {
-                    // Q 1 keeps the just-bound slot tempJ and clears other slots with the same
-                    // key; Q 2 clears every match including tempJ.
-                    if (k != tempJ || Q == 2)
+                    // mode 1 keeps the just-bound slot boundIndex and clears other slots with the same
+                    // key; mode 2 clears every match including boundIndex.
+                    if (k != boundIndex || mode == 2)
                     {
                         inputKey[k] = KeyCode.None; //0
                         inputBool[k] = false;
@@ -299,15 +299,15 @@ public class InputManager : MonoBehaviour
         }
     }
 
-    void checDoubleAxis(string testAxisString, int tempJ, int Q)
+    void checDoubleAxis(string testAxisString, int boundIndex, int mode)
     {
         if (!allowDuplicates)
         {
             for (int k = 0; k < DescriptionString.Length; k++)
             {
                 // Unlike checDoubles this never compares keys, so it clears every slot except
-                // tempJ (or all when Q is 2).
-                if (k != tempJ || Q == 2)
+                // boundIndex (or all when mode is 2).
+                if (k != boundIndex || mode == 2)
                 {
                     inputKey[k] = KeyCode.None; //0
                     inputBool[k] = false;

@@ -230,7 +230,7 @@ public class OptionsSetting : MonoBehaviour {
 			im.menuOn=true;
 		}else if(im.menuOn){
 			im.menuOn=false;
-			im.tempbool=false;
+			im.waitingForKey=false;
 			im.saveInputs();
 		}
 		
@@ -533,7 +533,7 @@ public class OptionsSetting : MonoBehaviour {
 		// menu flag.
 		if(im.menuOn){
 			im.menuOn=false;
-			im.tempbool=false;
+			im.waitingForKey=false;
 			im.saveInputs();
 		}
 	}
