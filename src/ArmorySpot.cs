@@ -47,7 +47,7 @@ public class ArmorySpot : MonoBehaviour
 			energyWall.SetActive(false);
 			energyWall.transform.localScale = new Vector3(1f, 1f, 1f);
 		}
-		if ((bool)ourPlayer && (bool)vh)
+		if (ourPlayer && vh)
 		{
 			distanceToSpot = Vector3.Distance(ourPlayer.position, thisPos);
 			bm.blockDisplay = false;
@@ -62,7 +62,7 @@ public class ArmorySpot : MonoBehaviour
 		}
 		if (!mainCamera || !mainCamera.gameObject.activeInHierarchy)
 		{
-			if ((bool)Camera.main)
+			if (Camera.main)
 			{
 				mainCamera = Camera.main;
 			}

@@ -33,7 +33,7 @@ public class DeactivateCameraRoot : MonoBehaviour
 	public virtual void Activate()
 	{
 		objectToDeactivate.SetActive(true);
-		if ((bool)gs.selectedWeapon)
+		if (gs.selectedWeapon)
 		{
 			gs.SelectOurWeapon(gs.selectedWeapon.name);
 		}

@@ -42,58 +42,58 @@ public class EnableHelper : MonoBehaviour
 	/// </summary>
 	public virtual void Update()
 	{
-		if ((bool)enablerReferenceObject && enablerReferenceObject.activeSelf)
+		if (enablerReferenceObject && enablerReferenceObject.activeSelf)
 		{
-			if ((bool)fpsController && !fpsController.canControl)
+			if (fpsController && !fpsController.canControl)
 			{
 				fpsController.canControl = true;
 			}
 			// keepMouseLookDisabled only blocks the first mouse look here. mouseLook2 still
 			// follows the tagged object.
-			if (!keepMouseLookDisabled && (bool)mouseLook1 && !mouseLook1.enabled)
+			if (!keepMouseLookDisabled && mouseLook1 && !mouseLook1.enabled)
 			{
 				mouseLook1.enabled = true;
 			}
-			if ((bool)mouseLook2 && !mouseLook2.enabled)
+			if (mouseLook2 && !mouseLook2.enabled)
 			{
 				mouseLook2.enabled = true;
 			}
-			if ((bool)weaponManager && !weaponManager.canFire)
+			if (weaponManager && !weaponManager.canFire)
 			{
 				weaponManager.canFire = true;
 			}
-			if ((bool)weaponManager && !weaponManager.canChange)
+			if (weaponManager && !weaponManager.canChange)
 			{
 				weaponManager.canChange = true;
 			}
-			if ((bool)anyScript && !anyScript.enabled)
+			if (anyScript && !anyScript.enabled)
 			{
 				anyScript.enabled = true;
 			}
 		}
-		if (!(bool)enablerReferenceObject || !enablerReferenceObject.activeSelf)
+		if (!enablerReferenceObject || !enablerReferenceObject.activeSelf)
 		{
-			if ((bool)fpsController && fpsController.canControl)
+			if (fpsController && fpsController.canControl)
 			{
 				fpsController.canControl = false;
 			}
-			if (!keepMouseLookDisabled && (bool)mouseLook1 && mouseLook1.enabled)
+			if (!keepMouseLookDisabled && mouseLook1 && mouseLook1.enabled)
 			{
 				mouseLook1.enabled = false;
 			}
-			if ((bool)mouseLook2 && mouseLook2.enabled)
+			if (mouseLook2 && mouseLook2.enabled)
 			{
 				mouseLook2.enabled = false;
 			}
-			if ((bool)weaponManager && weaponManager.canFire)
+			if (weaponManager && weaponManager.canFire)
 			{
 				weaponManager.canFire = false;
 			}
-			if ((bool)weaponManager && weaponManager.canChange)
+			if (weaponManager && weaponManager.canChange)
 			{
 				weaponManager.canChange = false;
 			}
-			if ((bool)anyScript && anyScript.enabled)
+			if (anyScript && anyScript.enabled)
 			{
 				anyScript.enabled = false;
 			}
@@ -104,7 +104,7 @@ public class EnableHelper : MonoBehaviour
 		{
 			mouseLook1.enabled = false;
 		}
-		if (!(bool)enablerReferenceObject && GameObject.FindWithTag("EnableHelper") != null)
+		if (!enablerReferenceObject && GameObject.FindWithTag("EnableHelper") != null)
 		{
 			enablerReferenceObject = GameObject.FindWithTag("EnableHelper");
 		}

@@ -81,7 +81,7 @@ public class GunSelector : MonoBehaviour
 				}
 			}
 		}
-		if ((bool)selectedWeapon)
+		if (selectedWeapon)
 		{
 			selectedWeapon.SetActive(false);
 		}
@@ -124,13 +124,13 @@ public class GunSelector : MonoBehaviour
 	{
 		if (!thirdPerson)
 		{
-			if ((bool)weaponScript)
+			if (weaponScript)
 			{
 				if (!weaponScript.singleFire)
 				{
 					// Automatic weapons fire every frame the input is held, and running blocks
 					// firing. fireReference is cleared whenever this frame does not fire.
-					if ((im.isInput[0] && canFire && !variableHolder.controlObjects.Run) || (touchControl.userSettingBool[14] && im.isInput[55] && canFire && (bool)amm && !variableHolder.controlObjects.InsideCar && !variableHolder.controlObjects.Run))
+					if ((im.isInput[0] && canFire && !variableHolder.controlObjects.Run) || (touchControl.userSettingBool[14] && im.isInput[55] && canFire && amm && !variableHolder.controlObjects.InsideCar && !variableHolder.controlObjects.Run))
 					{
 						weaponScript.Fire(false);
 					}
@@ -174,7 +174,7 @@ public class GunSelector : MonoBehaviour
 			{
 				// With this setting, zoom goes only a third of the way to aimFOV. Example: default
 				// 60, aimFOV 30 gives (30-60)/3+60 = 50.
-				if (touchControl.userSettingBool[17] && (bool)amm)
+				if (touchControl.userSettingBool[17] && amm)
 				{
 					variableHolder.playerCamera.fieldOfView = Mathf.Lerp(variableHolder.playerCamera.fieldOfView, (weaponScript.aimFOV - ColorHelper.defaultFOV) / 3f + ColorHelper.defaultFOV, Time.deltaTime * 25f);
 				}
@@ -218,13 +218,13 @@ public class GunSelector : MonoBehaviour
 				previousWeaponName = variableHolder.controlObjects.selectedWeapon;
 				SelectOurWeapon(previousWeaponName);
 			}
-			if ((bool)weaponScript)
+			if (weaponScript)
 			{
-				if (variableHolder.controlObjects.fireReference && (bool)weaponScript)
+				if (variableHolder.controlObjects.fireReference && weaponScript)
 				{
 					weaponScript.Fire(false);
 				}
-				if ((bool)variableHolder)
+				if (variableHolder)
 				{
 					variableHolder.controlObjects.InvisibleRadar = weaponScript.invisibleToRadar;
 				}
@@ -235,7 +235,7 @@ public class GunSelector : MonoBehaviour
 			// The "NULL" marker makes the hide run once while remote weapons stay disabled;
 			// re-enabling then reselects, since the name differs.
 			previousWeaponName = "NULL";
-			if ((bool)selectedWeapon)
+			if (selectedWeapon)
 			{
 				selectedWeapon.SetActive(false);
 			}
@@ -249,7 +249,7 @@ public class GunSelector : MonoBehaviour
 	/// </summary>
 	public virtual void SelectOurWeapon(string weaponName)
 	{
-		if ((bool)weaponScript && !thirdPerson)
+		if (weaponScript && !thirdPerson)
 		{
 			StopReload();
 		}
@@ -278,7 +278,7 @@ public class GunSelector : MonoBehaviour
 				weaponList[i].SetActive(false);
 			}
 		}
-		if (!thirdPerson && (bool)selectedWeapon)
+		if (!thirdPerson && selectedWeapon)
 		{
 			variableHolder.controlObjects.selectedWeapon = selectedWeapon.name;
 			// secondaryWeapon records the other of slots 0 and 1; while slot 2 is held it records
@@ -300,7 +300,7 @@ public class GunSelector : MonoBehaviour
 
 	public virtual void Fire()
 	{
-		if ((bool)weaponScript)
+		if (weaponScript)
 		{
 			weaponScript.Fire(false);
 		}
@@ -309,7 +309,7 @@ public class GunSelector : MonoBehaviour
 	public virtual void Reload()
 	{
 		// Skipped while already reloading, for knives, and on remote copies.
-		if ((bool)weaponScript && !weaponScript.bulletTraceGeneratorScript.isReloading && weaponScript.gunType != GunType.Knife && !thirdPerson)
+		if (weaponScript && !weaponScript.bulletTraceGeneratorScript.isReloading && weaponScript.gunType != GunType.Knife && !thirdPerson)
 		{
 			weaponScript.bulletTraceGeneratorScript.StartCoroutine("Reload", 0f);
 		}
@@ -317,7 +317,7 @@ public class GunSelector : MonoBehaviour
 
 	public virtual void PlayReloadSoundRemote()
 	{
-		if (thirdPerson && (bool)weaponScript && weaponScript.gunType != GunType.Knife)
+		if (thirdPerson && weaponScript && weaponScript.gunType != GunType.Knife)
 		{
 			weaponScript.bulletTraceGeneratorScript.PlayReloadSound();
 		}
@@ -325,7 +325,7 @@ public class GunSelector : MonoBehaviour
 
 	public virtual void StopReload()
 	{
-		if ((bool)weaponScript)
+		if (weaponScript)
 		{
 			// String-based StopCoroutine only stops coroutines started by name, which matches the
 			// StartCoroutine("Reload", 0f) call in Reload.
@@ -337,11 +337,11 @@ public class GunSelector : MonoBehaviour
 
 	public virtual void SelectCurrentWeapon()
 	{
-		if ((bool)weaponScript)
+		if (weaponScript)
 		{
 			SelectOurWeapon(weaponScript.gameObject.name);
 		}
-		else if ((bool)selectedWeapon)
+		else if (selectedWeapon)
 		{
 			selectedWeapon.SendMessage("Initialize", thirdPerson, SendMessageOptions.DontRequireReceiver);
 		}
@@ -455,7 +455,7 @@ public class GunSelector : MonoBehaviour
 			bulletTraceGenerator.reserveAmmo = bulletTraceGenerator.ammoLimit;
 		}
 		// HUD counters show the held weapon, which may differ from the one refilled.
-		if ((bool)weaponScript && weaponScript.gunType != GunType.Knife)
+		if (weaponScript && weaponScript.gunType != GunType.Knife)
 		{
 			variableHolder.controlObjects.ammoCounter = weaponScript.bulletTraceGeneratorScript.ammo;
 			variableHolder.controlObjects.reserveAmmo = weaponScript.bulletTraceGeneratorScript.reserveAmmo;

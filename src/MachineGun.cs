@@ -107,7 +107,7 @@ public class MachineGun : MonoBehaviour
 					AssignValues(amm.miniWeaponList[i], i);
 				}
 			}
-			if ((bool)bulletTraceGeneratorScript)
+			if (bulletTraceGeneratorScript)
 			{
 				bulletTraceGeneratorScript.mg = this;
 				bulletTraceGeneratorScript.thirdPerson = thirdPerson;
@@ -127,11 +127,11 @@ public class MachineGun : MonoBehaviour
 				bulletTraceGeneratorScript.setupDone = false;
 				bulletTraceGeneratorScript.wp = wp;
 			}
-			if ((bool)muzzleFlashGeneratorScript)
+			if (muzzleFlashGeneratorScript)
 			{
 				muzzleFlashGeneratorScript.Setup();
 			}
-			if ((bool)bulletCaseGeneratorScript)
+			if (bulletCaseGeneratorScript)
 			{
 				bulletCaseGeneratorScript.rate = fireRate;
 				bulletCaseGeneratorScript.mg = this;
@@ -141,23 +141,23 @@ public class MachineGun : MonoBehaviour
 				// Once-mode clips stop the take-in, fire and reload clips from looping, and the
 				// component does not auto-play on enable.
 				GetComponent<Animation>().playAutomatically = false;
-				if ((bool)animations.idle)
+				if (animations.idle)
 				{
 					animations.idle.wrapMode = WrapMode.Once;
 				}
-				if ((bool)animations.takeIn)
+				if (animations.takeIn)
 				{
 					animations.takeIn.wrapMode = WrapMode.Once;
 				}
-				if ((bool)animations.fire)
+				if (animations.fire)
 				{
 					animations.fire.wrapMode = WrapMode.Once;
 				}
-				if ((bool)animations.reload)
+				if (animations.reload)
 				{
 					animations.reload.wrapMode = WrapMode.Once;
 				}
-				if ((bool)animations.noAmmoTakeIn)
+				if (animations.noAmmoTakeIn)
 				{
 					animations.noAmmoTakeIn.wrapMode = WrapMode.Once;
 				}
@@ -165,11 +165,11 @@ public class MachineGun : MonoBehaviour
 			canFire = true;
 			setupDone = true;
 		}
-		if ((bool)muzzleFlashGeneratorScript)
+		if (muzzleFlashGeneratorScript)
 		{
 			muzzleFlashGeneratorScript.Setup();
 		}
-		if ((bool)bulletTraceGeneratorScript)
+		if (bulletTraceGeneratorScript)
 		{
 			bulletTraceGeneratorScript.Setup();
 		}
@@ -181,7 +181,7 @@ public class MachineGun : MonoBehaviour
 			{
 				PlayTakeInAnimation(animations.takeIn.name);
 			}
-			else if ((bool)bulletTraceGeneratorScript)
+			else if (bulletTraceGeneratorScript)
 			{
 				if (bulletTraceGeneratorScript.ammo < 1)
 				{
@@ -199,7 +199,7 @@ public class MachineGun : MonoBehaviour
 			variableHolder.wp = wp;
 			variableHolder.weaponSpeed = playerSpeedMultiplier;
 			variableHolder.sniperScope = gunType == GunType.Sniper || gunType == GunType.Paintball;
-			if ((bool)scopeTexture)
+			if (scopeTexture)
 			{
 				variableHolder.currentSniperScope = scopeTexture;
 			}
@@ -226,7 +226,7 @@ public class MachineGun : MonoBehaviour
 			}
 			variableHolder.charging = -1;
 		}
-		if ((bool)bulletTraceGeneratorScript)
+		if (bulletTraceGeneratorScript)
 		{
 			takeInAudioSource.clip = takeInSound;
 			bulletTraceGeneratorScript.pointAudioSource.clip = takeInSound;
@@ -296,7 +296,7 @@ public class MachineGun : MonoBehaviour
 				{
 					variableHolder.controlObjects.fireReference = true;
 				}
-				if (!thirdPerson && single && (bool)variableHolder)
+				if (!thirdPerson && single && variableHolder)
 				{
 					variableHolder.SendMessage("SingleFire", SendMessageOptions.DontRequireReceiver);
 				}
@@ -319,7 +319,7 @@ public class MachineGun : MonoBehaviour
 	/// </summary>
 	public virtual void CrosshairSetup()
 	{
-		if ((bool)bulletTraceGeneratorScript)
+		if (bulletTraceGeneratorScript)
 		{
 			if (variableHolder.controlObjects.Scope)
 			{

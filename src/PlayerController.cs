@@ -643,7 +643,7 @@ public class PlayerController : MonoBehaviour
 			energy = 0f;
 		}
 		variableHolder.playerSpeed = speed;
-		if ((bool)ladderObject)
+		if (ladderObject)
 		{
 			distanceToLadder = Vector3.Distance(player.position, new Vector3(ladderObject.position.x, player.position.y, ladderObject.position.z));
 			// Leaving the ladder happens once the player is more than 1.75 horizontally from its

@@ -40,7 +40,7 @@ public class SmoothMovement : MonoBehaviour
 
 	public virtual void Update()
 	{
-		if ((bool)enablerReferenceObject)
+		if (enablerReferenceObject)
 		{
 			if (enablerReferenceObject.activeSelf)
 			{
@@ -63,7 +63,7 @@ public class SmoothMovement : MonoBehaviour
 				RotationRealism();
 			}
 		}
-		else if ((bool)GameObject.FindWithTag("EnableHelper"))
+		else if (GameObject.FindWithTag("EnableHelper"))
 		{
 			enablerReferenceObject = GameObject.FindWithTag("EnableHelper").gameObject;
 		}

@@ -426,7 +426,7 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		// XP is credited only for registered users, with more than 3 players in the room and
 		// inactive == "False". Any other value, including the initial empty string, blocks this
 		// kill's XP and then sets it to "False".
-		if ((bool)rmm.am && rmm.am.usrData.rankData != string.Empty)
+		if (rmm.am && rmm.am.usrData.rankData != string.Empty)
 		{
 			if (PhotonNetwork.room.playerCount > 3)
 			{
