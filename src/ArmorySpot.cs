@@ -53,7 +53,7 @@ public class ArmorySpot : MonoBehaviour
 			bm.blockDisplay = false;
 			// Tracking stops once the player has no team, is parented to something or is more than
 			// 5.5 units away. Stopping sets blockDisplay back to true.
-			if (vh.playerTeam == string.Empty || ourPlayer.parent != null || (double)distanceToSpot > 5.5)
+			if (vh.playerTeam == string.Empty || ourPlayer.parent != null || distanceToSpot > 5.5)
 			{
 				ourPlayer = null;
 				vh = null;

@@ -637,13 +637,13 @@ public class ConnectMenu : Photon.MonoBehaviour
 		GUI.color = Color.white;
 
 		// Check if server have login requirements
-		bool logedInReq = ((string)pm.createdServers[selectedRoom].serverInfo.customProperties["RegisteredOnly"] == null
+		bool canJoin = ((string)pm.createdServers[selectedRoom].serverInfo.customProperties["RegisteredOnly"] == null
 			|| (string)pm.createdServers[selectedRoom].serverInfo.customProperties["RegisteredOnly"] == bool.FalseString
 				|| ((string)pm.createdServers[selectedRoom].serverInfo.customProperties["RegisteredOnly"] == bool.TrueString
 				&& hash.Length == 32));
 
 		// Button Connect
-		if (logedInReq && SpaceDScript.DoButton(new Rect(485f, 503f, 250f, 55f), "JOIN SERVER")) {
+		if (canJoin && SpaceDScript.DoButton(new Rect(485f, 503f, 250f, 55f), "JOIN SERVER")) {
 			if ((string)pm.createdServers[selectedRoom].serverInfo.customProperties["Password"] == string.Empty
 				|| MD5.md5(enteredPassword) == (string)pm.createdServers[selectedRoom].serverInfo.customProperties["Password"]) {
 				// This server doesn't have password, so let's try to join
@@ -706,7 +706,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 		}
 
 		// Check if server have login requirements
-		if (!logedInReq)
+		if (!canJoin)
 			GUILayout.Box("Only registered members can join", GUILayout.Width(250), GUILayout.Height(50));
 
 		GUILayout.EndVertical();

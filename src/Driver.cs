@@ -236,14 +236,14 @@ public class Driver : UnityEngine.MonoBehaviour
     }
 
     /// <summary>
-    /// Immediate gunner exit that only turns off the gunner camera and releases the gun if vh1
+    /// Immediate gunner exit that only turns off the gunner camera and releases the gun if playerVh
     /// holds it.
     /// </summary>
-    public void QuickLeaveGunnerSeat(VariableHolder vh1)
+    public void QuickLeaveGunnerSeat(VariableHolder playerVh)
     {
         this.StopAllCoroutines();
         this.hs.gunnerCamera.SetActive(false);
-        if (this.mountedGun.vh && this.mountedGun.vh == vh1)
+        if (this.mountedGun.vh && this.mountedGun.vh == playerVh)
         {
             this.mountedGun.vh = null;
         }
@@ -319,10 +319,10 @@ public class Driver : UnityEngine.MonoBehaviour
         yield break;
     }
 
-    public void QuickLeavePassengerSeat(VariableHolder vh1)
+    public void QuickLeavePassengerSeat(VariableHolder playerVh)
     {
         this.StopAllCoroutines();
-        if (this.vh == vh1)
+        if (this.vh == playerVh)
         {
             this.vh = null;
         }

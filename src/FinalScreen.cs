@@ -80,7 +80,7 @@ public class FinalScreen : MonoBehaviour
             // the row reads as unregistered.
             if (rmm.am && rmm.am.usrData.rankData != string.Empty)
             {
-                GUILayout.Label(rmm.wkw.totalXP1.ToString());
+                GUILayout.Label(rmm.wkw.totalXP.ToString());
 
             }
             else

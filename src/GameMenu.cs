@@ -101,8 +101,8 @@ public class GameMenu : MonoBehaviour {
 		
 		
 		//Load Vehicles...
-		Object ThreeWheelerTemp = Resources.LoadAssetAtPath( "Assets/Prefabs/Vehicles/Hummer.prefab", typeof( Object ) );
-		_Hummer = ThreeWheelerTemp as GameObject;
+		Object HummerTemp = Resources.LoadAssetAtPath( "Assets/Prefabs/Vehicles/Hummer.prefab", typeof( Object ) );
+		_Hummer = HummerTemp as GameObject;
 		
 		Object JetShipTemp = Resources.LoadAssetAtPath( "Assets/Prefabs/Vehicles/JetShip.prefab", typeof( Object ) );
 		_JetShip = JetShipTemp as GameObject;
@@ -261,7 +261,7 @@ public class GameMenu : MonoBehaviour {
 	}
 		
 	//some meshes can have standart shaders wrongly converted so we need to repair them like this before we add other shaders
-	IEnumerator AssignDamageAreas(){
+	IEnumerator RepairShaders(){
 		
 		//find all Mesh renderers
 		MeshRenderer[] meshRnd = FindObjectsOfType(typeof(MeshRenderer)) as MeshRenderer[];
@@ -294,9 +294,9 @@ public class GameMenu : MonoBehaviour {
 		//lets give OnLevelWasLoaded to finish it's job first
 		yield return new WaitForSeconds(0.25f);
 		
-		StartCoroutine(AssignDamageAreas());
+		StartCoroutine(RepairShaders());
 		
-		//lets give AssignDamageAreas to finish it's job first
+		//lets give RepairShaders to finish it's job first
 		yield return new WaitForSeconds (0.25f);
 		
 		Transform tempMetalObjects = null;

@@ -171,7 +171,7 @@ public class GrenadeThrower : Photon.MonoBehaviour
 	}
 	
 	[RPC]
-	private void SpawnOnNetwork(Vector3 pos, Quaternion rot, int id1, string itemName, string tn)
+	private void SpawnOnNetwork(Vector3 pos, Quaternion rot, int viewID, string itemName, string tn)
 	{		
 		if(itemName == "PlasmaGrenade")
 		{
@@ -192,7 +192,7 @@ public class GrenadeThrower : Photon.MonoBehaviour
 					grn.Deactivate();
 				}
 				
-				grn.gameObject.AddComponent<PhotonView>().viewID = id1;
+				grn.gameObject.AddComponent<PhotonView>().viewID = viewID;
 				
 				if(photonView.isMine)
 				{					
@@ -233,7 +233,7 @@ public class GrenadeThrower : Photon.MonoBehaviour
 					tpm.Deactivate();
 				}
 				
-				tpm.gameObject.AddComponent<PhotonView>().viewID = id1;
+				tpm.gameObject.AddComponent<PhotonView>().viewID = viewID;
 				
 				tpm.playerInstance = vh;
 				tpm.enabled = true;
@@ -245,7 +245,7 @@ public class GrenadeThrower : Photon.MonoBehaviour
 					tpm.spawnIndex = mineIndex;	
 					// Records the mine position with its view ID in w so late joiners can be sent
 					// the mine again.
-					spawnedMines[mineIndex] = new Vector4(pos.x, pos.y, pos.z, (float)id1);
+					spawnedMines[mineIndex] = new Vector4(pos.x, pos.y, pos.z, (float)viewID);
 					
 					// Index stops at the last slot, so beyond three mines the last slot is
 					// overwritten.
@@ -274,7 +274,7 @@ public class GrenadeThrower : Photon.MonoBehaviour
 					tmh.Deactivate();
 				}
 				
-				tmh.gameObject.AddComponent<PhotonView>().viewID = id1;
+				tmh.gameObject.AddComponent<PhotonView>().viewID = viewID;
 				
 				if(photonView.isMine)
 				{					

@@ -54,7 +54,7 @@ public class HummerSync : Photon.MonoBehaviour
 	public float currentHPData = 0f;
 	private float respawnTime = 0;
 	private float updateRate = 0.25f;
-	private float nextbulletUpdateTime = 0.0F;
+	private float nextUpdateTime = 0.0F;
 	private float positionSmoother = 18f;
 	
 	[HideInInspector]
@@ -279,14 +279,14 @@ public class HummerSync : Photon.MonoBehaviour
 			passengerDoor.SetActive(!passengerSeat.vh && passengerSeat.transform.childCount==0);
 		}
 
-		if (Time.time - updateRate > nextbulletUpdateTime)
+		if (Time.time - updateRate > nextUpdateTime)
 		{
-			nextbulletUpdateTime = Time.time - Time.deltaTime;
+			nextUpdateTime = Time.time - Time.deltaTime;
 		}
 		
-		while (nextbulletUpdateTime < Time.time)
+		while (nextUpdateTime < Time.time)
 		{
-			nextbulletUpdateTime += updateRate;
+			nextUpdateTime += updateRate;
 			
 			//Set car HP at server and reset all of the damage
 			if(rmm.gameStatus != "Play")
@@ -593,9 +593,9 @@ public class HummerSync : Photon.MonoBehaviour
 		}
 	}
 
-	private void SetupData(float data1, float data2)
+	private void SetupData(float hp, float respawnAt)
 	{
-		float[] intialValues = new float[2]{data1,data2};
+		float[] intialValues = new float[2]{hp,respawnAt};
 		
 		//Set car HP and respawn time at server
 		ExitGames.Client.Photon.Hashtable hT = new ExitGames.Client.Photon.Hashtable();
@@ -851,10 +851,10 @@ public class HummerSync : Photon.MonoBehaviour
 			}
 		}
 
-		float dmg = ((float[])PhotonNetwork.room.customProperties[vehicleHPProperties])[0];
-		dmg -= colDMG;
+		float hpAfterHit = ((float[])PhotonNetwork.room.customProperties[vehicleHPProperties])[0];
+		hpAfterHit -= colDMG;
 		
-		if(dmg > 0f || jetShip)
+		if(hpAfterHit > 0f || jetShip)
 		{
 			DoDamage(colDMG);
 		}
@@ -922,10 +922,10 @@ public class HummerSync : Photon.MonoBehaviour
 		if(photonView != null && photonView.isMine)
 		{
 			//Do damage
-			float loseHP = ((float[])PhotonNetwork.room.customProperties[vehicleHPProperties])[0];
-			loseHP -= dmg;
+			float remainingHP = ((float[])PhotonNetwork.room.customProperties[vehicleHPProperties])[0];
+			remainingHP -= dmg;
 			
-			if(loseHP<0f)
+			if(remainingHP<0f)
 			{
 				//Check for player inside
 				if(playersInside.Count > 0)
@@ -946,7 +946,7 @@ public class HummerSync : Photon.MonoBehaviour
 					}
 				}
 
-				if(loseHP > -9999f)
+				if(remainingHP > -9999f)
 				{
 					SetupData(-9999f, (float)PhotonNetwork.time + 35f);
 				}
@@ -955,7 +955,7 @@ public class HummerSync : Photon.MonoBehaviour
 			}
 			else
 			{
-				SetupData(loseHP, 0f);
+				SetupData(remainingHP, 0f);
 			}
 		}
 	}
@@ -977,7 +977,7 @@ public class HummerSync : Photon.MonoBehaviour
 		if(dvo) StartCoroutine(dvo.GetComponent<DestroyedVehicle>().explosion.Initialize(destroyedSpawn, vehicleRotation));
 	}
 	
-	IEnumerator AssignPhotonView(int id1)
+	IEnumerator AssignPhotonView(int viewID)
 	{
 		finishedAssigningPhotonView = false;
 		
@@ -1007,7 +1007,7 @@ public class HummerSync : Photon.MonoBehaviour
 		
 		photonView.ObservedComponents = oc;
 		
-		photonView.viewID = id1;
+		photonView.viewID = viewID;
 		
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
@@ -1019,25 +1019,25 @@ public class HummerSync : Photon.MonoBehaviour
 		finishedAssigningPhotonView = true;
 	}
 	
-	private void SetNewVehicleOwner(string key, int value, string key2, PhotonPlayer pl)
+	private void SetNewVehicleOwner(string ownerIDKey, int value, string ownerKey, PhotonPlayer pl)
 	{
 		//Set new owner for the vehicle
 		ExitGames.Client.Photon.Hashtable hT = new ExitGames.Client.Photon.Hashtable();
-		if(key != string.Empty)
+		if(ownerIDKey != string.Empty)
 		{
 			if(value > -1)
 			{
-				hT.Add (key, value);
+				hT.Add (ownerIDKey, value);
 			}
 			else
 			{
-				hT.Add (key, null);
+				hT.Add (ownerIDKey, null);
 			}
 		}
 		
-		if(key2 != string.Empty)
+		if(ownerKey != string.Empty)
 		{
-			hT.Add (key2, pl);
+			hT.Add (ownerKey, pl);
 		}
 		
 		PhotonNetwork.room.SetCustomProperties(hT);

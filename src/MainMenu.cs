@@ -96,8 +96,7 @@ public class MainMenu:MonoBehaviour
 			// "True" turns it on when read back.
 			PlayerPrefs.SetString("ClanTag",showClan.ToString());
 		}else{
-			string showAsString = PlayerPrefs.GetString("ClanTag");
-			if(showAsString == "True")
+			if(PlayerPrefs.GetString("ClanTag") == "True")
 			{
 				showClan = true;
 				
@@ -148,9 +147,7 @@ public class MainMenu:MonoBehaviour
 			
 			if(www.error == null)
 			{
-				string jsonString = www.text;
-				
-				JSONObject filesJson = new JSONObject(jsonString);
+				JSONObject filesJson = new JSONObject(www.text);
 				
 				// Each entry is expected to hold string fields "varname" and "value". Entries are
 				// appended, so a repeated fetch adds duplicates. The last "Version" entry found
@@ -230,10 +227,8 @@ public class MainMenu:MonoBehaviour
 			cm.clanName = string.Empty;
 		}
 		
-		string pName = cm.playerName;
-		
 		// A leading space clears the whole name, so a name can never start with a space.
-		if(pName.StartsWith(" "))
+		if(cm.playerName.StartsWith(" "))
 		{
 			cm.playerName = string.Empty;
 		}
@@ -318,16 +313,16 @@ public class MainMenu:MonoBehaviour
 				
 				GUILayout.EndArea();
 		
-				float interfaceStartX = Input.mousePosition.x;
-				float interfaceStartY = Input.mousePosition.y;
+				float mouseX = Input.mousePosition.x;
+				float mouseY = Input.mousePosition.y;
 	
 				// Input.mousePosition has its origin at the bottom, while GUI rects use the top,
 				// so y is flipped before the hit test.
-				interfaceStartY = Screen.height - interfaceStartY;
+				mouseY = Screen.height - mouseY;
 				
 				Rect facebookIconRect = new Rect(Screen.width - 120,Screen.height - 55,100,50);
 				
-				if(facebookIconRect.Contains(new Vector3(interfaceStartX,interfaceStartY,Input.mousePosition.z)))
+				if(facebookIconRect.Contains(new Vector3(mouseX,mouseY,Input.mousePosition.z)))
 				{
 					GUI.color = new Color(1,1,1,1f);
 					

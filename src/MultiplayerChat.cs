@@ -43,14 +43,14 @@ public class MultiplayerChat : Photon.MonoBehaviour
 		public float timer;
 		public float fadeValue;
 
-		public ChatData(string string0, string string1, string string2, Color color2, float timer1, float fade)
+		public ChatData(string type, string sender, string message, Color messageColor, float time, float fade)
 			: base()
 		{
-			messageType = string0;
-			name = string1;
-			text = string2;
-			color = color2;
-			timer = timer1;
+			messageType = type;
+			name = sender;
+			text = message;
+			color = messageColor;
+			timer = time;
 			fadeValue = fade;
 		}
 	}
@@ -200,10 +200,10 @@ public class MultiplayerChat : Photon.MonoBehaviour
 
 	void SendChat(bool team)
 	{
-		string team2;
+		string teamName;
 		string name;
 		name = PhotonNetwork.player.name;
-		team2 = (string)PhotonNetwork.player.customProperties["TeamName"];
+		teamName = (string)PhotonNetwork.player.customProperties["TeamName"];
 		if (this.chatInput.Replace(" ", string.Empty) != string.Empty)
 		{
 			string mType;
@@ -230,7 +230,7 @@ public class MultiplayerChat : Photon.MonoBehaviour
 			text = text.Replace("<", "< ");
 			text = text.Replace("\n", string.Empty);
 			text = CensoreChat(text);
-			base.photonView.RPC("SendChatMessage", PhotonTargets.All, mType, text, name, team2, team);
+			base.photonView.RPC("SendChatMessage", PhotonTargets.All, mType, text, name, teamName, team);
 			this.chatInput = string.Empty;
 			// Each send adds 1.5 seconds and the counter drains at one second per second, so a
 			// second message within about 0.85 seconds pushes it past 2.15 and imposes a 5 second
@@ -313,11 +313,11 @@ public class MultiplayerChat : Photon.MonoBehaviour
 	{
 		fs.ShowFInalScreen();
 		print("Define Message of Round/|/|/|/|/|/|/|/|/|/|");
-		string adv = string.Empty;
+		string senderName = string.Empty;
 		// The stored name carries the ": " suffix added in SendChatMessage; removing ':' leaves
 		// just the name and a trailing space.
-		adv = name.Replace(":",string.Empty);
-		messageOfRound = new ChatData(messageType, adv,text, Color.white, 0f, 0f);
+		senderName = name.Replace(":",string.Empty);
+		messageOfRound = new ChatData(messageType, senderName,text, Color.white, 0f, 0f);
 		StartCoroutine(fadeIn());
 
 

@@ -19,7 +19,7 @@ public class NameLabel : MonoBehaviour{
 	public PlayerDamage pd;
 	public PlayerLocationSync pls;
 	private int previousMemberType=-1;
-	private float offset;
+	private float cameraDistance;
 	private float ofst;
 	private Camera mainC;
 	void LateUpdate () {
@@ -38,11 +38,11 @@ public class NameLabel : MonoBehaviour{
 			// moved parent.
 			Vector3 vp=new Vector3(player.localPosition.x,player.localPosition.y+2.6f,	player.localPosition.z);
 			Vector3 sp=Camera.main.WorldToViewportPoint(vp);
-			offset=Vector3.Distance(mainC.transform.position,player.position);
+			cameraDistance=Vector3.Distance(mainC.transform.position,player.position);
 			// Distance is capped at 40, so the extra lift is at most 40/1000 = 0.04 of the
 			// viewport height.
-			if(offset<40f){
-				ofst=offset;
+			if(cameraDistance<40f){
+				ofst=cameraDistance;
 			}else{
 				ofst=40f;
 			}

@@ -55,7 +55,7 @@ public class PassengerSeat : MonoBehaviour {
 	
 	if(weInside)
 	{				
-		if(im.isInputDown[14])
+		if(im.isInputDown[(int)InputKeys.Interact])
 		{
 			// One key both enters and leaves, depending on whether the player is already parented.
 			if(OutPlayerInside.transform.parent != passParent)

@@ -25,7 +25,7 @@ public class PlayerDamage : Photon.MonoBehaviour {
     [HideInInspector]
     public bool Headshot, Grenade, CarImpact;
     bool inactive, weKilled, disableXP = true;
-    Vector3 temp1, hitPos;
+    Vector3 shakeAngles, hitPos;
 
     private VariableHolder vh;
     private PlayerLocationSync pls;
@@ -226,14 +226,14 @@ public class PlayerDamage : Photon.MonoBehaviour {
         }
     }
 
-    private void FallDamage(float s1)
+    private void FallDamage(float damage)
     {
         if (photonView.isMine == false)
         {
             return;
         }
 
-        float[] info = new float[6] { -2, s1, pls.player.position.x, pls.player.position.z, 0f, 0f };
+        float[] info = new float[6] { -2, damage, pls.player.position.x, pls.player.position.z, 0f, 0f };
         TotalDamage(info);
     }
 
@@ -493,11 +493,11 @@ public class PlayerDamage : Photon.MonoBehaviour {
     }
 
     [RPC]
-    private void SpawnOnNetwork(Vector3 pos, Quaternion rot, int id1, string ammo, int killerID)
+    private void SpawnOnNetwork(Vector3 pos, Quaternion rot, int viewID, string ammo, int killerID)
     {
         var hold = (GameObject)Instantiate(coin, pos, rot);
         PhotonView photonView = hold.GetComponent<PhotonView>();
-        photonView.viewID = id1;
+        photonView.viewID = viewID;
 
         hold.SendMessage("AssignOurPlayer", killerID);
 
@@ -550,13 +550,13 @@ public class PlayerDamage : Photon.MonoBehaviour {
             }
             else if (pls.amm.miniWeaponList[wp].damage.torso >= bdyPart)
             {
-                float stuff = 1f;
+                float falloffDamage = 1f;
                 if (bdyPart > 0 && pls.amm.miniWeaponList[wp].damage.torso > 0f)
                 {
-                    stuff -= Mathf.Clamp01(bdyPart / pls.amm.miniWeaponList[wp].damage.torso);
+                    falloffDamage -= Mathf.Clamp01(bdyPart / pls.amm.miniWeaponList[wp].damage.torso);
                 }
-                stuff = stuff * pls.amm.miniWeaponList[wp].damage.head;
-                damageDone = stuff;
+                falloffDamage = falloffDamage * pls.amm.miniWeaponList[wp].damage.head;
+                damageDone = falloffDamage;
                 explosivesDamage = damageDone;
             }
         }
@@ -569,16 +569,16 @@ public class PlayerDamage : Photon.MonoBehaviour {
 
     private IEnumerator FadeFPSDamage()
     {
-        while (fadeValueB > 0.001f || upFade > 0.001f || downFade > 0.001f || leftFade > 0.001f || rightFade > 0.001f || temp1.x > camRot.x + 0.001f || temp1.y > camRot.y + 0.001f)
+        while (fadeValueB > 0.001f || upFade > 0.001f || downFade > 0.001f || leftFade > 0.001f || rightFade > 0.001f || shakeAngles.x > camRot.x + 0.001f || shakeAngles.y > camRot.y + 0.001f)
         {
             fadeValueB = Mathf.Lerp(fadeValueB, 0f, Time.deltaTime * 2);
             upFade = Mathf.Lerp(upFade, 0f, Time.deltaTime * 2);
             downFade = Mathf.Lerp(downFade, 0f, Time.deltaTime * 2);
             leftFade = Mathf.Lerp(leftFade, 0f, Time.deltaTime * 2);
             rightFade = Mathf.Lerp(rightFade, 0f, Time.deltaTime * 2);
-            temp1.x = Mathf.LerpAngle(temp1.x, camRot.x, Time.deltaTime * smooth1);
-            temp1.y = Mathf.LerpAngle(temp1.y, camRot.y, Time.deltaTime * smooth1);
-            cameraShaker.localEulerAngles = temp1;
+            shakeAngles.x = Mathf.LerpAngle(shakeAngles.x, camRot.x, Time.deltaTime * smooth1);
+            shakeAngles.y = Mathf.LerpAngle(shakeAngles.y, camRot.y, Time.deltaTime * smooth1);
+            cameraShaker.localEulerAngles = shakeAngles;
             yield return null;
         }
         upFade = 0f;

@@ -625,7 +625,7 @@ public class PlayerGUI : MonoBehaviour {
 				if(!enterVehicle.main.gameObject.activeSelf) {
 					// The prompt text is set only when the prompt turns on, so a key rebinding
 					// while it is visible shows up only the next time.
-					composeInfoText = "Press ´<color="+ColorHelper.SelrilioYellowHexColor+">"+rmm.im.inputKey[14].ToString()+"</color>´ to enter/leave Vehicle";
+					composeInfoText = "Press ´<color="+ColorHelper.SelrilioYellowHexColor+">"+rmm.im.inputKey[(int)InputKeys.Interact].ToString()+"</color>´ to enter/leave Vehicle";
 					enterVehicle.main.gameObject.SetActive(true);
 					enterVehicle.main.text = composeInfoText;
 					enterVehicle.shadow.text = composeInfoText;
@@ -876,7 +876,7 @@ public class PlayerGUI : MonoBehaviour {
 
 	float distance = 40;
 
-	float tmpIm = -1;
+	float slideProgress = -1;
 
 	bool wkwInfoUpdateDone = true;
 	private IEnumerator UpdateInfoMessages(bool update) {
@@ -884,12 +884,12 @@ public class PlayerGUI : MonoBehaviour {
 		wkwInfoUpdateDone = false;
 
 		if(update) {
-			tmpIm = 0;
-			// tmpIm eases toward 1.1 and is clamped to 1, so the loop ends once it reaches 1
+			slideProgress = 0;
+			// slideProgress eases toward 1.1 and is clamped to 1, so the loop ends once it reaches 1
 			// instead of creeping toward 1 forever.
-			while(tmpIm < 1) {
-				tmpIm = Mathf.Lerp(tmpIm, 1.1f, Time.deltaTime * 8);
-				tmpIm = Mathf.Clamp(tmpIm, 0f, 1f);
+			while(slideProgress < 1) {
+				slideProgress = Mathf.Lerp(slideProgress, 1.1f, Time.deltaTime * 8);
+				slideProgress = Mathf.Clamp(slideProgress, 0f, 1f);
 
 				// The newest entry goes in row 0, older entries in the rows above it.
 				int tmpXPD = wkw.xpd.Count - 1;
@@ -908,7 +908,7 @@ public class PlayerGUI : MonoBehaviour {
 					
 						// Every row slides up 20 pixels over the animation, making room for the
 						// new bottom line.
-						ims[i].main.pixelOffset = new Vector2(-23, 213+(i*20)+20*tmpIm);		
+						ims[i].main.pixelOffset = new Vector2(-23, 213+(i*20)+20*slideProgress);	
 						ims[i].shadow.pixelOffset = new Vector2(ims[i].main.pixelOffset.x+1, ims[i].main.pixelOffset.y-1);						
 						ims[i].main.gameObject.SetActive(true);
 	
@@ -940,7 +940,7 @@ public class PlayerGUI : MonoBehaviour {
 		wkwInfoUpdateDone = true;
 	}
 	public void AssignWeapon(string weaponName) {
-		string compose = "Press <color='yellow'>'"+rmm.im.inputKey[14].ToString()+"'</color> to pick <color='yellow'>'"+weaponName+"'</color>";
+		string compose = "Press <color='yellow'>'"+rmm.im.inputKey[(int)InputKeys.Interact].ToString()+"'</color> to pick <color='yellow'>'"+weaponName+"'</color>";
 		weaponToPick.main.gameObject.SetActive(true);
 		weaponToPick.main.text = compose;
 		weaponToPick.shadow.text = compose;

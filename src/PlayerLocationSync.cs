@@ -111,12 +111,12 @@ public class PlayerLocationSync : Photon.MonoBehaviour {
 			ts=gameObject.GetComponent<TeamSetup>();
 			pd=gameObject.GetComponent<PlayerDamage>();
 			
-			GameObject gndf=GameObject.FindWithTag("Network");
-			rmm=gndf.GetComponent<RoomMultiplayerMenu>();
-			rs=gndf.GetComponent<RadarSystem>();
-			pg=gndf.GetComponent<PlayerGUI>();
-			wkw=gndf.GetComponent<WhoKilledWho>();
-			im=gndf.GetComponent<InputManager>();
+			GameObject networkObject=GameObject.FindWithTag("Network");
+			rmm=networkObject.GetComponent<RoomMultiplayerMenu>();
+			rs=networkObject.GetComponent<RadarSystem>();
+			pg=networkObject.GetComponent<PlayerGUI>();
+			wkw=networkObject.GetComponent<WhoKilledWho>();
+			im=networkObject.GetComponent<InputManager>();
 			
 			tmpXX8=GameObject.FindWithTag("xxx8");
 			uy=tmpXX8.GetComponent<uy75>();
@@ -771,15 +771,15 @@ public class PlayerLocationSync : Photon.MonoBehaviour {
 	}
 	
 	#region WEAPON_ITEM
-	public void DestroyWeaponItem(string nameWeap) {
-		photonView.RPC("DestroyWeaponItemRemote",PhotonTargets.All,nameWeap);
+	public void DestroyWeaponItem(string identificator) {
+		photonView.RPC("DestroyWeaponItemRemote",PhotonTargets.All,identificator);
 	}
 	
 	[RPC]
-	private void DestroyWeaponItemRemote(string nameWeapRemote) {
+	private void DestroyWeaponItemRemote(string identificator) {
 		//All from PLS for safex
 		for (int n=0;n<opcs.items.Length;n++) {
-			if (opcs.items[n].identificator==nameWeapRemote) {
+			if (opcs.items[n].identificator==identificator) {
 				opcs.items[n].QuickDeactivate ();
 			}
 		}
@@ -797,7 +797,7 @@ public class PlayerLocationSync : Photon.MonoBehaviour {
 		if (photonView.isMine) {
 			// Only the owner knows its real ammo counts. Remotes build the same item with zeros
 			// for ammo, and they share the identifier that comes with the RPC.
-			opcs.GetWeaponItem().Initialize(weaponSpawnObject.position,weaponSpawnObject.rotation,vh.controlObjects.selectedWeapon.ToString()+"§"+vh.controlObjects.ammoCounter.ToString()+"§"+vh.controlObjects.reserveAmmo.ToString()+"§"+identificator);
+			opcs.GetWeaponItem().Initialize(weaponSpawnObject.position,weaponSpawnObject.rotation,vh.controlObjects.selectedWeapon+"§"+vh.controlObjects.ammoCounter.ToString()+"§"+vh.controlObjects.reserveAmmo.ToString()+"§"+identificator);
 		}
 		else {
 			opcs.GetWeaponItem().Initialize(weaponSpawnObject.position,weaponSpawnObject.rotation,vh.controlObjects.selectedWeapon+"§0§0§"+identificator) ;

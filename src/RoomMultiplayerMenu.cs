@@ -230,7 +230,7 @@ public class RoomMultiplayerMenu : Photon.MonoBehaviour
 		os.enabled = isPaused;
 		if (!os.enabled)
 		{
-			if (im.isInputDown[10])os.DoFullScreen();
+			if (im.isInputDown[(int)InputManager.Keys.FULLSCREEN])os.DoFullScreen();
 		}
 		if (isPaused || spawnMenu)
 		{

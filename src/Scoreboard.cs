@@ -10,11 +10,11 @@ public class Scoreboard : Photon.MonoBehaviour
 
     private Vector2 weaponsScroll = Vector2.zero;
 
-    private Vector2 scroll3 = Vector2.zero;
+    private Vector2 teamsScroll = Vector2.zero;
 
-    private Vector2 scroll5 = Vector2.zero;
+    private Vector2 spectatorsScroll = Vector2.zero;
 
-    private Vector2 scroll1 = Vector2.zero;
+    private Vector2 slotsScroll = Vector2.zero;
 
     private string tempRegion = string.Empty;
 
@@ -49,7 +49,7 @@ public class Scoreboard : Photon.MonoBehaviour
             // within the same pass.
             List<ArmoryMainMenu.Weapon> weapons = new List<ArmoryMainMenu.Weapon>();
             GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-            scroll1 = GUILayout.BeginScrollView(scroll1, new GUILayoutOption[] { GUILayout.Width(210f), GUILayout.Height(170f) });
+            slotsScroll = GUILayout.BeginScrollView(slotsScroll, new GUILayoutOption[] { GUILayout.Width(210f), GUILayout.Height(170f) });
             GUILayout.BeginVertical(new GUILayoutOption[0]);
             this.DrawWeaponUnit("Primary", -2, ArmoryMainMenu.WeaponType.Primary, this.rmm.amm.selectedPrimary.icon, false);
             this.DrawWeaponUnit("Secondary", -3, ArmoryMainMenu.WeaponType.Secondary, this.rmm.amm.selectedSecondary.icon, false);
@@ -375,7 +375,7 @@ public class Scoreboard : Photon.MonoBehaviour
         GUILayout.Space(80f);
         GUILayout.BeginHorizontal(new GUILayoutOption[0]);
         GUILayout.Space(185f);
-        this.scroll3 = GUILayout.BeginScrollView(this.scroll3, true, true, new GUILayoutOption[] { GUILayout.Width(725f), GUILayout.Height(300f) });
+        this.teamsScroll = GUILayout.BeginScrollView(this.teamsScroll, true, true, new GUILayoutOption[] { GUILayout.Width(725f), GUILayout.Height(300f) });
         GUILayout.BeginHorizontal(new GUILayoutOption[0]);
         GUILayout.BeginVertical(new GUILayoutOption[0]);
         this.DrawPlayersOnScoreBoard(this.rmm.blueTeam, ColorHelper.SelrilioBlue);
@@ -389,7 +389,7 @@ public class Scoreboard : Photon.MonoBehaviour
         GUILayout.Space(40f);
         GUILayout.BeginHorizontal(new GUILayoutOption[0]);
         GUILayout.Space(186f);
-        this.scroll5 = GUILayout.BeginScrollView(this.scroll5, true, true, new GUILayoutOption[] { GUILayout.Width(725f), GUILayout.Height(70f) });
+        this.spectatorsScroll = GUILayout.BeginScrollView(this.spectatorsScroll, true, true, new GUILayoutOption[] { GUILayout.Width(725f), GUILayout.Height(70f) });
         GUILayout.BeginHorizontal(new GUILayoutOption[0]);
         this.DrawPlayersOnScoreBoard(this.rmm.spectators, Color.white);
         GUILayout.EndHorizontal();
@@ -410,7 +410,7 @@ public class Scoreboard : Photon.MonoBehaviour
             {
                 // The local player is drawn at full opacity and everyone else at 45% alpha. The
                 // alpha is reset to white before the icons and stats are drawn.
-                if ((object)PhotonNetwork.player == (object)players[i])
+                if (PhotonNetwork.player == players[i])
                 {
                     GUI.color = Color.white;
                 }
@@ -432,16 +432,16 @@ public class Scoreboard : Photon.MonoBehaviour
                     // The icon depends on the absolute value of "Logged". A value of 1 gives the
                     // first icon, 2 to 100 give the top icon, above 100 gives the logged icon, and
                     // 0 shows nothing.
-                    int num = Mathf.Abs((int)players[i].customProperties["Logged"]);
-                    if (num > 0)
+                    int memberType = Mathf.Abs((int)players[i].customProperties["Logged"]);
+                    if (memberType > 0)
                     {
-                        if (num == 1)
+                        if (memberType == 1)
                         {
                             GUILayout.Label(this.rmm.firstIcon, new GUILayoutOption[] { GUILayout.Width(15f), GUILayout.Height(15f) });
                         }
                         else
                         {
-                            if (num > 100)
+                            if (memberType > 100)
                             {
                                 GUILayout.Label(this.rmm.loggedIcon, new GUILayoutOption[] { GUILayout.Width(15f), GUILayout.Height(15f) });
                             }

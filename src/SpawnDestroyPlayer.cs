@@ -28,7 +28,7 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
     }
 
     [RPC]
-    void SpawnOnNetwork(Vector3 pos, Quaternion rot, int id1, PhotonPlayer newPlayer, 
+    void SpawnOnNetwork(Vector3 pos, Quaternion rot, int viewID, PhotonPlayer newPlayer, 
         bool isSpectator)
     {
         if (newPlayer != null) {            
@@ -52,7 +52,7 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
                     // Spectators are instantiated fresh rather than taken from the pool, and they
                     // return before any pooled player handling.
                     GameObject p = Instantiate(spectator, pos, rot) as GameObject;
-					p.GetComponent<PhotonView>().viewID = id1;
+					p.GetComponent<PhotonView>().viewID = viewID;
                     p.name = newPlayer.name;
                     p.SendMessage("Setup", false, SendMessageOptions.DontRequireReceiver);
                     return;
@@ -66,7 +66,7 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
                     }
                     // Must start a new coroutine gracefully in order the fully deactivate the player
                     if (activatePlayer != null) StopCoroutine(activatePlayer);
-                    StartCoroutine(activatePlayer = ActivatePlayer(op.ourPlayerInstance, newPlayer.name, id1, pos, rot));
+                    StartCoroutine(activatePlayer = ActivatePlayer(op.ourPlayerInstance, newPlayer.name, viewID, pos, rot));
                 } 
                 else 
                 {                
@@ -86,7 +86,7 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
                     {
                         // Adding the view here ties the pooled object to the owner's network
                         // stream.
-                        op.remotePlayers[returnedInstance].gameObject.AddComponent<PhotonView>().viewID = id1;
+                        op.remotePlayers[returnedInstance].gameObject.AddComponent<PhotonView>().viewID = viewID;
                         op.remotePlayers[returnedInstance].name = newPlayer.name;
                         op.remotePlayers[returnedInstance].SpawnPlayer(pos, rot);
                     }
@@ -95,7 +95,7 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
                         // The slot just filled is skipped. Any other slot holding this owner's
                         // view is a stale earlier spawn.
                         if (i != returnedInstance && op.remotePlayers[i].playerTeam != string.Empty && op.remotePlayers[i].GetComponent<PhotonView>() != null) { 
-                            PhotonView pv = (PhotonView)op.remotePlayers[i].GetComponent<PhotonView>();
+                            PhotonView pv = op.remotePlayers[i].GetComponent<PhotonView>();
                             if (pv.owner != null && pv.owner == newPlayer) {
                                 op.remotePlayers[i].DeactivatePlayer();
                             }
@@ -113,12 +113,12 @@ public class SpawnDestroyPlayer : Photon.MonoBehaviour {
     /// Waits three frames so DeactivatePlayer's teardown finishes before a new PhotonView is added
     /// to the same object.
     /// </summary>
-    IEnumerator ActivatePlayer(VariableHolder pl, string nm, int id1, Vector3 pos, Quaternion rot)
+    IEnumerator ActivatePlayer(VariableHolder pl, string nm, int viewID, Vector3 pos, Quaternion rot)
     {
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
-        pl.gameObject.AddComponent<PhotonView>().viewID = id1;
+        pl.gameObject.AddComponent<PhotonView>().viewID = viewID;
         pl.name = nm;
         pl.SpawnPlayer(pos, rot);
     }

@@ -154,10 +154,10 @@ public class Tomahawk : Photon.MonoBehaviour
             collisions++;
 
             collidedObject = collision.collider.transform;
-            PlayerDamage explosion = null;
+            PlayerDamage hitPlayer = null;
             if (collidedObject.GetComponent<PlayerDamage>() != null)
             {
-                explosion = collidedObject.GetComponent<PlayerDamage>();
+                hitPlayer = collidedObject.GetComponent<PlayerDamage>();
                 collisions = 3;
             }
 
@@ -182,7 +182,7 @@ public class Tomahawk : Photon.MonoBehaviour
                 // are set everywhere.
                 photonView.RPC("HitTarget", PhotonTargets.All, sendRotation);
 
-                if (explosion != null)
+                if (hitPlayer != null)
                 {
                     // Layout: weapon index, 0, hit collider centre x and z, then axe x and z.
                     passInfo[0] = wp;
@@ -191,7 +191,7 @@ public class Tomahawk : Photon.MonoBehaviour
                     passInfo[3] = collision.collider.bounds.center.z;
                     passInfo[4] = transform.position.x;
                     passInfo[5] = transform.position.z;
-                    explosion.ExplosionDamage(passInfo);
+                    hitPlayer.ExplosionDamage(passInfo);
                 }
             }
         }

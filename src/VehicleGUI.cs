@@ -15,7 +15,7 @@ public class VehicleGUI : MonoBehaviour {
 	{
 		GUI.skin = guiSkin;	
 		// The same label is drawn twice: the shadow style first, then the main style on top.
-		GUI.Label(new Rect(Screen.width/2 - 100 , Screen.height-60, 200, 30), "Press ´" + im.inputKey[14].ToString() + "´ to sit into / leave the vehicle",  GUI.skin.GetStyle("NameLabelShadow"));		
-		GUI.Label(new Rect(Screen.width/2 - 100 , Screen.height-60, 200, 30), "Press ´" + im.inputKey[14].ToString() + "´ to sit into / leave the vehicle",  GUI.skin.GetStyle("NameLabel"));	
+		GUI.Label(new Rect(Screen.width/2 - 100 , Screen.height-60, 200, 30), "Press ´" + im.inputKey[(int)InputKeys.Interact].ToString() + "´ to sit into / leave the vehicle",  GUI.skin.GetStyle("NameLabelShadow"));		
+		GUI.Label(new Rect(Screen.width/2 - 100 , Screen.height-60, 200, 30), "Press ´" + im.inputKey[(int)InputKeys.Interact].ToString() + "´ to sit into / leave the vehicle",  GUI.skin.GetStyle("NameLabel"));	
 	}
 }

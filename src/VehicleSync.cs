@@ -60,9 +60,9 @@ public class VehicleSync : Photon.MonoBehaviour
 		/// </summary>
 		public List<float> sharedData = new List<float>();
 		
-		public SharedData(List<float> list1)
+		public SharedData(List<float> data)
 		{
-			this.sharedData = list1;
+			this.sharedData = data;
 		}
 	}
 

@@ -32,16 +32,16 @@ public class WhoKilledWho : Photon.MonoBehaviour
 
 		public float fadeValue;
 
-		public WhoKillWho(string string1, string string2, string string3, Color color2, Color color3, Vector2 killType1, float timer1, float fade1)
+		public WhoKillWho(string killer, string middleText, string killed, Color color, Color colorKilled, Vector2 killType, float timer, float fadeValue)
 		{
-			killer = string1;
-			middleText = string2;
-			killed = string3;
-			color = color2;
-			colorKilled = color3;
-			killType = killType1;
-			timer = timer1;
-			fadeValue = fade1;
+			this.killer = killer;
+			this.middleText = middleText;
+			this.killed = killed;
+			this.color = color;
+			this.colorKilled = colorKilled;
+			this.killType = killType;
+			this.timer = timer;
+			this.fadeValue = fadeValue;
 		}
 	}
 
@@ -51,10 +51,10 @@ public class WhoKilledWho : Photon.MonoBehaviour
 
 		public float timer { get; set; }
 
-		public whoYouKilled(string string1, float float2)
+		public whoYouKilled(string killed, float timer)
 		{
-			killed = string1;
-			timer = float2;
+			this.killed = killed;
+			this.timer = timer;
 		}
 	}
 
@@ -65,11 +65,11 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		public float timer;
 		public float regular;
 
-		public XPDisplay(string string1, float float2, float regular2)
+		public XPDisplay(string text, float timer, float regular)
 		{
-			text = string1;
-			timer = float2;
-			regular = regular2;
+			this.text = text;
+			this.timer = timer;
+			this.regular = regular;
 		}
 	}
 
@@ -115,7 +115,7 @@ public class WhoKilledWho : Photon.MonoBehaviour
 	public OptionsSetting os;
 
     [HideInInspector]
-	public int totalXP1;
+	public int totalXP;
 
     [HideInInspector]
 	public int highestMultikill;
@@ -195,8 +195,7 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		im = base.gameObject.GetComponent<InputManager>();
 		// All three fields end up pointing at one array, so writing an element through any of them
 		// changes the others.
-		string[] array3 = overallMultiKIll = (overallKillstreak = new string[3] { "0", "None", "None" });
-		overallXP = array3;
+		overallXP = overallMultiKIll = overallKillstreak = new string[3] { "0", "None", "None" };
 		ConnectedToRoom(PhotonNetwork.player.name);
 		xpd.Add(new XPDisplay("Press 'Tab' to open game menu", 30f, 0f));
 		xpd.Add(new XPDisplay("Press '" + im.inputKey[8].ToString() + "' to run faster", 30f, 0f));
@@ -215,17 +214,17 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		{
 			for (int i = 0; i < whoKillWho.Count; i++)
 			{
-				WhoKillWho whoKillWho = this.whoKillWho[i];
-				if (whoKillWho.timer > -0.1f)
+				WhoKillWho entry = this.whoKillWho[i];
+				if (entry.timer > -0.1f)
 				{
-					whoKillWho.timer -= Time.deltaTime;
-					if (whoKillWho.fadeValue < (float)(i + 1) - 0.01f)
+					entry.timer -= Time.deltaTime;
+					if (entry.fadeValue < (float)(i + 1) - 0.01f)
 					{
 						// Eases each entry toward its slot number (index + 1) at rate 4 per
 						// second, so entries slide as older ones drop out.
-						whoKillWho.fadeValue = Mathf.Lerp(whoKillWho.fadeValue, i + 1, Time.deltaTime * 4f);
+						entry.fadeValue = Mathf.Lerp(entry.fadeValue, i + 1, Time.deltaTime * 4f);
 					}
-					this.whoKillWho[i] = new WhoKillWho(whoKillWho.killer, whoKillWho.middleText, whoKillWho.killed, whoKillWho.color, whoKillWho.colorKilled, whoKillWho.killType, whoKillWho.timer, whoKillWho.fadeValue);
+					this.whoKillWho[i] = new WhoKillWho(entry.killer, entry.middleText, entry.killed, entry.color, entry.colorKilled, entry.killType, entry.timer, entry.fadeValue);
 				}
 				else
 				{
@@ -326,26 +325,26 @@ public class WhoKilledWho : Photon.MonoBehaviour
 	private void networkAddMessage(string killer, string killed, string team, string middleText, bool uncolor, Vector2 killType)
 	{
 		Color color = new Color();
-		Color color2 = new Color();
+		Color colorKilled = new Color();
 		if (!uncolor)
 		{
 			if (team == "RedTeam")
 			{
 				color = ColorHelper.SelrilioRed;
-				color2 = ColorHelper.SelrilioBlue;
+				colorKilled = ColorHelper.SelrilioBlue;
 			}
 			if (team == "BlueTeam")
 			{
 				color = ColorHelper.SelrilioBlue;
-				color2 = ColorHelper.SelrilioRed;
+				colorKilled = ColorHelper.SelrilioRed;
 			}
 		}
 		else
 		{
 			color = Color.white;
-			color2 = Color.white;
+			colorKilled = Color.white;
 		}
-		whoKillWho.Add(new WhoKillWho(killer, middleText, killed, color, color2, killType, 30f, 0f));
+		whoKillWho.Add(new WhoKillWho(killer, middleText, killed, color, colorKilled, killType, 30f, 0f));
 		// Keeps at most 6 feed lines by dropping the oldest.
 		if (whoKillWho.Count > 6)
 		{
@@ -535,7 +534,7 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		Hashtable hashtable = new Hashtable();
 		string playerName = PhotonNetwork.playerName;
 		string key = "HighestXP";
-		int num = totalXP1;
+		int value = totalXP;
 		for (int i = 0; i < 3; i++)
 		{
 			if (i == 1)
@@ -545,21 +544,21 @@ public class WhoKilledWho : Photon.MonoBehaviour
 				{
 					highestMultikill = killstreakChecker.Count;
 				}
-				num = highestMultikill;
+				value = highestMultikill;
 			}
 			if (i == 2)
 			{
 				key = "HighestKillstreak";
-				num = WM.UserScore.ConvertFromStringToInt(killstreakToSubmit);
+				value = WM.UserScore.ConvertFromStringToInt(killstreakToSubmit);
 			}
 			// Writes a record only when the room has none or holds a strictly lower value, so a
 			// tie keeps the earlier holder. The value goes in slot 0 as text, because int.Parse
 			// reads it back.
-			if (PhotonNetwork.room.customProperties[key] == null || int.Parse(((string[])PhotonNetwork.room.customProperties[key])[0]) < num)
+			if (PhotonNetwork.room.customProperties[key] == null || int.Parse(((string[])PhotonNetwork.room.customProperties[key])[0]) < value)
 			{
 				hashtable.Add(key, new string[3]
 				{
-					num.ToString(),
+					value.ToString(),
 					playerName,
 					rmm.amm.OurTeam
 				});
@@ -573,11 +572,10 @@ public class WhoKilledWho : Photon.MonoBehaviour
 
 	public void ClearAllData()
 	{
-		totalXP1 = 0;
+		totalXP = 0;
 		highestMultikill = 0;
 		highestKillstreak = 0;
-		string[] array3 = overallMultiKIll = (overallKillstreak = new string[3] { "0", "None", "None" });
-		overallXP = array3;
+		overallXP = overallMultiKIll = overallKillstreak = new string[3] { "0", "None", "None" };
 		// Only the master client clears the room records, so the next SetupGlobalStats finds them
 		// null and writes fresh values.
 		if (PhotonNetwork.isMasterClient)
@@ -600,14 +598,14 @@ public class WhoKilledWho : Photon.MonoBehaviour
 		{
 			killsToSubmit = WM.UserScore.AddKillstreak(killsToSubmit);
 			killstreak = WM.UserScore.AddKillstreak(killstreak);
-			int num = WM.UserScore.ConvertFromStringToInt(killstreak);
-			if (num > WM.UserScore.ConvertFromStringToInt(killstreakToSubmit))
+			int streak = WM.UserScore.ConvertFromStringToInt(killstreak);
+			if (streak > WM.UserScore.ConvertFromStringToInt(killstreakToSubmit))
 			{
 				killstreakToSubmit = killstreak;
 			}
-			if (num > highestKillstreak)
+			if (streak > highestKillstreak)
 			{
-				highestKillstreak = num;
+				highestKillstreak = streak;
 			}
 			Hashtable hashtable = new Hashtable();
 			hashtable.Add("KillsDeaths", (Vector2)PhotonNetwork.player.customProperties["KillsDeaths"] + new Vector2(1f, 0f));
@@ -633,17 +631,17 @@ public class WhoKilledWho : Photon.MonoBehaviour
 			int val = WM.UserScore.ConvertFromStringToInt(xpToSubmit);
 			val += xp;
 			xpToSubmit = WM.UserScore.ConvertFromIntToString(val);
-			totalXP1 += xp;
+			totalXP += xp;
 		}
 		if (item >= 0)
 		{
-			bool flag = false;
+			bool found = false;
 			if (wepStats.Count > 0)
 			{
 				for (int i = 0; i < wepStats.Count; i++)
 				{
 					// Stats are kept per weaponID, and only the first matching entry is updated.
-					if (!flag && wepStats[i].wid == rmm.amm.miniWeaponList[item].weaponID)
+					if (!found && wepStats[i].wid == rmm.amm.miniWeaponList[item].weaponID)
 					{
 						wepStats[i].killData = WM.UserScore.AddKillstreak(wepStats[i].killData);
 						if (count)
@@ -652,20 +650,20 @@ public class WhoKilledWho : Photon.MonoBehaviour
 							val2 += xp;
 							wepStats[i].xpData = WM.UserScore.ConvertFromIntToString(val2);
 						}
-						flag = true;
+						found = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
-				string empty = WM.UserScore.ConvertFromIntToString(0);
+				string xpData = WM.UserScore.ConvertFromIntToString(0);
 				if (count)
 				{
-					empty = WM.UserScore.ConvertFromIntToString(xp);
+					xpData = WM.UserScore.ConvertFromIntToString(xp);
 				}
 				// A new weapon entry starts at one kill, with XP equal to xp if counted and 0
 				// otherwise.
-				wepStats.Add(new WeaponStats(rmm.amm.miniWeaponList[item].weaponID, WM.UserScore.ConvertFromIntToString(1), empty));
+				wepStats.Add(new WeaponStats(rmm.amm.miniWeaponList[item].weaponID, WM.UserScore.ConvertFromIntToString(1), xpData));
 			}
 		}
 		scoreTimestamp += Time.deltaTime;
