@@ -20,9 +20,9 @@ public class BulletTrace : MonoBehaviour {
 	[HideInInspector]
 	public HitParticle sparkParticle;
 	[HideInInspector]
-	public HitParticle dustPrefab;
+	public HitParticle dustParticle;
 	[HideInInspector]
-	public BulletHole bulletHolePrefab;
+	public BulletHole bulletHole;
 
 	private float bulletSpeed = 975.0f;
 	private float destroyAfter = 3.5f;
@@ -243,11 +243,11 @@ public class BulletTrace : MonoBehaviour {
 					// The gravity gun shows no hole, blood or sparks.
 					if (setupIndex!=5) {
 						finalRotation = Quaternion.FromToRotation(Vector3.up, hit.normal);
-						if (!canApplyDamage && !hitTransform.CompareTag("Spectator") && !hitTransform.CompareTag("Metal") && bulletHolePrefab) {
+						if (!canApplyDamage && !hitTransform.CompareTag("Spectator") && !hitTransform.CompareTag("Metal") && bulletHole) {
 							// The single hole object is moved to each new hit, lifted 0.01 off the
 							// surface and turned to face along the normal.
-							bulletHolePrefab.Initialize(hit.point+hit.normal*0.01f, Quaternion.identity);
-							bulletHolePrefab.transform.LookAt(bulletHolePrefab.transform.position + hit.normal);
+							bulletHole.Initialize(hit.point+hit.normal*0.01f, Quaternion.identity);
+							bulletHole.transform.LookAt(bulletHole.transform.position + hit.normal);
 						}
 						if ((hitTransform.CompareTag("Head") || hitTransform.CompareTag("Torso") || hitTransform.CompareTag("Limbs")) 
 						    && bloodParticle) {

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class ControlObjects30 {
+public class ControlObjects {
 
     /// <summary>
     /// Weapon names are kept as strings and start out empty rather than null.

@@ -14,7 +14,7 @@ public class ExplosionDamage : MonoBehaviour {
 	[HideInInspector]
 	public int wp;
 
-	private RaycastHit hit2;
+	private RaycastHit hit;
 	private bool exposed;
 
 	private float[] passInfo = new float[6];
@@ -48,9 +48,9 @@ public class ExplosionDamage : MonoBehaviour {
 					exposed = false;
 					// Exposed when nothing blocks the line to the collider's center, or the
 					// blocker is the collider itself or has a rigidbody and is not part of a Car.
-					if (Physics.Linecast (transform.position, colliders[i].bounds.center, out hit2, layerMask)){
-						if (hit2.transform.rigidbody!=null || hit2.collider == colliders[i])
-							if (!hit2.collider.transform.root.CompareTag ("Car")) 
+					if (Physics.Linecast (transform.position, colliders[i].bounds.center, out hit, layerMask)){
+						if (hit.transform.rigidbody!=null || hit.collider == colliders[i])
+							if (!hit.collider.transform.root.CompareTag ("Car")) 
 								exposed = true;
 					}
 					else

@@ -72,7 +72,7 @@ public class ObjectPooling : UnityEngine.MonoBehaviour {
 			buleltHoles[(int)i].renderer.enabled = false; // Fixes Lag
 			// Each bullet is wired to the hole, dust, spark and blood effects with its own index,
 			// so all these pools must stay the same size as normalBullets.
-			normalBullets[(int)i].bulletHolePrefab = buleltHoles[(int)i];
+			normalBullets[(int)i].bulletHole = buleltHoles[(int)i];
 		}
 		yield return new UnityEngine.WaitForSeconds (0.25f);
 		
@@ -82,7 +82,7 @@ public class ObjectPooling : UnityEngine.MonoBehaviour {
 		for (i = 0; i < poolAmount; i ++) {
 			dustParticles[(int)i] = (HitParticle)UnityEngine.Object.Instantiate(dp, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity);
 			dustParticles[(int)i].transform.parent = thisTransform;
-			normalBullets[(int)i].dustPrefab = dustParticles[(int)i];
+			normalBullets[(int)i].dustParticle = dustParticles[(int)i];
 		}
 		yield return new UnityEngine.WaitForSeconds (0.25f);
 		
@@ -128,11 +128,11 @@ public class ObjectPooling : UnityEngine.MonoBehaviour {
 		}
 		yield return new UnityEngine.WaitForSeconds (0.25f);
 		
-		ExplosionDamage tpge = rpgExplosions[0];
+		ExplosionDamage re = rpgExplosions[0];
 		rpgExplosions = new ExplosionDamage[projectilePoolAmount];
 		
 		for (i = 0; i < projectilePoolAmount; i ++) {
-			rpgExplosions[(int)i] = (ExplosionDamage)UnityEngine.Object.Instantiate(tpge, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity);
+			rpgExplosions[(int)i] = (ExplosionDamage)UnityEngine.Object.Instantiate(re, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity);
 			rpgExplosions[(int)i].transform.parent = thisTransform;
 			rpgExplosions[(int)i].Deactivate();
 			// Projectile i owns explosion i, so rpgExplosions and jetExplosions must be at least
@@ -165,17 +165,17 @@ public class ObjectPooling : UnityEngine.MonoBehaviour {
 			
 			// Players are created far below the map at y = -3000 so they stay out of sight until
 			// placed.
-			VariableHolder tmp = (VariableHolder)UnityEngine.Object.Instantiate(pl, new UnityEngine.Vector3 (0, -3000,0), UnityEngine.Quaternion.identity);
+			VariableHolder player = (VariableHolder)UnityEngine.Object.Instantiate(pl, new UnityEngine.Vector3 (0, -3000,0), UnityEngine.Quaternion.identity);
 			
 			if (spawnIndex == playersPoolAmount) {
 				// The template reference is replaced by the local clone; the template itself stays
 				// unused afterwards.
-				ourPlayerInstance = tmp;
-				tmp.SetupPlayer(false);
+				ourPlayerInstance = player;
+				player.SetupPlayer(false);
 			}
 			else {
-				remotePlayers[spawnIndex] = tmp;
-				tmp.SetupPlayer(true);
+				remotePlayers[spawnIndex] = player;
+				player.SetupPlayer(true);
 			}
 			
 			spawnIndex++;

@@ -304,16 +304,16 @@ public class SpaceDScript : MonoBehaviour {
 
         // The colour follows raw mouse state inside the inner rect: pressed gives active, over
         // gives hover, otherwise normal.
-        Color color1 = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? text.active.textColor : innerRect.Contains(Event.current.mousePosition) ? text.hover.textColor : text.normal.textColor;
-        Color color2 = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? textShadow.active.textColor : innerRect.Contains(Event.current.mousePosition) ? textShadow.hover.textColor : textShadow.normal.textColor;
+        Color txtColor = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? text.active.textColor : innerRect.Contains(Event.current.mousePosition) ? text.hover.textColor : text.normal.textColor;
+        Color shadowColor = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? textShadow.active.textColor : innerRect.Contains(Event.current.mousePosition) ? textShadow.hover.textColor : textShadow.normal.textColor;
         Vector2 diretion = new Vector2(0, 1);
 
-        DoTextWithShadow(localRect, new GUIContent(content), text, color1, color2, diretion);
+        DoTextWithShadow(localRect, new GUIContent(content), text, txtColor, shadowColor, diretion);
 
         GUI.EndGroup();
 
         // Only normal.textColor is restored from the copy taken before drawing, because
-        // DoTextWithShadow left color1 in it.
+        // DoTextWithShadow left txtColor in it.
         text.normal.textColor = tempStyle.normal.textColor;
 
         return b;
@@ -330,11 +330,11 @@ public class SpaceDScript : MonoBehaviour {
 
         GUI.Box(innerRect, string.Empty);
 
-        Color color1 = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? text.active.textColor : innerRect.Contains(Event.current.mousePosition) ? text.hover.textColor : text.normal.textColor;
-        Color color2 = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? textShadow.active.textColor : innerRect.Contains(Event.current.mousePosition) ? textShadow.hover.textColor : textShadow.normal.textColor;
+        Color txtColor = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? text.active.textColor : innerRect.Contains(Event.current.mousePosition) ? text.hover.textColor : text.normal.textColor;
+        Color shadowColor = innerRect.Contains(Event.current.mousePosition) && Input.GetMouseButton(0) ? textShadow.active.textColor : innerRect.Contains(Event.current.mousePosition) ? textShadow.hover.textColor : textShadow.normal.textColor;
         Vector2 diretion = new Vector2(0, 1);
 
-        DoTextWithShadow(localRect, new GUIContent(content), text, color1, color2, diretion);
+        DoTextWithShadow(localRect, new GUIContent(content), text, txtColor, shadowColor, diretion);
 
         GUI.EndGroup();
 

@@ -11,7 +11,7 @@ public class VariableHolder : MonoBehaviour
     public GameObject cameraMouseLook;
     public CharacterController controller;
     public Transform spectatePoint;
-    public ControlObjects30 controlObjects;
+    public ControlObjects controlObjects;
 
     public MeshRenderer[] nanocompressors;
 
